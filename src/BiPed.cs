@@ -638,7 +638,7 @@ public class BiPed : CharacterSlice
         if( recordedInput != null && recordedInputPlaybackState.startedReadingFromFixedFrame > 0 ){
             recordedInput.ReadNextEventsForFrame( fixedFrameCount, ref recordedInputPlaybackState );
             for (int i = 0; i < recordedInputPlaybackState.unhandledEventsCount; i++) {
-                if( recordedInputPlaybackState.unhandledEvents[i].eventId == RecordedEventId.AUTO_REVIVE_EVENT_ID ){
+                if( recordedInputPlaybackState.unhandledEvents[i].eventId == RecordedEventId.Resurect ){
                     recordedInputEvent = recordedInputPlaybackState.unhandledEvents[i];
                     recordedInputPlaybackState.unhandledEvents.RemoveAt( i );
                     i--;
@@ -649,7 +649,7 @@ public class BiPed : CharacterSlice
         // && binds tighter than ||, so a recorded auto-revive event revives any character type.
         // The timer path applies only to the main player, once more than 60 fixed frames have
         // passed since death.
-        if( characterType == CharacterType.MainPlayer && WillAutoRevive && fixedFrameCount - m_fixedFrameOfDeath > 60 || recordedInputEvent.eventId == RecordedEventId.AUTO_REVIVE_EVENT_ID ){
+        if( characterType == CharacterType.MainPlayer && WillAutoRevive && fixedFrameCount - m_fixedFrameOfDeath > 60 || recordedInputEvent.eventId == RecordedEventId.Resurect ){
             float averageFootPos = 0;
 
             foreach (var foot in feet) {
@@ -661,7 +661,7 @@ public class BiPed : CharacterSlice
 
             var newPosition = new Vector3( averageFootPos, .0625f, inFrontFoot.currentBasePosition.z );
 
-            if( recordedInputEvent.eventId == RecordedEventId.AUTO_REVIVE_EVENT_ID ){
+            if( recordedInputEvent.eventId == RecordedEventId.Resurect ){
                 // use the recorded position
                 newPosition.z = recordedInputEvent.value;
             }
@@ -689,7 +689,7 @@ public class BiPed : CharacterSlice
 
             // The chosen z is recorded before rebasing, so a replayed opponent revives at exactly
             // this position rather than recomputing it.
-            RecordEvent( RecordedEventId.AUTO_REVIVE_EVENT_ID, newPosition.z );
+            RecordEvent( RecordedEventId.Resurect, newPosition.z );
 
             RebaseWholeBody( newPosition, Quaternion.identity );
 
@@ -758,7 +758,7 @@ public class BiPed : CharacterSlice
                 // Sinking only runs when the world's lethal height is strictly between 0 and 1 and
                 // no menu is open. The floor is taken from the sky sphere's height, not from the
                 // ground.
-                if( lethalHeight > 0 && lethalHeight < 1 && Game.Instance.menuState == MenuState.Closed )
+                if( lethalHeight > 0 && lethalHeight < 1 && Game.Instance.menuState == MenuState.Gameplay )
                 {
                     float yPos = float.MaxValue;
                     for (int i = 0; i < bodyPart.colliders.Count; i++) {
@@ -2229,11 +2229,11 @@ public class BiPed : CharacterSlice
 
 						switch( deathType ){
 			      	case DeathType.Crack: {
-			      		RandomSoundCollectionHelper.PlayNextSound( properties.crackDeathSounds );
+			      		RandomSoundCollectionHelper.PlayNextSound( properties.crackDeathSounds, AudioMixerType.Foley );
 			      		break;
 			      	}
 			        case DeathType.Stretch: {
-			          RandomSoundCollectionHelper.PlayNextSound( properties.overStepDeathSound );
+			          RandomSoundCollectionHelper.PlayNextSound( properties.overStepDeathSound, AudioMixerType.Foley );
 			          break;
 			        }
 			        case DeathType.Burned: {
@@ -2241,12 +2241,12 @@ public class BiPed : CharacterSlice
 			          break;
 			        }
 			        case DeathType.CaughtPlayer: {
-			          RandomSoundCollectionHelper.PlayNextSound( properties.caughtPlayerDeathSound );
+			          RandomSoundCollectionHelper.PlayNextSound( properties.caughtPlayerDeathSound, AudioMixerType.Foley );
 			          lastMonsterCollision = Time.time;
 			          break;
 			        }
 			        case DeathType.Ice: {
-			          RandomSoundCollectionHelper.PlayNextSound( properties.crackDeathSounds );
+			          RandomSoundCollectionHelper.PlayNextSound( properties.crackDeathSounds, AudioMixerType.Foley );
 			          break;
 			        }
 			        case DeathType.ReachedCheckpoint:

@@ -250,7 +250,7 @@ public class Car : MonoBehaviour
 						}
 					}
 
-					if(Game.Instance.menuState != MenuState.InGame)
+					if(Game.Instance.menuState != MenuState.Gameplay)
 					{
 						shouldNotCrossCrossing = true;
 					}

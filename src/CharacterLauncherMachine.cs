@@ -865,7 +865,7 @@ public class CharacterLauncherMachine : MonoBehaviour
         {
             if (velocity > 0f)
             {
-                RandomSoundCollectionHelper.PlayNextSound(spinnerTickSound);
+                RandomSoundCollectionHelper.PlayNextSound(spinnerTickSound, AudioMixerType.UI);
             }
             else
             {
@@ -914,7 +914,7 @@ public class CharacterLauncherMachine : MonoBehaviour
 				? type.wedgeMeshInverted
 				: type.wedgeMesh,
 				matrix,
-				wedgeMaterial
+				wedgeMaterial, Layers.Default.Index, null, 0
 			);
 		}
 

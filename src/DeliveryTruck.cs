@@ -61,7 +61,7 @@ public class DeliveryTruck : MonoBehaviour{
         RandomSoundCollectionHelper.PreloadNextClip(crateCollisionSounds);
         if (!hasZoomedOutCompletely && awardedCoinsAtTime >= 0)
         {
-            if (Game.Instance.menuState == MenuState.None || zoomedInAmount < 0.001f)
+            if (Game.Instance.menuState == MenuState.Gameplay || zoomedInAmount < 0.001f)
             {
                 hasZoomedOutCompletely = true;
             }

@@ -357,7 +357,7 @@ public class Foot
 			footStepEffectColourProperties.SetColor("_OutlineColor", value);
 			Vector3 pos = new Vector3(defaultX, 0.06298828f, start);
 			Matrix4x4 matrix = Matrix4x4.TRS(pos, Quaternion.identity, new Vector3(0.25f, 1f, end - start));
-			SceneRender.DrawMesh(instance.FootStepEffectMesh, matrix, instance.footEffectMaterial, (int)Layers.Player, null, 0, footStepEffectColourProperties, reflection: false, isEffects: true);
+			SceneRender.DrawMesh(instance.FootStepEffectMesh, matrix, instance.footEffectMaterial, (int)Layers.Player, null, 0, footStepEffectColourProperties, castShadows: false, receiveShadows: true);
 		}
 	}
 
@@ -672,7 +672,7 @@ public class Foot
 				Crack crack3 = null;
 				if (ground != null)
 				{
-					crack3 = ground.CrackOverlapping(flag2 ? tippyToePos.z : heelPos.z);
+					crack3 = ground.CrackOverlapping(flag2 ? tippyToePos.z : heelPos.z, footCollision);
 				}
 				// The crack under the lowest of toe and heel is checked first. The whole sole is
 				// rechecked when that finds nothing and the foot has just rocked or is nearly

@@ -458,7 +458,7 @@ public class ObstacleObject
 		
 		if (IsBlocking)
 		{
-			if (Game.Instance.menuState == MenuState.Ingame
+			if (Game.Instance.menuState == MenuState.Gameplay
 				&& BiPed.Instance != null && parentCrack != null)
 			{
 				if (BiPed.Instance.hasFallenOver)

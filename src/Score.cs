@@ -398,7 +398,7 @@ public class Score : MonoBehaviour
         // Coins stay shown for 1.5 s after the last transient collected coin, and always while
         // paused. They are never shown while an in-game menu is open.
         bool shouldShowCoins = Game.unscaledTime - coinsLastWantedInAtTime < 1.5f || Game.Instance.IsPaused;
-        if (Game.Instance.inGameMenuState != Game.InGameMenuState.None)
+        if (Game.Instance.inGameMenuState != InGameMenuState.None)
         {
             shouldShowCoins = false;
         }

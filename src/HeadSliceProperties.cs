@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[CreateAssetMenu]
+public class HeadSliceProperties : CharacterSliceProperties
+{
+    public float headRotationFixScale = 1;
+    public float clawArmAngleOffset;
+}

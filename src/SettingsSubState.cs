@@ -1,0 +1,6 @@
+public enum SettingsSubState
+{
+    Main,
+    Language,
+    Credits,
+}

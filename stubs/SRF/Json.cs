@@ -1,0 +1,49 @@
+// Stand-in for SRF.Json: parses JSON with System.Text.Json into Dictionary<string, object>, List<object>, string, long, double, bool or null; returns null for text that is not JSON.
+using System.Collections.Generic;
+using System.Text.Json;
+
+namespace SRF
+{
+	public static class Json
+	{
+		public static object Deserialize(string json)
+		{
+			try
+			{
+				using (JsonDocument doc = JsonDocument.Parse(json))
+					return Convert(doc.RootElement);
+			}
+			catch (JsonException)
+			{
+				return null;
+			}
+		}
+
+		static object Convert(JsonElement e)
+		{
+			switch (e.ValueKind)
+			{
+				case JsonValueKind.Object:
+					var dict = new Dictionary<string, object>();
+					foreach (JsonProperty p in e.EnumerateObject())
+						dict[p.Name] = Convert(p.Value);
+					return dict;
+				case JsonValueKind.Array:
+					var list = new List<object>();
+					foreach (JsonElement item in e.EnumerateArray())
+						list.Add(Convert(item));
+					return list;
+				case JsonValueKind.String:
+					return e.GetString();
+				case JsonValueKind.Number:
+					return e.TryGetInt64(out long l) ? l : (object)e.GetDouble();
+				case JsonValueKind.True:
+					return true;
+				case JsonValueKind.False:
+					return false;
+				default:
+					return null;
+			}
+		}
+	}
+}
