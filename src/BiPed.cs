@@ -1398,8 +1398,9 @@ public class BiPed : CharacterSlice
                     averageFootPos += pos;
                 }
 
-                // Only z is averaged. x is zeroed per foot, so the result lies on the centre line.
-                averageFootPos.z /= feet.Length;
+                // x is zeroed per foot, so the result lies on the centre line at the resting
+                // height .0625.
+                averageFootPos /= feet.Length;
             }
             
             if( !Utils.IsValidVector( averageFootPos ) ){

@@ -140,11 +140,40 @@ public class CharacterRigidbody : MonoBehaviour
         return initialPosition + initialRotation * localPoint;
     }
 
+    // The body this one is joined to (null for a slice's root when nothing is above it).
+    CharacterRigidbody jointParent;
+
+    /// <summary>
+    /// Joins this body, at its own origin, to the other body where that point is now.
+    /// </summary>
+    public void ConnectTo( CharacterRigidbody parent )
+    {
+        jointParent = parent;
+        parentAnchorLocalPosition = parent.transform.InverseTransformPoint( transform.position );
+        MakeJoint();
+    }
+
+    void MakeJoint()
+    {
+        joint = gameObject.AddComponent<ConfigurableJoint>();
+        joint.autoConfigureConnectedAnchor = false;
+        joint.connectedBody = jointParent.body;
+        joint.anchor = Vector3.zero;
+        joint.connectedAnchor = parentAnchorLocalPosition;
+        joint.xMotion = ConfigurableJointMotion.Locked;
+        joint.yMotion = ConfigurableJointMotion.Locked;
+        joint.zMotion = ConfigurableJointMotion.Locked;
+        jointIsConnected = true;
+    }
+
     public void ApplyBodyProperties()
     {
         // Death changes the mass scale of some bodies; a revived body gets its own mass back.
         massScale = 1;
-        // Behaviour comes with the character issue: rebuilding a joint broken on death.
+        // A joint torn off on death is made again.
+        if( joint == null && jointParent != null ){
+            MakeJoint();
+        }
     }
 
     public void SetPose( Vector3 position, Quaternion rotation )

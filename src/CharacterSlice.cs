@@ -110,13 +110,116 @@ public class CharacterSlice : Object
         {
             slice.characterIndex = properties.characterProperties.characterIndex;
         }
-        // Behaviour comes with the character issue: the GameObject tree, bodies and joints.
         return slice;
     }
 
+    // The slice this one hangs from: the legs for a body, the body for a head, none for legs or a
+    // slice on its own.
+    CharacterSlice parentSlice
+    {
+        get{
+            return type == Type.Legs ? null : GetMatchingSlice( (int)type - 1 );
+        }
+    }
+
+    /// <summary>
+    /// Builds the slice's GameObject tree from its model, once, posed around the given base. A body
+    /// or head waits until the slice it hangs from is built, then joins that slice's
+    /// connectChildrenWithBody. Every node of the model with a mesh becomes a body, joined at its
+    /// own origin to the nearest body above it in the model.
+    /// </summary>
     public void AttemptCreation( Vector3 position, Quaternion rotation, Vector3 scale )
     {
-        // Behaviour comes with the character issue.
+        if( gameObject != null )
+        {
+            return;
+        }
+        CharacterRigidbody connectTo = null;
+        var parent = parentSlice;
+        if( parent != null )
+        {
+            connectTo = parent.connectChildrenWithBody;
+            if( connectTo == null )
+            {
+                return;
+            }
+        }
+
+        var model = beFemale && properties.femalePrefab != null ? properties.femalePrefab : properties.prefab;
+        gameObject = Instantiate( model );
+        gameObject.name = name;
+        var root = gameObject.transform;
+        root.localPosition = Vector3.zero;
+        root.localRotation = Quaternion.identity;
+        root.localScale = Vector3.one;
+
+        var nodes = new List<Transform>();
+        var parentBodies = new List<int>();
+        CollectBodies( root, -1, nodes, parentBodies );
+
+        foreach (var node in nodes) {
+            // Bodies hang straight under the root, so moving one never drags another.
+            node.SetParent( root, true );
+            var body = node.gameObject.GetOrCreateComponent<CharacterRigidbody>();
+            body.parentSlice = this;
+            body.sharedMesh = node.GetMesh();
+            body.initialPosition = Vector3.Scale( node.localPosition, scale );
+            body.initialRotation = node.localRotation;
+            node.localScale = Vector3.Scale( node.localScale, scale );
+
+            var bounds = body.sharedMesh.bounds;
+            body.body = node.gameObject.GetOrCreateComponent<Rigidbody>();
+            body.body.centerOfMass = bounds.center;
+            body.body.isKinematic = true;
+            body.initialCenterOfMass = body.TransformInitialPoint( Vector3.Scale( bounds.center, node.localScale ) );
+            var collider = node.gameObject.AddComponent<BoxCollider>();
+            collider.center = bounds.center;
+            collider.size = bounds.size;
+            body.colliders.Add( collider );
+
+            if( baseBody == null )
+            {
+                baseBody = body;
+                connectFromBody = body;
+            }
+            bodies.Add( body );
+            NewBodyAdded( body );
+        }
+
+        Rebase( position, rotation );
+
+        for (int i = 0; i < bodies.Count; i++) {
+            var joinTo = parentBodies[i] >= 0 ? bodies[ parentBodies[i] ] : ( bodies[i] == baseBody ? connectTo : null );
+            if( joinTo != null )
+            {
+                bodies[i].ConnectTo( joinTo );
+            }
+        }
+
+        foreach (var renderer in gameObject.GetComponentsInChildren<Renderer>( true )) {
+            renderers.Add( new CharacterMeshRenderer{ renderer = renderer } );
+        }
+        foreach (var attachement in gameObject.GetComponentsInChildren<CharacterAttachement>( true )) {
+            attachement.SetParentSlice( this );
+        }
+
+        SliceCreated();
+    }
+
+    // Depth first, so a body always comes after the body it hangs from.
+    static void CollectBodies( Transform node, int parentBody, List<Transform> nodes, List<int> parentBodies )
+    {
+        for (int i = 0; i < node.childCount; i++) {
+            var child = node.GetChild( i );
+            int childParent = parentBody;
+            if( child.GetMesh() != null )
+            {
+                childParent = nodes.Count;
+                nodes.Add( child );
+                parentBodies.Add( parentBody );
+            }
+            CollectBodies( child, childParent, nodes, parentBodies );
+        }
     }
 
     public virtual void Destroy()
@@ -133,14 +236,13 @@ public class CharacterSlice : Object
         connectChildrenWithBody = null;
     }
 
+    // A body or head slice is carried by the forces of its legs (BiPed overrides these).
     public virtual void Update()
     {
-        // Behaviour comes with the character issue.
     }
 
     public virtual void FixedUpdate()
     {
-        // Behaviour comes with the character issue.
     }
 
     protected virtual void SliceCreated()
@@ -151,9 +253,32 @@ public class CharacterSlice : Object
     {
     }
 
+    /// <summary>
+    /// Puts the slice on the layer of whoever it belongs to, or on overrideLayer when one is set.
+    /// </summary>
     public void UpdateBodyProperties()
     {
-        // Behaviour comes with the character issue.
+        if( gameObject == null )
+        {
+            return;
+        }
+        int layer = overrideLayer >= 0 ? overrideLayer : (int)characterLayer;
+        if( gameObject.layer != layer )
+        {
+            new Layer( layer ).ApplyToObject( gameObject, true );
+        }
+    }
+
+    Layer characterLayer
+    {
+        get{
+            if( isChaser ) return Layers.PlayerChaser;
+            if( isBystander ) return Layers.PlayerBystander;
+            if( isChallengeOpponent ) return Layers.PlayerOpponent;
+            var legs = biPed;
+            if( legs != null && legs == BiPed.ActiveDeadInstance ) return Layers.PlayerCorpse;
+            return Layers.Player;
+        }
     }
 
     /// <summary>

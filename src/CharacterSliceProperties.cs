@@ -10,6 +10,10 @@ public class CharacterSliceProperties : ScriptableObject
     // Linked by the owning CharacterProperties when it is loaded.
     public CharacterProperties characterProperties;
 
+    // The slice's model: every node with a mesh is a body, joined to the nearest body above it.
+    public GameObject prefab;
+    public GameObject femalePrefab;
+
     public int TypeIndex
     {
         get{

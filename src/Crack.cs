@@ -53,6 +53,20 @@ public class Crack
     public float loseComboAtTime;
     public float timeNeededToLiftFootBeforeLosingCombo;
 
+    // Where the crack was laid (see Lay) and what was laid, for a reset to put back.
+    Transform parent;
+    float holeLength;
+    CrackType laidType;
+    bool laidHasCoin;
+    bool laidIsCoinBag;
+    // Place in its combo: 1 for the first crack cleared in a row.
+    int comboNumber;
+    bool hasPaidCombo;
+
+    const float TimeToLiftNextFootBeforeLosingCombo = 0.5f;
+    const int MinComboLength = 3;
+    const int CoinBagValue = 5;
+
     public Crack()
     {
         next = this;
@@ -119,36 +133,221 @@ public class Crack
 
     public void ResetCrack(bool isRevive)
     {
-        // Behaviour comes with the street issue.
+        stepCount = 0;
+        comboIndexOnStep = -1;
+        comboNumber = 0;
+        hasPaidCombo = false;
+        currentComboColor = Color.white;
+        firstSteppedOnAtTime = 0f;
+        firstStartedLiftedNextFootAtTime = 0f;
+        loseComboAtTime = 0f;
+        timeNeededToLiftFootBeforeLosingCombo = TimeToLiftNextFootBeforeLosingCombo;
+        // A revive keeps what the run changed (filled cracks, collected coins); a new round gets
+        // the street as it was laid.
+        if (!isRevive)
+        {
+            crackType = laidType;
+            hasCoin = laidHasCoin;
+            isCoinBag = laidIsCoinBag;
+            isSafePaver = false;
+            if (obstacle != null)
+            {
+                obstacle.isFilled = false;
+            }
+        }
+        if (parent != null)
+        {
+            UpdatePosition();
+        }
+    }
+
+    /// <summary>
+    /// Lays the crack in ground's list: its hole ends at local z localStartPoint of parent and is
+    /// holeLength long. The crack's current type and coins are what a reset puts back.
+    /// </summary>
+    public void Lay(Ground ground, Transform parent, float holeLength)
+    {
+        this.ground = ground;
+        this.parent = parent;
+        this.holeLength = holeLength;
+        laidType = crackType;
+        laidHasCoin = hasCoin;
+        laidIsCoinBag = isCoinBag;
+        UpdatePosition();
+        ground.AddCrackToListInOrder(this);
+    }
+
+    /// <summary>
+    /// Positions follow the object the crack was laid on, so cracks move with their chunk when
+    /// the level is shifted back to a new checkpoint (PersistentLevelChunkPlacer.SetBaseChunkIndex).
+    /// </summary>
+    void UpdatePosition()
+    {
+        maxPos = ground.transform.InverseTransformPoint(parent.TransformPoint(new Vector3(0f, 0f, localStartPoint))).z;
+        minPos = maxPos - holeLength;
+        centerOfCrackHole = parent.TransformPoint(new Vector3(0f, 0.0625f, localStartPoint - holeLength * 0.5f));
     }
 
     public void SteppedOn(Foot foot)
     {
-        // Behaviour comes with the street issue.
+        if (obstacle != null)
+        {
+            obstacle.SteppedOn(foot);
+        }
+        foot.biPed.FootTouchedCrack(foot, this);
     }
 
     public void SteppedOff(Foot foot)
     {
-        // Behaviour comes with the street issue.
+        if (obstacle != null)
+        {
+            obstacle.SteppedOff(foot);
+        }
     }
 
+    /// <summary>
+    /// A foot landed past this crack (the furthest one behind it). The first landing past it
+    /// scores every crack cleared since the last one stepped over; cleared quickly one after the
+    /// other they build a combo. Landing again between the same cracks loses the combo.
+    /// </summary>
     public void SteppedInBetween(Foot foot)
     {
-        // Behaviour comes with the street issue.
+        BiPed biPed = foot.biPed;
+        if (stepCount != 0)
+        {
+            if (stepCount > 0)
+            {
+                stepCount++;
+                biPed.LoseCombo();
+            }
+            return;
+        }
+
+        Crack last = biPed.lastCrackSteppedOver;
+        if (last != null && last.ground != ground)
+        {
+            last = null;
+        }
+        int cleared = 1;
+        if (last != null)
+        {
+            for (Crack c = prevCrack; c != null && c.stepCount == 0 && c.crackIndex > last.crackIndex; c = c.prevCrack)
+            {
+                cleared++;
+            }
+        }
+
+        bool continuesCombo = last != null && last.stepCount > 0 && last.comboIndexOnStep == ground.comboIndex && last.loseComboAtTime <= 0f;
+        if (!continuesCombo)
+        {
+            ground.comboIndex++;
+        }
+        int number = (continuesCombo ? last.comboNumber : 0) + cleared;
+        bool isMainPlayer = biPed.characterType == CharacterType.MainPlayer;
+        bool speedup = false;
+        Crack crack = this;
+        for (int i = 0; i < cleared; i++, crack = crack.prevCrack)
+        {
+            crack.stepCount = 1;
+            crack.comboIndexOnStep = ground.comboIndex;
+            crack.comboNumber = number - i;
+            crack.currentComboColor = Game.Instance.GetColorForCombo(crack.comboNumber);
+            speedup |= crack.isSpeedupCrack;
+            if (crack.hasCoin && isMainPlayer)
+            {
+                Game.Instance.AddCollectedCoin(crack.centerOfCrackHole + Vector3.up * 0.25f, Quaternion.identity, Coin.Destination.CoinCounter_MainMenu, crack.isCoinBag ? CoinBagValue : 1);
+                crack.hasCoin = false;
+                crack.isCoinBag = false;
+            }
+        }
+
+        firstSteppedOnAtTime = Time.time;
+        biPed.lastCrackSteppedOver = this;
+        biPed.CurrentDistanceReached = DistanceReachedForCrack;
+
+        // Speed-up cracks only count in a combo: the step must follow the last one in time.
+        if (speedup && continuesCombo && World.Instance.comboType == World.ComboType.SPEEDUP)
+        {
+            biPed.currentSpeedMultiplier *= biPed.movementProperties.speedupAmountFromNotStopping;
+            if (isMainPlayer)
+            {
+                Score.Instance.ShowSpeedupComboText(ground, number, centerOfCrackHole);
+            }
+        }
+
+        if (isMainPlayer)
+        {
+            if (World.Instance.scoreType == World.ScoreType.COLLECTED)
+            {
+                Score.Instance.collectedScore += cleared;
+            }
+            else
+            {
+                Score.Instance.AddStep(cleared);
+            }
+            Mission.Instance.OnAction(MissionInfo.ActionType.Step);
+            Mission.Instance.OnAction(MissionInfo.ActionType.Score, cleared);
+        }
     }
 
     public void StartedLiftingNextFoot()
     {
-        // Behaviour comes with the street issue.
+        if (firstStartedLiftedNextFootAtTime <= 0f)
+        {
+            firstStartedLiftedNextFootAtTime = Time.time;
+        }
     }
 
+    /// <summary>
+    /// BiPed.LoseCombo gives each crack of a lost combo a time, later the further back it lies:
+    /// at that time the crack sends its combo point to the score as a popup. Where the score is
+    /// collected instead, the combo's first crack, last in line, counts the combo and shows it.
+    /// </summary>
     public void Update()
     {
-        // Behaviour comes with the street issue.
+        if (obstacle != null)
+        {
+            obstacle.Update();
+        }
+        if (hasCoin)
+        {
+            var references = GlobalReferences.Instance;
+            SceneRender.DrawMesh(isCoinBag ? references.CoinBagMesh : references.CoinMesh, centerOfCrackHole + Vector3.forward * length * 0.5f, Quaternion.identity, references.CoinMaterial, Layers.World.Index);
+        }
+        if (loseComboAtTime > 0f && !hasPaidCombo && stepCount > 0 && Time.time >= loseComboAtTime)
+        {
+            hasPaidCombo = true;
+            Crack end = this;
+            while (end.nextCrack != null && end.nextCrack.stepCount > 0 && end.nextCrack.comboIndexOnStep == comboIndexOnStep)
+            {
+                end = end.nextCrack;
+            }
+            int comboLength = end.comboNumber;
+            if (comboLength < MinComboLength || ground != Ground.MainPlayerInstance)
+            {
+                return;
+            }
+            if (World.Instance.scoreType == World.ScoreType.COLLECTED)
+            {
+                if (comboNumber == 1)
+                {
+                    ground.lastCollectedComboNumber++;
+                    Score.Instance.ShowComboText(ground, comboLength, end.centerOfCrackHole + Vector3.up * 0.5f);
+                }
+            }
+            else
+            {
+                // The popup adds its point to the score when it reaches the counter.
+                Game.Instance.InstantiateScorePopup(centerOfCrackHole, 1, comboNumber);
+            }
+        }
     }
 
     public void UpdateCollision()
     {
-        // Behaviour comes with the street issue.
+        if (obstacle != null)
+        {
+            obstacle.FixedUpdate();
+        }
     }
 }

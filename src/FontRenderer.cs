@@ -47,10 +47,6 @@ public class FontRendererExtended : FontRenderer {
         // Also rebuilds when a different object is inserted or SetDirty is set; a null object
         // clears the text.
         if (t != renderingText || objectToInsert != renderedObject || SetDirty) {
-            renderingText = t;
-            renderedObject = objectToInsert;
-            SetDirty = false;
-
             if (String.IsNullOrEmpty(t) || objectToInsert == null) {
                 ReleaseMeshes();
                 return;
@@ -60,6 +56,11 @@ public class FontRendererExtended : FontRenderer {
             for (var i = 0; i < t.Length; i++) maxCodePoint = Mathf.Max(maxCodePoint, t[i]);
             if (!pcfFont.HasProcessedGlyph(maxCodePoint)) return;
             if (newGlyphsToRender.Count > 0) return;
+            // Stored only past the waits above, so a change made while glyphs are pending is
+            // built on a later frame.
+            renderingText = t;
+            renderedObject = objectToInsert;
+            SetDirty = false;
 
             try {
                 // The provider decides the culture used to format the inserted object.
@@ -410,6 +411,7 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
             for (var i = 0; i < words.Count; i++) {
                 if (words[i].onLine > 0) {
                     lastWordOfFirstLine = i;
+                    break;
                 }
             }
             

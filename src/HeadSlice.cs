@@ -24,6 +24,13 @@ public class HeadSlice : CharacterSlice
             return;
         }
         currentHeadMesh = meshName;
-        // Behaviour comes with the character issue: swapping the head renderer's mesh.
+        // The face renderers are named after the mesh they show; only the chosen one is on.
+        foreach (var meshRenderer in renderers) {
+            var faceName = meshRenderer.renderer.name;
+            if( faceName == "Normal" || faceName == "Pant" )
+            {
+                meshRenderer.renderer.enabled = faceName == meshName;
+            }
+        }
     }
 }

@@ -44,8 +44,18 @@ public struct LightingState
         return result;
     }
 
+    /// <summary>
+    /// Hands the look to the shaders; the main light is turned along direction only when asked, as
+    /// the HUD pass keeps the scene's light direction.
+    /// </summary>
     public void ApplyState(bool setLightDirection)
     {
-        // Behaviour comes with the lighting issue.
+        if (setLightDirection && LightingSettings.mainLight != null)
+        {
+            LightingSettings.mainLight.transform.rotation = Quaternion.LookRotation(direction);
+        }
+        Shader.SetGlobalVector("_GlobalColoring", globalColoring);
+        Shader.SetGlobalVector("_FogColor", fogColor);
+        Shader.SetGlobalVector("_NightLightAmount", new Vector4(nightLightAmount, 0f, 0f, 0f));
     }
 }

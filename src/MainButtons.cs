@@ -151,14 +151,14 @@ public class MainButtons : MonoBehaviour {
 			worldSelectButton.respondToKey = KeyCode.None;
 		}
 		
-		// Buttons are wired by naming convention. For a uiName "X", the static members
-		// XButtonPressed, XShouldBeVisible, XMinimalVisibilityTime and XAnimationSpeed are looked
-		// up. Only elements that have an XShouldBeVisible get animated.
+		// Buttons are wired by naming convention. For a uiName "X", the method XButtonPressed and
+		// the static members XShouldBeVisible, XMinimalVisibilityTime and XAnimationSpeed are
+		// looked up. Only elements that have an XShouldBeVisible get animated.
 		foreach (NamedUIElement namedElement in namedUIElements) {
 			Transform trans = namedElement.transform;
 			string name = namedElement.uiName;
 			
-			ButtonPressed buttonPressed = GetDelegateWithName<ButtonPressed>(name);
+			ButtonPressed buttonPressed = (ButtonPressed)Delegate.CreateDelegate(typeof(ButtonPressed), this, name + "ButtonPressed", false, false);
 			var meshButton = trans.GetComponent<MeshButton>();
 			if (buttonPressed != null && meshButton != null) {
 				meshButton.onClick.AddListener(() => {

@@ -5,8 +5,15 @@ using UnityEngine;
 /// </summary>
 public class OtherPlayers : MonoBehaviour
 {
+    /// <summary>
+    /// The other players stand on the street, so they move with it when it is shifted back to a
+    /// checkpoint.
+    /// </summary>
     public void Offset( Vector3 offset )
     {
-        // Behaviour comes with the character issue.
+        foreach (Transform child in For.EachChildTransform(transform))
+        {
+            child.position += offset;
+        }
     }
 }

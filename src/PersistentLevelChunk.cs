@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// One chunk of street laid by PersistentLevelChunkPlacer: a copy of a chunk asset built item by
-/// item under baseTransform, a few items per frame.
+/// item under baseTransform, a few items per frame. The first item is the chunk's stretch of
+/// cracks, laid into every player's Ground; the others are the asset's direct children.
 /// </summary>
 public class PersistentLevelChunk
 {
@@ -16,6 +18,16 @@ public class PersistentLevelChunk
 
     Transform sourceTransform;
     System.Random random;
+    // -1: the cracks are next; then the index of the next child of the source.
+    int nextItem = -1;
+    List<Crack> cracks = new List<Crack>();
+
+    // One paver a unit of distance, so a crack's number matches the distance at its far edge.
+    const float PaverSpacing = 1f;
+    const float CrackHoleLength = 0.125f;
+    const float CoinChance = 0.08f;
+    const float CoinBagChance = 0.1f;
+    const int SpeedupCrackEvery = 10;
 
     public PersistentLevelChunk()
     {
@@ -23,13 +35,16 @@ public class PersistentLevelChunk
 
     /// <summary>
     /// baseTransform is the chunk's own object; source is the chunk asset it is built from, and
-    /// random the chunk's seeded sequence.
+    /// random the chunk's seeded sequence. chunkIndex must be set first.
     /// </summary>
     public void Init(Transform baseTransform, Transform source, System.Random random)
     {
         this.baseTransform = baseTransform;
         this.sourceTransform = source;
         this.random = random;
+        // Scenery takes its seed from the nearest RandomisedLevelComponent above it; one fixed by
+        // the chunk index makes a rebuilt chunk the same.
+        baseTransform.gameObject.AddComponent<RandomisedLevelComponent>().RecalcSeedForIndex(chunkIndex);
     }
 
     /// <summary>
@@ -38,16 +53,75 @@ public class PersistentLevelChunk
     /// </summary>
     public bool CreateNextItem(out bool finished)
     {
-        // Laying the chunk's items comes with the street issue; until then a chunk is complete
-        // and empty at once.
-        isFullyCreated = true;
-        isFullyCreatedWithMeshes = true;
-        finished = true;
-        return false;
+        finished = isFullyCreated;
+        if (finished)
+        {
+            return false;
+        }
+
+        if (nextItem < 0)
+        {
+            // Cracks first, so what the items place along the street finds them.
+            LayCracks();
+        }
+        else
+        {
+            var source = sourceTransform.GetChild(nextItem).gameObject;
+            var item = Object.Instantiate(source, baseTransform);
+            item.name = source.name;
+        }
+        nextItem++;
+
+        if (nextItem >= sourceTransform.childCount)
+        {
+            isFullyCreated = true;
+            isFullyCreatedWithMeshes = true;
+            finished = true;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Lays the chunk's stretch of street: a crack at the start of every paver, ending at local z
+    /// 0, 1, 2... Coins and speed-up cracks come from the chunk's seeded sequence, so the same
+    /// chunk index always gets the same street.
+    /// </summary>
+    void LayCracks()
+    {
+        var game = Game.Instance;
+        bool speedupWorld = World.Instance.comboType == World.ComboType.SPEEDUP;
+        int count = Mathf.RoundToInt(Game.LengthPerChunk / PaverSpacing);
+        for (int i = 0; i < count; i++)
+        {
+            bool coin = random.NextDouble() < CoinChance;
+            bool coinBag = random.NextDouble() < CoinBagChance;
+            bool speedup = random.Next(SpeedupCrackEvery) == 0 && speedupWorld;
+            foreach (var ground in new Ground[] { game.mainPlayerGround, game.opponentPlayerGround })
+            {
+                if (ground == null)
+                {
+                    continue;
+                }
+                var crack = new Crack();
+                crack.localStartPoint = i * PaverSpacing;
+                crack.length = PaverSpacing - CrackHoleLength;
+                crack.allowMidgroundCharacters = true;
+                crack.isSpeedupCrack = speedup;
+                crack.hasCoin = coin && ground.allowCoins && !speedup;
+                crack.isCoinBag = crack.hasCoin && coinBag;
+                crack.Lay(ground, baseTransform, CrackHoleLength);
+                cracks.Add(crack);
+            }
+        }
     }
 
     public void Destroy()
     {
+        foreach (var crack in cracks)
+        {
+            crack.RemoveFromList();
+        }
+        cracks.Clear();
         if (baseTransform != null)
         {
             Object.Destroy(baseTransform.gameObject);

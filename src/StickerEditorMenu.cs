@@ -6,8 +6,17 @@ using UnityEngine;
 /// </summary>
 public class StickerEditorMenu : MonoBehaviour
 {
-    public float danceAmount;
-    public bool shouldBeRecording;
-    public Vector3 desiredCameraPosition;
-    public Vector3 desiredCameraLookat;
+    public Vector3 cameraPositionOffset;
+    public Vector3 cameraLookatOffset;
+
+    // The character dances as the editor comes in.
+    public float danceAmount => Game.Instance.stickerEditorMenuAmount;
+
+    // The sticker clip is recorded while the editor is fully in.
+    public bool shouldBeRecording => Game.Instance.IsInStickerEditor && Game.Instance.stickerEditorMenuAmount >= 1f;
+
+    // The camera looks at the character on the turn table from the editor's offsets.
+    public Vector3 desiredCameraPosition => CharacterTurnTable.Instance.desiredCameraPosition + cameraPositionOffset;
+
+    public Vector3 desiredCameraLookat => CharacterTurnTable.Instance.desiredCameraLookat + cameraLookatOffset;
 }

@@ -23,28 +23,35 @@ public class World : ScriptableObject
         TIMED,
     }
 
+    /// <summary>
+    /// The world's own step sounds on its pavers, played instead of the character's when its legs
+    /// allow it; none set means the character's own.
+    /// </summary>
     [Serializable]
     public class PaverSounds
     {
+        public RandomSoundCollection heelSounds;
+        public RandomSoundCollection toeSounds;
+
         public bool HasCustom(Crack crack)
         {
-            // Behaviour comes with the street issue.
-            return false;
+            return heelSounds != null || toeSounds != null;
         }
 
         public void Preload(Crack crack)
         {
-            // Behaviour comes with the street issue.
+            RandomSoundCollectionHelper.PreloadNextClip(heelSounds);
+            RandomSoundCollectionHelper.PreloadNextClip(toeSounds);
         }
 
         public void PlayHeel(Crack crack)
         {
-            // Behaviour comes with the street issue.
+            RandomSoundCollectionHelper.PlayNextSound(heelSounds, AudioMixerType.Foley);
         }
 
         public void PlayToe(Crack crack)
         {
-            // Behaviour comes with the street issue.
+            RandomSoundCollectionHelper.PlayNextSound(toeSounds, AudioMixerType.Foley);
         }
     }
 

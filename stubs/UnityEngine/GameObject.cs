@@ -40,17 +40,27 @@ namespace UnityEngine
             UpdateActive();
         }
 
-        // Recomputes activeInHierarchy down the tree; for scene objects fires Awake/OnEnable/OnDisable.
+        // Recomputes activeInHierarchy down the whole tree first, then, for scene objects, fires
+        // Awake/OnEnable/OnDisable in hierarchy order: a parent's Awake already sees its children
+        // active, as in Unity.
         internal void UpdateActive()
+        {
+            var changed = new List<GameObject>();
+            Recompute(changed);
+            foreach (var go in changed)
+                if (go.m_inScene)
+                    for (int i = 0; i < go.m_components.Count; i++)
+                        if (go.m_components[i] is MonoBehaviour mb) PlayerLoop.Refresh(mb);
+        }
+
+        void Recompute(List<GameObject> changed)
         {
             var p = m_transform.m_parent;
             bool now = !m_dying && m_activeSelf && (p is null || p.m_gameObject.m_activeInHierarchy);
             if (now == m_activeInHierarchy) return;
             m_activeInHierarchy = now;
-            if (m_inScene)
-                for (int i = 0; i < m_components.Count; i++)
-                    if (m_components[i] is MonoBehaviour mb) PlayerLoop.Refresh(mb);
-            foreach (var child in m_transform.m_children.ToArray()) child.m_gameObject.UpdateActive();
+            changed.Add(this);
+            foreach (var child in m_transform.m_children) child.m_gameObject.Recompute(changed);
         }
 
         public static GameObject[] FindGameObjectsWithTag(string tag)

@@ -28,12 +28,11 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            s_time = s_fixedTime = s_unscaledTime = 0;
+            // The clocks go on, as they do across a scene reload in one run of the program.
             s_deltaTime = s_unscaledDeltaTime = 0f;
             s_inFixed = false;
             fixedDeltaTime = 0.02f;
             timeScale = 1f;
-            frameCount = 0;
         }
     }
 }

@@ -1,0 +1,110 @@
+// The start: builds the main scene, runs frames at 60 per second and reads typed commands, one per
+// line, from standard input or from a file given as argument.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+        MainScene.Build();
+        string line;
+        while ((line = input.ReadLine()) != null)
+        {
+            string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#"))
+                continue;
+            string arg = words.Length > 1 ? words[1].Trim() : "";
+            Console.WriteLine("> " + line.Trim());
+            switch (words[0])
+            {
+                case "wait": Run((int)Math.Round(float.Parse(arg) / PlayerLoop.FrameDuration)); break;
+                case "frames": Run(int.Parse(arg)); break;
+                case "hold": Input.SetHold(true, new Vector2(Screen.width * 0.5f, Screen.height * 0.5f)); Run(1); break;
+                case "release": Input.SetHold(false, new Vector2(Screen.width * 0.5f, Screen.height * 0.5f)); Run(1); break;
+                case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg)); Run(1); break;
+                case "click": Click(arg); Run(1); break;
+                case "screen": Console.Write(ScreenText()); break;
+                case "quit": return 0;
+                default: Console.WriteLine("unknown command: " + words[0]); break;
+            }
+        }
+        return 0;
+    }
+
+    static void Run(int frames)
+    {
+        for (int i = 0; i < frames; i++)
+            MainScene.Frame();
+    }
+
+    // Taps the active button of that name, as a finger on it would.
+    public static void Click(string name)
+    {
+        var button = VisibleButtons().FirstOrDefault(b => ButtonName(b) == name);
+        if (button == null)
+            Console.WriteLine("no active button " + name);
+        else
+            button.OnPressed();
+    }
+
+    static IEnumerable<MeshButton> VisibleButtons()
+    {
+        return UnityEngine.Object.FindObjectsOfType<MeshButton>().Where(b => b.isActiveAndEnabled && b.transform.lossyScale != Vector3.zero);
+    }
+
+    static string ButtonName(MeshButton button)
+    {
+        var named = button.GetComponent<NamedUIElement>();
+        return named != null ? named.uiName : button.name;
+    }
+
+    // What a player would see: menu state, every visible text and counter, the buttons, score, coins
+    // and distance.
+    public static string ScreenText()
+    {
+        var game = Game.Instance;
+        var s = new System.Text.StringBuilder();
+        s.AppendLine($"menu: {game.menuState} in-game menu: {game.inGameMenuState} settings: {(game.IsInSettings ? game.settingsSubState.ToString() : "-")} language: {Translations.Instance?.currentLanguage.ToString() ?? "-"}");
+        foreach (var text in UnityEngine.Object.FindObjectsOfType<FontRenderer>())
+        {
+            if (text.isActiveAndEnabled && text.transform.lossyScale != Vector3.zero && text.fontSize > 0f && text.alpha > 0f)
+                s.AppendLine($"text {Path(text.transform)}: \"{ShownText(text)}\"");
+        }
+        foreach (var counter in UnityEngine.Object.FindObjectsOfType<NumericCounter>())
+        {
+            if (counter.isActiveAndEnabled && counter.transform.lossyScale != Vector3.zero && counter.fontSize > 0f && counter.alpha > 0f)
+                s.AppendLine($"counter {Path(counter.transform)}: \"{counter.shownText}\" (value {counter.currentValue})");
+        }
+        s.AppendLine("buttons: " + string.Join(", ", VisibleButtons().Select(b => ButtonName(b) + (b.interactable ? "" : " (off)"))));
+        s.AppendLine($"score: {game.score.score} coins: {Inventory.Instance.Coins.Value} distance: {Inventory.Instance.DistanceReached.Value}");
+        return s.ToString();
+    }
+
+    // The text as FontRenderer shows it: its translation, else its own text, with the inserted
+    // string or number.
+    public static string ShownText(FontRenderer text)
+    {
+        string shown = (string)typeof(FontRenderer).GetField("text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(text);
+        if (text.translationKey != null && !string.IsNullOrEmpty(text.translationKey.Key))
+            shown = Translations.Instance != null ? text.translationKey.Translation : "[" + text.translationKey.Key + "]";
+        var extended = text as FontRendererExtended;
+        try
+        {
+            shown = extended != null && extended.objectToInsert != null ? string.Format(extended.formatProvider, shown, extended.objectToInsert)
+                : string.Format(shown ?? "", string.IsNullOrEmpty(text.stringToInsert) ? (object)text.numberToInsert : text.stringToInsert);
+        }
+        catch (FormatException) { }
+        return shown;
+    }
+
+    static string Path(Transform t)
+    {
+        return t.parent == null || t.parent.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+    }
+}
