@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
-public static class MainScene
+public static partial class MainScene
 {
     public static Game Build()
     {
@@ -63,12 +63,13 @@ public static class MainScene
         game.carsRoot = Obj("Cars", game.rootTransform).transform;
         game.preGamePlatform = Obj("PreGamePlatform", game.rootTransform);
         game.otherPlayers = Add<OtherPlayers>("OtherPlayers", game.rootTransform);
-        game.characterTurnTable = Add<CharacterTurnTable>("CharacterTurnTable", game.rootTransform);
+        game.characterTurnTable = BuildCharacterSelect(game.rootTransform);
         game.music = Add<PlayMusicWithSteps>("Music", root.transform);
         game.music.menu = new PlayMusicWithSteps.Track { clip = new AudioClip { name = "MenuMusic", length = 20f } };
         game.music.intro = new PlayMusicWithSteps.Track { clip = new AudioClip { name = "IntroMusic", length = 20f } };
         game.music.solo = new PlayMusicWithSteps.Track { clip = new AudioClip { name = "SoloMusic", length = 20f } };
         game.sparklePoolable = (Resources.Load("Effects/Sparkle") as GameObject).GetComponent<PoolableAsset>();
+        game.scorePopupPrefab = (Resources.Load("Effects/ScorePopup") as GameObject).GetComponent<ScorePopup>();
 
         // The title logo and the boot animation (the icon leaves after 20 frames).
         game.logoMover = Add<LagToTransform>("Logo", root.transform);
@@ -78,10 +79,16 @@ public static class MainScene
 
         var hud = Obj("HUD", root.transform).transform;
         game.buildVersion = Text("BuildVersion", hud, null);
+        // The score of a nearby player, read from the radio (whose functions are empty in the code).
+        var nearbyScore = Add<RealtimeScoreSharing>("NearbyScore", hud);
+        nearbyScore.output = Text("Text", nearbyScore.transform, null);
         game.inputBlocker = Obj("InputBlocker", hud);
         game.youDied = Obj("YouDied", hud);
         game.youDied.AddComponent<YouDiedAnimator>().holdTime = 2f;
         Text("Text", game.youDied.transform, null);
+        // The count-in before a challenge or a timed run: its clip is sampled by Game, 1.5 s long.
+        game.countdownAnimation = Add<Animation>("Countdown", hud);
+        game.countdownAnimation.AddClip(new AnimationClip { length = 1.5f }, "CountDownTimer");
         game.speedUpTextAnimator = Add<Animator>("SpeedUpText", hud);
         game.speedUpTextAnimator.gameObject.SetActive(false);
         game.halloweenRunText = Obj("HalloweenRunText", hud);
@@ -95,11 +102,13 @@ public static class MainScene
         game.worldSelectMenu = BuildWorldSelect(root.transform);
         game.stickerEditorMenu = Add<StickerEditorMenu>("StickerEditorMenu", root.transform);
         game.challengePrepareMenu = Add<ChallengePrepareMenu>("ChallengePrepareMenu", root.transform);
-        // The badge and prize machine menus are only woken when they are entered.
-        game.badgeSelectMenu = Add<BadgeSelectMenu>("BadgeSelectMenu", root.transform);
-        game.badgeSelectMenu.gameObject.SetActive(false);
-        game.launcherMachine = Add<CharacterLauncherMachine>("LauncherMachine", root.transform);
-        game.launcherMachine.gameObject.SetActive(false);
+        game.challengePrepareMenu.localPlayerUI = PlayerUI("LocalPlayer", game.worldSelectMenu.challengesPrepareCanvas.transform);
+        game.challengePrepareMenu.opponentPlayerUI = PlayerUI("OpponentPlayer", game.worldSelectMenu.challengesPrepareCanvas.transform);
+        // Reads the deep link the system hands over (PlayerPrefs "url", set by the start's `url`).
+        Add<DevGiftManager>("DevGiftManager", root.transform);
+        // The prize machine is only woken when it is entered; the badge menu hides its own canvas.
+        game.badgeSelectMenu = game.mainButtons.badgeSelectMenu = BuildBadgeSelect(game, root.transform);
+        game.launcherMachine = BuildLauncherMachine(root.transform);
 
         // Serialized values of the scene: camera places and movement.
         game.comboColorCycle = new[] { Color.yellow, Color.green, Color.blue, Color.red };
@@ -122,7 +131,7 @@ public static class MainScene
         game.timeSlowdownCurve = new AnimationCurve(new Keyframe(0f, 0.25f), new Keyframe(1f, 1f));
         game.backFootPickupCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
         game.switchWordsCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
-        game.adPrefs.chance = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+        SetUpCoinsAndAds(game);
         game.movementProperties = new BiPed.MovementProperties
         {
             pelvisBob = new AnimationCurve(),
@@ -168,6 +177,7 @@ public static class MainScene
         buttons.scaleCurveX = buttons.scaleCurveY = buttons.lookAtCameraCurve = buttons.positionOffsetCurve = buttons.uploadCanvasArcAmountCurve = curve;
         buttons.gameplayRecorder = Add<RecordGameplay>("GameplayRecorder", t);
         buttons.deliveryTruck = Add<DeliveryTruck>("DeliveryTruck", t);
+        BuildDeliveryTruck(buttons.deliveryTruck);
         buttons.deliveryTruck.gameObject.SetActive(false);
 
         // Shown before the first step: the world switch, the characters and the settings.
@@ -226,6 +236,9 @@ public static class MainScene
         buttons.limitedTimeOfferButtonText = offerButton.fontRenderers[0];
         buttons.timeTillFreeGiftText = Text("TimeTillFreeGift", buttons.freeGiftButton.transform, null);
         buttons.postGameChallengeUI = Obj("PostGameChallengeUI", buttons.mainMenuCanvas);
+        buttons.localChallengePlayerUI = PlayerUI("LocalPlayer", buttons.postGameChallengeUI.transform);
+        buttons.opponentChallengePlayerUI = PlayerUI("OpponentPlayer", buttons.postGameChallengeUI.transform);
+        buttons.postGameChallengeUI.SetActive(false);
         buttons.bottomButtons = Obj("BottomButtons", buttons.mainMenuCanvas, true).transform as RectTransform;
         Transform bottom = buttons.bottomButtons;
         buttons.leaderboardButton = Button("Leaderboards", bottom, buttons.LeaderboardsPressed, null);
@@ -263,11 +276,12 @@ public static class MainScene
         display.toastBody = Add<FontRendererExtended>("Toast", t);
         display.counterContainer = Obj("Counter", t);
         display.counter = Add<NumericCounter>("Number", display.counterContainer.transform);
+        display.counterTranslation = new TranslationReference("ToGo", false);
         display.preCounter = Text("Pre", display.counterContainer.transform, null);
         display.postCounter = Text("Post", display.counterContainer.transform, null);
-        display.wrongWorld = Text("WrongWorld", t, null);
+        display.wrongWorld = Text("WrongWorld", t, new TranslationReference("MissionOtherWorld", false));
         display.questTick = Obj("Tick", t).transform;
-        display.cancelQuest = Button("CancelQuest", t, null, Strings.Cancel);
+        display.cancelQuest = Button("CancelQuest", t, display.CancelQuest, Strings.Cancel);
         display.toastNormalAudio = display.gameObject.AddComponent<AudioSource>();
         display.toastCompleteAudio = display.gameObject.AddComponent<AudioSource>();
         return display;
@@ -320,9 +334,12 @@ public static class MainScene
         menu.worldTitleText = Text("Title", menu.infoContainer, null);
         menu.worldInfoText = Text("Info", menu.worldInfoContainer, null);
         menu.worldCounterText = Text("Counter", menu.infoContainer, null);
-        menu.worldToGoText = Text("ToGo", menu.worldInfoContainer, null);
+        menu.worldToGoText = Text("ToGo", menu.worldInfoContainer, new TranslationReference("ToGo", false));
         menu.playButton = Button("Play", menu.buttonsContainer, menu.AcceptWorld, Strings.Start);
         menu.quickMatchButton = Button("QuickMatchWorld", menu.buttonsContainer, menu.StartQuickMatch, Strings.QuickMatchButtonText);
+        // The challenge about to be raced: both players (filled by the prepare menu) and its start.
+        menu.challengesPrepareCanvas = Obj("ChallengePrepareCanvas", t);
+        Button("PlayChallenge", menu.challengesPrepareCanvas.transform, menu.AcceptWorld, Strings.Start);
         menu.leftArrowPos = Obj("LeftArrow", t).transform;
         menu.rightArrowPos = Obj("RightArrow", t).transform;
         Button("Back", menu.buttonsContainer, () => Game.Instance.IsInWorldSelect = false, null);
@@ -346,6 +363,13 @@ public static class MainScene
         var element = Add<NamedUIElement>(uiName, parent);
         element.uiName = uiName;
         return element.transform;
+    }
+
+    // One side of a challenge: the player's name and where the score counter goes.
+    static ChallengePrepareMenu.PlayerUI PlayerUI(string name, Transform parent)
+    {
+        var side = Obj(name, parent).transform;
+        return new ChallengePrepareMenu.PlayerUI { usernameText = Text("Name", side, null), scorePosition = Obj("Score", side, true).transform as RectTransform };
     }
 
     static FontRenderer Text(string name, Transform parent, TranslationReference key)

@@ -25,16 +25,36 @@ public static class Program
             {
                 case "wait": Run((int)Math.Round(float.Parse(arg) / PlayerLoop.FrameDuration)); break;
                 case "frames": Run(int.Parse(arg)); break;
-                case "hold": Input.SetHold(true, new Vector2(Screen.width * 0.5f, Screen.height * 0.5f)); Run(1); break;
-                case "release": Input.SetHold(false, new Vector2(Screen.width * 0.5f, Screen.height * 0.5f)); Run(1); break;
+                // `hold X Y`: touch down at that point, as fractions of the screen (the middle by default).
+                case "hold": Input.SetHold(true, touchAt = At(arg)); Run(1); break;
+                case "release": Input.SetHold(false, touchAt); Run(1); break;
                 case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg)); Run(1); break;
                 case "click": Click(arg); Run(1); break;
                 case "screen": Console.Write(ScreenText()); break;
+                // The debug panel's action of that name (SROptions), and a link opened on the device.
+                case "option": Option(arg); Run(1); break;
+                case "url": PlayerPrefs.SetString("url", arg); Run(1); break;
                 case "quit": return 0;
                 default: Console.WriteLine("unknown command: " + words[0]); break;
             }
         }
         return 0;
+    }
+
+    // A button of the debug panel: an error in it is logged, as the engine does.
+    static void Option(string name)
+    {
+        try { typeof(SROptions).GetMethod(name).Invoke(SROptions.Current, null); }
+        catch (TargetInvocationException e) { Debug.LogError(e.InnerException); }
+    }
+
+    static Vector2 touchAt;
+
+    static Vector2 At(string arg)
+    {
+        string[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        return xy.Length == 2 ? new Vector2(Screen.width * float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), Screen.height * float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture))
+            : new Vector2(Screen.width * 0.5f, Screen.height * 0.5f);
     }
 
     static void Run(int frames)
@@ -81,8 +101,27 @@ public static class Program
             if (counter.isActiveAndEnabled && counter.transform.lossyScale != Vector3.zero && counter.fontSize > 0f && counter.alpha > 0f)
                 s.AppendLine($"counter {Path(counter.transform)}: \"{counter.shownText}\" (value {counter.currentValue})");
         }
+        // The player's character on the turn table: each slice's character, and the locked look.
+        s.AppendLine("character: " + string.Join(", ", new[] { CharacterSlice.Type.Legs, CharacterSlice.Type.Body, CharacterSlice.Type.Head }.Select(type =>
+        {
+            var slice = CharacterTurnTable.Instance.GetSelectedSlice(type);
+            bool locked = slice.renderers.Any(r => r.renderer.sharedMaterial == GlobalReferences.Instance.lockedCharacterMaterial);
+            return $"{type.ToString().ToLower()} {slice.properties.characterProperties.translatedNameKey.Translation}{(locked ? " (locked)" : "")}";
+        })));
+        // Badges shown: worn on a character (CharacterBadge's child), and the unlock preview.
+        foreach (var badge in UnityEngine.Object.FindObjectsOfType<CharacterBadge>())
+        {
+            if (badge.transform.childCount > 0 && badge.transform.GetChild(0).gameObject.activeInHierarchy)
+                s.AppendLine("badge worn: " + badge.currentLoadedBadgeInfo.name);
+        }
+        foreach (var preview in UnityEngine.Object.FindObjectsOfType<BadgeUnlockUI>())
+        {
+            if (preview.isActiveAndEnabled && preview.transform.lossyScale != Vector3.zero && preview.transform.childCount > 0)
+                s.AppendLine("badge unlocked: " + preview.transform.GetChild(0).name.Replace("(Clone)", ""));
+        }
+        StreetScreen.Append(s);
         s.AppendLine("buttons: " + string.Join(", ", VisibleButtons().Select(b => ButtonName(b) + (b.interactable ? "" : " (off)"))));
-        s.AppendLine($"score: {game.score.score} coins: {Inventory.Instance.Coins.Value} distance: {Inventory.Instance.DistanceReached.Value}");
+        s.AppendLine($"score: {game.score.score} coins: {Inventory.Instance.Coins.Value} distance: {Inventory.Instance.DistanceReached.Value} world: {World.Instance.worldType}");
         return s.ToString();
     }
 

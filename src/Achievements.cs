@@ -13,7 +13,7 @@ public class Achievements {
         new Achievement("games_100", "Games", 100),
         new Achievement("gifts_10", "GiftsOpened", 10),
         new Achievement("revives_10", "RevivesUsed", 10),
-        new Achievement("crack_100", "DeathCount_Crack", 100),
+        new Achievement("crack_10", "DeathCount_Crack", 10),
         new Achievement("car_10", "DeathCount_HitByCar", 10),
         new Achievement("burned_10", "DeathCount_Burned", 10),
         new Achievement("ice_10", "DeathCount_Ice", 10),
@@ -37,21 +37,21 @@ public class Achievements {
     }
 
     /// <summary>
-    /// Unlocks every achievement whose counter reached its target, and reports changed progress
-    /// (in percent) to the social service.
+    /// Called every frame: notes which achievements are still locked when a run starts, saves the
+    /// unlock of every achievement whose counter reached its target, and reports changed progress
+    /// (in percent) to the social service once the player is signed in.
     /// </summary>
     public void CheckAchievements() {
         bool inRun = Game.Instance != null && Game.Instance.HasPlayerStartedStepping;
         foreach (Achievement a in achievements) {
             if (inRun && !wasInRun) {
-                a.HasUnlockedThisGame = false;
+                a.wasLockedAtGameStart = !a.unlockedSaveValue.Bool;
+            }
+            if (a.IsReached && !a.unlockedSaveValue.Bool) {
+                a.unlockedSaveValue.Bool = true;
             }
             int progress = Mathf.Min(a.progress.Value, a.target);
-            if (progress >= a.target && !a.unlockedSaveValue.Bool) {
-                a.unlockedSaveValue.Bool = true;
-                a.HasUnlockedThisGame = true;
-            }
-            if (progress != a.lastReportedProgress) {
+            if (progress > 0 && progress != a.lastReportedProgress && Leaderboards.IsAuthenticated) {
                 a.lastReportedProgress = progress;
                 Social.ReportProgress(a.id, 100.0 * progress / a.target, success => { });
             }

@@ -1205,7 +1205,7 @@ public class CharacterLauncherMachine : MonoBehaviour
 							{
 								// Pulls the head, forearms and feet toward the belly so the body
 								// stays bunched in flight.
-								diffToUse += (myPos - bellyPos) * 50f;
+								diffToUse += (bellyPos - myPos) * 50f;
 							}
 
 							body.body.AddForceAtPosition(diffToUse, myPos, ForceMode.VelocityChange);
@@ -1269,7 +1269,7 @@ public class CharacterLauncherMachine : MonoBehaviour
                     foreach (CharacterRigidbody body in AllBodies.ForBiPed(bp))
                     {
                         body.body.velocity *= 0.985f;
-                        body.body.angularDrag *= 0.985f;
+                        body.body.angularVelocity *= 0.985f;
                     }
                 }
 			}

@@ -132,33 +132,79 @@ public class CharacterProperties : ScriptableObject, ISerializationCallbackRecei
     public static bool HasAnyLimitedOffers
     {
         get{
-            // Behaviour comes with the character store issue.
+            for (int i = 0; i < NumCharacters; i++) {
+                var character = GetCharacterProperties( i );
+                if( character != null && character.IsLimitedOfferRunningForLockedCombination( character.lockedCombinationIndex ) )
+                {
+                    return true;
+                }
+            }
             return false;
         }
     }
 
+    // The store's product for buying the given locked slices (0 buys nothing), or null while the
+    // store has none.
     public Product GetPurchaseProductForLockedCombination( int combination )
     {
-        // Behaviour comes with the character store issue.
-        return null;
+        if( combination == 0 )
+        {
+            return null;
+        }
+        if( !string.IsNullOrEmpty( premiumProductName ) )
+        {
+            return Inventory.GetProduct( premiumProductName );
+        }
+        return Inventory.GetProduct( Utils.GetElementOrDefault( lockedCombinationProductNames, combination ) );
     }
 
     public string GetLocalizedPriceForLockedCombination( int combination )
     {
-        // Behaviour comes with the character store issue.
-        return string.Empty;
+        var product = GetPurchaseProductForLockedCombination( combination );
+        return product != null ? product.metadata.localizedPriceString : string.Empty;
     }
 
+    // The store gives prices as text in one currency and format, so their digits compare as
+    // amounts in the smallest unit: "$2.99" is 299.
+    static long PriceInSmallestUnit( Product product )
+    {
+        long amount = 0;
+        foreach (char c in product.metadata.localizedPriceString) {
+            if( char.IsDigit( c ) )
+            {
+                amount = amount * 10 + ( c - '0' );
+            }
+        }
+        return amount;
+    }
+
+    /// <summary>
+    /// True when the combination costs less than any one of its slices bought on its own, as it
+    /// does while its price is lowered.
+    /// </summary>
     public bool ComboIsCheaperThanSinglePrice( int combination )
     {
-        // Behaviour comes with the character store issue.
-        return false;
+        var combo = GetPurchaseProductForLockedCombination( combination );
+        if( combo == null )
+        {
+            return false;
+        }
+        for (int i = 0; i < 3; i++) {
+            if( ( combination & ( 1 << i ) ) != 0 )
+            {
+                var single = GetPurchaseProductForLockedCombination( 1 << i );
+                if( single == null || single == combo || PriceInSmallestUnit( combo ) >= PriceInSmallestUnit( single ) )
+                {
+                    return false;
+                }
+            }
+        }
+        return true;
     }
 
     public bool IsLimitedOfferRunningForLockedCombination( int combination )
     {
-        // Behaviour comes with the character store issue.
-        return false;
+        return Inventory.Instance.IsLimitedOfferRunning && ComboIsCheaperThanSinglePrice( combination );
     }
 
     public void OnBeforeSerialize()

@@ -210,5 +210,10 @@ public class CharacterRigidbody : MonoBehaviour
         numStoredFrames--;
         nextStoredFrame = ( nextStoredFrame + MAX_STORED_FRAMES - 1 ) % MAX_STORED_FRAMES;
         SetPose( storedPositions[ nextStoredFrame ], storedRotations[ nextStoredFrame ] );
+        // A foot is posed from its own copy of the pose, which goes back with it.
+        if( foot != null ){
+            foot.__currentBasePosition = storedPositions[ nextStoredFrame ];
+            foot.__currentRotation = storedRotations[ nextStoredFrame ];
+        }
     }
 }

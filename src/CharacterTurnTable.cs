@@ -3,16 +3,47 @@ using System.Collections.Generic;
 
 /// <summary>
 /// The character select turn table: owns the player's slices, the selection and the corpse of
-/// the last run, and places the camera for the character menus.
+/// the last run, lets the player step each slice through the characters in the character select,
+/// and places the camera for the character menus.
 /// </summary>
 public class CharacterTurnTable : MonoBehaviour
 {
     [System.Serializable]
     public class ArrowState
     {
+        float shownAmount;
+        float pressedAmount;
+
+        /// <summary>
+        /// Draws one set arrow facing the camera: it grows in while active and shrinks away when
+        /// not, dips while pressed, is grey at the end of its list and flashes red while there is
+        /// something new that way.
+        /// </summary>
         public void UpdateAndDrawArrow( Vector3 position, bool pressed, bool pointsLeft, bool active, float scale, bool atEnd, bool hasNew )
         {
-            // Behaviour comes with the menus that draw set arrows (world and badge select).
+            float speed = Game.unscaledDeltaTime * 8f;
+            shownAmount = Mathf.MoveTowards( shownAmount, active ? 1f : 0f, speed );
+            pressedAmount = Mathf.MoveTowards( pressedAmount, pressed ? 1f : 0f, speed * 2f );
+            if( shownAmount <= 0f )
+            {
+                return;
+            }
+            var material = GlobalReferences.Instance.defaultMaterial;
+            if( atEnd )
+            {
+                material = CharacterSlice.GetGreyVersionOfMaterial( material );
+            }
+            else if( hasNew && Mathf.Repeat( Game.unscaledTime, 0.5f ) >= 0.25f )
+            {
+                material = CharacterSlice.GetRedVersionOfMaterial( material );
+            }
+            var size = Vector3.one * scale * Game.GetDistanceForTimeHalf( shownAmount ) * ( 1f - 0.25f * pressedAmount );
+            if( pointsLeft )
+            {
+                size.x = -size.x;
+            }
+            var rotation = Quaternion.LookRotation( position - MainCamera.InstancePos, Vector3.up );
+            SceneRender.DrawMesh( Instance.setArrowMesh, Matrix4x4.TRS( position, rotation, size ), material, Layers.Default.Index, null, 0 );
         }
     }
 
@@ -36,9 +67,33 @@ public class CharacterTurnTable : MonoBehaviour
     public List<int> characterOrder = new List<int>();
     public int currentOrderIndex;
 
+    // The character select: a pair of set arrows beside each slice (heights above the origin by
+    // slice type), the name and owned count of the character last stepped to, and the button
+    // that buys its locked slices.
+    public Mesh setArrowMesh;
+    public float[] setArrowHeights = { 0.45f, 1.15f, 1.6f };
+    public float setArrowSideOffset = 0.75f;
+    public ArrowState[] leftSetArrowStates = { new ArrowState(), new ArrowState(), new ArrowState() };
+    public ArrowState[] rightSetArrowStates = { new ArrowState(), new ArrowState(), new ArrowState() };
+    public GameObject uiCanvas;
+    public FontRenderer characterNameText;
+    public FontRenderer unlockedAmountText;
+    public MeshButton buyButton;
+
+    // The character each slice shows while the character select is open, by slice type; a
+    // shown slice the player owns is the selection.
+    int[] shownCharacters = new int[ 3 ];
+    int focusedSliceType;
+    bool inputWasOn;
+    Vector3 lastInputPosition;
+    // Whether each slice on the table was built with the locked look.
+    bool[] builtLocked = new bool[ 3 ];
+
     void Awake()
     {
         Instance = this;
+        // A corpse left from an earlier scene went with that scene.
+        BiPed.ActiveDeadInstance = null;
     }
 
     public void Initialise()
@@ -53,17 +108,32 @@ public class CharacterTurnTable : MonoBehaviour
     {
         bool beFemale = Inventory.Instance.BeFemale.Bool;
         for (int i = 0; i < selectedSlices.Length; i++) {
-            var character = CharacterProperties.GetCharacterProperties( Inventory.GetSelectionValueForSliceType( i ).Value );
+            var character = CharacterProperties.GetCharacterProperties( ShownCharacterIndex( i ) );
             selectedSlices[i] = CharacterSlice.CreateSlice( character.GetPropertiesForSliceType( (CharacterSlice.Type)i ), beFemale );
+            builtLocked[i] = !selectedSlices[i].properties.isUnlocked;
         }
         PlaceSelectedSlices();
     }
 
+    // The character select shows the stepped-to slices; everywhere else the selection stands.
+    int ShownCharacterIndex( int sliceType )
+    {
+        return Game.Instance.IsInCharacterSelect ? shownCharacters[ sliceType ] : Inventory.GetSelectionValueForSliceType( sliceType ).Value;
+    }
+
+    // A slice the player doesn't own is drawn in the locked material.
     void PlaceSelectedSlices()
     {
-        foreach (var slice in selectedSlices) {
+        for (int i = 0; i < selectedSlices.Length; i++) {
+            var slice = selectedSlices[i];
             slice.AttemptCreation( Game.Instance.characterSpawnOffset, Quaternion.identity, Vector3.one );
             slice.UpdateBodyProperties();
+            if( builtLocked[i] )
+            {
+                foreach (var meshRenderer in slice.renderers) {
+                    meshRenderer.renderer.sharedMaterial = GlobalReferences.Instance.lockedCharacterMaterial;
+                }
+            }
         }
     }
 
@@ -83,8 +153,9 @@ public class CharacterTurnTable : MonoBehaviour
         get{
             for (int i = 0; i < selectedSlices.Length; i++) {
                 var properties = selectedSlices[i].properties;
-                if( properties.characterProperties.characterIndex != Inventory.GetSelectionValueForSliceType( i ).Value
-                    || selectedSlices[i].beFemale != Inventory.Instance.BeFemale.Bool )
+                if( properties.characterProperties.characterIndex != ShownCharacterIndex( i )
+                    || selectedSlices[i].beFemale != Inventory.Instance.BeFemale.Bool
+                    || builtLocked[i] == properties.isUnlocked )
                 {
                     return true;
                 }
@@ -123,12 +194,65 @@ public class CharacterTurnTable : MonoBehaviour
             return byUnlocked != 0 ? byUnlocked : a.CompareTo( b );
         } );
         currentOrderIndex = Mathf.Max( 0, characterOrder.IndexOf( Inventory.Instance.SelectedLegs.Value ) );
-        if( startOnFirstMostLockedCharacter && characterOrder.Count > 0 )
+        bool startOnLocked = startOnFirstMostLockedCharacter && characterOrder.Count > 0;
+        if( startOnLocked )
         {
             startOnFirstMostLockedCharacter = false;
             int fewest = CharacterProperties.GetCharacterProperties( characterOrder[ characterOrder.Count - 1 ] ).numSlicesUnlocked;
             currentOrderIndex = characterOrder.FindIndex( x => CharacterProperties.GetCharacterProperties( x ).numSlicesUnlocked == fewest );
         }
+        // The select opens on the selection, or with every slice on that most locked character.
+        for (int i = 0; i < shownCharacters.Length; i++) {
+            shownCharacters[i] = startOnLocked ? characterOrder[ currentOrderIndex ] : Inventory.GetSelectionValueForSliceType( i ).Value;
+        }
+        focusedSliceType = (int)CharacterSlice.Type.Legs;
+    }
+
+    /// <summary>
+    /// Steps one slice of the character select to the next or previous character in the order,
+    /// stopping at either end. A slice the player owns becomes the selection at once; a locked
+    /// one is only shown.
+    /// </summary>
+    public void StepSlice( CharacterSlice.Type type, int direction )
+    {
+        int i = (int)type;
+        int orderIndex = characterOrder.IndexOf( shownCharacters[i] );
+        int next = Mathf.Clamp( orderIndex + direction, 0, characterOrder.Count - 1 );
+        if( next == orderIndex )
+        {
+            return;
+        }
+        shownCharacters[i] = characterOrder[ next ];
+        focusedSliceType = i;
+        Utils.PlayUI( tickSound );
+        SelectOwnedShownSlices();
+    }
+
+    void SelectOwnedShownSlices()
+    {
+        for (int i = 0; i < shownCharacters.Length; i++) {
+            if( CharacterProperties.GetCharacterProperties( shownCharacters[i] ).GetPropertiesForSliceType( (CharacterSlice.Type)i ).isUnlocked )
+            {
+                Inventory.GetSelectionValueForSliceType( i ).Value = shownCharacters[i];
+            }
+        }
+    }
+
+    CharacterProperties FocusedCharacter
+    {
+        get{
+            return CharacterProperties.GetCharacterProperties( shownCharacters[ focusedSliceType ] );
+        }
+    }
+
+    /// <summary>
+    /// Buys the locked slices of the character last stepped to; once the store has been paid the
+    /// shown slices are the selection.
+    /// </summary>
+    public void BuyPressed()
+    {
+        var character = FocusedCharacter;
+        Inventory.Instance.PurchaseProduct( character.GetPurchaseProductForLockedCombination( character.lockedCombinationIndex ), SelectOwnedShownSlices );
     }
 
     /// <summary>
@@ -154,6 +278,85 @@ public class CharacterTurnTable : MonoBehaviour
         origin = Game.Instance.characterSpawnOffset;
         desiredCameraLookat = origin + Vector3.up;
         desiredCameraPosition = origin + slicesCameraPosition;
+
+        UpdateCharacterSelect();
+    }
+
+    /// <summary>
+    /// The character select's input and display. Once the menu is fully in, a tap released on
+    /// the left or right quarter of the screen steps the slice whose arrows are nearest the tap's
+    /// height; the arrows, the focused character's name and owned count and the button with the
+    /// store's price for its locked slices follow the menu in.
+    /// </summary>
+    void UpdateCharacterSelect()
+    {
+        var game = Game.Instance;
+        float inAmount = game.IsInCharacterSelect ? game.characterSelectMenuAmount : 0f;
+        bool inputOn = inAmount >= 1f && game.IsInputHeld;
+        if( inputOn )
+        {
+            lastInputPosition = Input.mousePosition;
+            lastInputPosition.x /= Screen.width;
+            lastInputPosition.y /= Screen.height;
+        }
+        int row = inAmount >= 1f ? NearestSliceTypeOnScreen( lastInputPosition.y ) : -1;
+        if( !inputOn && inputWasOn && inAmount >= 1f )
+        {
+            if( lastInputPosition.x < 0.25f )
+            {
+                StepSlice( (CharacterSlice.Type)row, -1 );
+            }
+            else if( lastInputPosition.x > 0.75f )
+            {
+                StepSlice( (CharacterSlice.Type)row, 1 );
+            }
+        }
+        inputWasOn = inputOn;
+
+        bool visible = inAmount > 0.5f;
+        Vector3 right = Vector3.Cross( Vector3.up, desiredCameraLookat - desiredCameraPosition ).normalized;
+        for (int i = 0; i < shownCharacters.Length; i++) {
+            Vector3 center = origin + Vector3.up * setArrowHeights[i];
+            int orderIndex = characterOrder.IndexOf( shownCharacters[i] );
+            bool pressed = inputOn && row == i;
+            leftSetArrowStates[i].UpdateAndDrawArrow( center - right * setArrowSideOffset, pressed && lastInputPosition.x < 0.25f, true, visible, setArrowScale, orderIndex <= 0, false );
+            rightSetArrowStates[i].UpdateAndDrawArrow( center + right * setArrowSideOffset, pressed && lastInputPosition.x > 0.75f, false, visible, setArrowScale, orderIndex >= characterOrder.Count - 1, false );
+        }
+
+        uiCanvas.SetActive( visible );
+        if( visible )
+        {
+            var character = FocusedCharacter;
+            characterNameText.translationKey = character.translatedNameKey;
+            unlockedAmountText.translationKey = Strings.CharacterAmountUnlockedFormating;
+            unlockedAmountText.numberToInsert = character.numSlicesUnlocked;
+            int locked = character.lockedCombinationIndex;
+            buyButton.gameObject.SetActive( locked != 0 );
+            string price = character.GetLocalizedPriceForLockedCombination( locked );
+            var priceText = Utils.GetElementOrDefault( buyButton.fontRenderers, 0 );
+            if( priceText != null )
+            {
+                priceText.SetActualText( price );
+            }
+            // With no price from the store there is nothing to buy yet: the shop icon shows.
+            buyButton.icon = Utils.IsNullOrEmpty( price ) ? GlobalReferences.Instance.UIButtonShopIcon : null;
+            buyButton.interactable = !Utils.IsNullOrEmpty( price ) && Inventory.Instance.canInteractWithPurchaseUI;
+        }
+    }
+
+    int NearestSliceTypeOnScreen( float viewportHeight )
+    {
+        int nearest = 0;
+        float nearestDistance = float.MaxValue;
+        for (int i = 0; i < setArrowHeights.Length; i++) {
+            float distance = Utils.Abs( Camera.main.WorldToViewportPoint( origin + Vector3.up * setArrowHeights[i] ).y - viewportHeight );
+            if( distance < nearestDistance )
+            {
+                nearest = i;
+                nearestDistance = distance;
+            }
+        }
+        return nearest;
     }
 
     void FixedUpdate()

@@ -263,7 +263,13 @@ public class Crack
 
         firstSteppedOnAtTime = Time.time;
         biPed.lastCrackSteppedOver = this;
+        int lastCheckpoint = World.Instance.LastCheckpointDistance;
         biPed.CurrentDistanceReached = DistanceReachedForCrack;
+        // A new checkpoint reached: the street left behind is dropped.
+        if (isMainPlayer && World.Instance.LastCheckpointDistance != lastCheckpoint)
+        {
+            Game.Instance.levelChunks.OnCheckpointChange();
+        }
 
         // Speed-up cracks only count in a combo: the step must follow the last one in time.
         if (speedup && continuesCombo && World.Instance.comboType == World.ComboType.SPEEDUP)

@@ -425,7 +425,7 @@ public class Game : MonoBehaviour
 
         // Utils.Mod wraps a stored index that is out of range, including a negative one, back into
         // the worlds array.
-        currentWorldType = (WorldType)(Utils.Mod(Inventory.Instance.SelectedWorldType.Value, World.worlds.Length));
+        currentWorldType = World.worlds[Utils.Mod(Inventory.Instance.SelectedWorldType.Value, World.worlds.Length)].worldType;
         WorldType checkTypeUnlocked = currentWorldType;
 
         // If a new mode switch changes the world, the chosen world is saved back as its index in
@@ -470,7 +470,8 @@ public class Game : MonoBehaviour
         // unless shadows are turned off.
         m_useLowResShadows = true;
 
-        if(restorePurchasesButton != null)
+        // Restoring purchases is only offered where the store supports it (see Inventory.RestorePurchases).
+        if(restorePurchasesButton != null && Application.platform != RuntimePlatform.IPhonePlayer && Application.platform != RuntimePlatform.OSXPlayer)
         {
             restorePurchasesButton.gameObject.SetActive(false);
         }
@@ -603,7 +604,7 @@ public class Game : MonoBehaviour
         }
         else
         {
-            currentWorldType = (WorldType)(Utils.Mod(Inventory.Instance.SelectedWorldType.Value, World.worlds.Length));
+            currentWorldType = World.worlds[Utils.Mod(Inventory.Instance.SelectedWorldType.Value, World.worlds.Length)].worldType;
         }
 
         if (WasChallengeLoaded != IsChallengeLoaded)
@@ -2575,11 +2576,11 @@ public class Game : MonoBehaviour
 
                     if (info.world != null)
                     {
-                        worldSelectMenu.currentSelectedWorld = (int)info.world.worldType;
+                        worldSelectMenu.currentSelectedWorld = Array.IndexOf(World.worlds, info.world);
 
                         if (info.world.IsUnlocked())
                         {
-                            Inventory.Instance.SelectedWorldType.Value = (int)info.world.worldType;
+                            Inventory.Instance.SelectedWorldType.Value = Array.IndexOf(World.worlds, info.world);
                         }
                     }
 

@@ -658,6 +658,7 @@ public class MainButtons : MonoBehaviour {
 		bool canAffordBadge = CharacterBadgeProperty.Instance.CanAffordBadge;
 		
 		bool freeGiftAvailable = Inventory.CanOpenNextFreeGift && inv.FreeGiftSeenCountSinceAvaiable.Value < 2;
+		freeGiftWasReadyAtReset = Inventory.CanOpenNextFreeGift;
 		bool willShowFreeGift = freeGiftButton.gameObject.activeSelf;
 		bool willShowWatchAd = watchAdButton.gameObject.activeSelf;
 		bool willShowWinAPrize = winAPrizeButton.gameObject.activeSelf;
@@ -1022,6 +1023,7 @@ public class MainButtons : MonoBehaviour {
 	
 	public MeshButton watchAdButton;
 	public MeshButton freeGiftButton;
+	bool freeGiftWasReadyAtReset = true;
 	public MeshButton leaderboardButton;
 	
 	public MeshButton worldSelectButton;
@@ -1329,10 +1331,11 @@ public class MainButtons : MonoBehaviour {
 			}
 			if (freeGiftButton != null) {
 				Inventory inv = Inventory.Instance;
-				// The free gift stays hidden on the run when the quick-match reminder was forced,
-				// so the two do not compete.
+				// A gift that becomes ready while the menu is up is brought in; one ready at the reset
+				// was shown or held back there. It stays hidden on the run when the quick-match
+				// reminder was forced, so the two do not compete.
 				bool hidingForQuickMatchReminder = inv.Games.Value > 0 && inv.Games.Value == inv.LastForcedQuickmatchPopupForGame.Value;
-				if (Inventory.CanOpenNextFreeGift && !Game.Instance.IsChallengeLoaded && !hidingForQuickMatchReminder) {
+				if (Inventory.CanOpenNextFreeGift && !freeGiftWasReadyAtReset && !Game.Instance.IsChallengeLoaded && !hidingForQuickMatchReminder) {
 					freeGiftButton.gameObject.SetActive(true);
 					watchAdButton.gameObject.SetActive(false);
 				}
@@ -1590,6 +1593,7 @@ public class MainButtons : MonoBehaviour {
 	}
 	
 	public void RestorePurchases() {
+		Inventory.Instance.RestorePurchases();
 	}
 	
 	public void PrivacyPolicyPressed() {

@@ -23,7 +23,7 @@ public class MissionController
 
     public int Target
     {
-        get { return (mission != null) ? mission.GetTarget(increment) : 0; }
+        get { return (mission != null) ? mission.GetTarget(increment, world) : 0; }
     }
 
     public int Remaining

@@ -41,14 +41,15 @@ public class MissionInfo : ScriptableObject
 
     public float chance = 0f;
 
-    public int GetTarget(int increment)
+    public int GetTarget(int increment, WorldType forWorld)
     {
         if(action == ActionType.Highscore)
         {
             var percentage = minPercentage + incrPercentage * increment;
-            // A Highscore target is a fraction of the world's best score. With a best of 1000 and
-            // minPercentage 0.5, incrPercentage 0.1 and increment 2, the target is 700.
-            return (int)((int)World.GetWorldForType(world).BestScore * percentage);
+            // A Highscore target is a fraction of the best score in the world the mission is for.
+            // With a best of 1000, minPercentage 0.5, incrPercentage 0.1 and increment 2, the
+            // target is 700.
+            return (int)((int)World.GetWorldForType(forWorld).BestScore * percentage);
         }
         else
         {

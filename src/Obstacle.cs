@@ -2,7 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Data file of one obstacle kind (geyser, web...): the firing stats an ObstacleObject runs on.
+/// Data file of one obstacle kind (geyser, web...), Resources/Obstacles/&lt;name&gt;: the crack type it
+/// makes, its visual and the firing stats an ObstacleObject runs on.
 /// </summary>
 [CreateAssetMenu]
 public class Obstacle : ScriptableObject
@@ -26,6 +27,9 @@ public class Obstacle : ScriptableObject
 		}
 	}
 
+	public Crack.CrackType crackType;
+	// Laid over the crack; its particle systems and audio sources come in the order of Child.
+	public GameObject visual;
 	// Picked at random per obstacle.
 	public Stats[] stats;
 	// Picked by a crack's obstacleIndexOverride.
@@ -33,7 +37,6 @@ public class Obstacle : ScriptableObject
 
 	public static Obstacle GetLoadInfo(string obstacle)
 	{
-		// Behaviour comes with the street issue.
-		return null;
+		return Resources.Load("Obstacles/" + obstacle) as Obstacle;
 	}
 }

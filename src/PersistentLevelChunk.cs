@@ -84,18 +84,21 @@ public class PersistentLevelChunk
     /// <summary>
     /// Lays the chunk's stretch of street: a crack at the start of every paver, ending at local z
     /// 0, 1, 2... Coins and speed-up cracks come from the chunk's seeded sequence, so the same
-    /// chunk index always gets the same street.
+    /// chunk index always gets the same street. The pavers listed in the asset's ChunkObstacles
+    /// carry obstacles.
     /// </summary>
     void LayCracks()
     {
         var game = Game.Instance;
         bool speedupWorld = World.Instance.comboType == World.ComboType.SPEEDUP;
         int count = Mathf.RoundToInt(Game.LengthPerChunk / PaverSpacing);
+        var obstacles = sourceTransform.GetComponent<ChunkObstacles>();
         for (int i = 0; i < count; i++)
         {
             bool coin = random.NextDouble() < CoinChance;
             bool coinBag = random.NextDouble() < CoinBagChance;
             bool speedup = random.Next(SpeedupCrackEvery) == 0 && speedupWorld;
+            var carried = obstacles != null ? obstacles.ForPaver(i) : null;
             foreach (var ground in new Ground[] { game.mainPlayerGround, game.opponentPlayerGround })
             {
                 if (ground == null)
@@ -109,8 +112,24 @@ public class PersistentLevelChunk
                 crack.isSpeedupCrack = speedup;
                 crack.hasCoin = coin && ground.allowCoins && !speedup;
                 crack.isCoinBag = crack.hasCoin && coinBag;
+                if (carried != null)
+                {
+                    carried.Carry(crack, ground == game.mainPlayerGround, baseTransform, random);
+                }
                 crack.Lay(ground, baseTransform, CrackHoleLength);
                 cracks.Add(crack);
+            }
+        }
+
+        // A checkpoint flag stands on the main player's street at each crack whose previous crack
+        // is at a checkpoint distance: Checkpoint.OnEnable reads its distance back that way.
+        var checkpointPrefab = Resources.Load("Checkpoint") as GameObject;
+        foreach (var crack in cracks)
+        {
+            int distance = crack.prevCrack != null ? crack.prevCrack.DistanceReachedForCrack : -1;
+            if (crack.ground == game.mainPlayerGround && distance >= 0 && World.Instance.GetLastCheckpointAtDistance(distance) == distance)
+            {
+                Object.Instantiate(checkpointPrefab, baseTransform.TransformPoint(Vector3.forward * crack.localStartPoint), Quaternion.identity, baseTransform);
             }
         }
     }
@@ -120,6 +139,7 @@ public class PersistentLevelChunk
         foreach (var crack in cracks)
         {
             crack.RemoveFromList();
+            ObstacleObject.ReleaseObstacle(crack.obstacle);
         }
         cracks.Clear();
         if (baseTransform != null)

@@ -49,24 +49,76 @@ public static class SteppyChallenges
 	public static bool IsOverlayUp;
 	public static bool gameShouldBePaused;
 
+	// The world a quick match was asked for, until the match service answers; null when none is.
+	static World quickMatchWorld;
+	// Where the run being played started, sent with it.
+	static int runStartingDistance;
+
+	/// <summary>
+	/// The match service is the game's own server, always there; the ghost lives beside the player.
+	/// </summary>
 	public static void Initialise()
 	{
-		// The match service comes with the challenges issue.
+		IsSupported = true;
+		challenerBiped = new GameObject("ChallengerBiped").AddComponent<ChallengerBiped>();
+		challenerBiped.transform.SetParent(Game.Instance.rootTransform);
 	}
 
 	public static void Update()
 	{
-		// The match service comes with the challenges issue.
+		// The ghost starts where the player does, until it is spawned.
+		if (challenerBiped.legs == null)
+		{
+			challenerBiped.transform.position = Game.Instance.characterSpawnOffset;
+		}
+
+		if (quickMatchWorld == null)
+		{
+			return;
+		}
+		World world = quickMatchWorld;
+		quickMatchWorld = null;
+		IsOverlayUp = false;
+		gameShouldBePaused = false;
+
+		ChallengeInfo run = MatchServer.Server.QuickMatch((int)world.worldType) as ChallengeInfo;
+		if (run == null)
+		{
+			Debug.Log("Quick match: no opponent found in " + world.name);
+			return;
+		}
+		// A fresh challenge from the stored run, so playing it marks only this one as performed.
+		ChallengeInfo info = new ChallengeInfo();
+		info.world = run.world;
+		info.startingDistance = run.startingDistance;
+		info.recordedInput = run.recordedInput;
+		info.characterCustomization = run.characterCustomization;
+		info.opponentPlayer = run.opponentPlayer;
+		info.opponentBestScore = run.opponentBestScore;
+		info.hasOpponentSetScore = run.hasOpponentSetScore;
+		currentChallengeInfo = info;
+		Debug.Log("Quick match: " + run.opponentPlayer.username + " in " + run.world.name + ", score " + run.opponentBestScore);
+
+		// A ghost left from a challenge before is rebuilt for this one.
+		challenerBiped.DestroyCharacter();
+		Game.Instance.menuState = MenuState.ChallengePrepare;
+		Game.Instance.ReloadScene();
 	}
 
+	/// <summary>
+	/// Asks the match service for an opponent in that world; the answer comes in Update, with the
+	/// overlay up meanwhile.
+	/// </summary>
 	public static void StartQuickMatch(World world)
 	{
-		// The match service comes with the challenges issue.
+		quickMatchWorld = world;
+		IsOverlayUp = true;
+		gameShouldBePaused = true;
 	}
 
 	public static void DebugTestChallenge()
 	{
-		// The match service comes with the challenges issue.
+		StartQuickMatch(World.worlds.GetClampedElementOrDefault(DebugOptions.WorldTypeForChallengeTest));
 	}
 
 	/// <summary>
@@ -74,15 +126,35 @@ public static class SteppyChallenges
 	/// </summary>
 	public static void GameStarted()
 	{
+		runStartingDistance = World.Instance.LastCheckpointDistance;
 		if (currentChallengeInfo.IsValidChallenge)
 		{
 			currentChallengeInfo.hasPerformedInChallenge = true;
 		}
 	}
 
+	/// <summary>
+	/// A finished run goes to the match service as a challenge for whoever is matched against it.
+	/// </summary>
 	public static void GameEnded(bool canceledGame)
 	{
-		// Sending the result comes with the challenges issue.
+		if (canceledGame)
+		{
+			return;
+		}
+		Inventory inventory = Inventory.Instance;
+		ChallengeInfo run = new ChallengeInfo();
+		run.world = World.Instance;
+		run.startingDistance = runStartingDistance;
+		run.recordedInput = BiPed.Instance.recordedInput;
+		run.characterCustomization.Head = inventory.SelectedHead.Value.ToString();
+		run.characterCustomization.Body = inventory.SelectedBody.Value.ToString();
+		run.characterCustomization.Legs = inventory.SelectedLegs.Value.ToString();
+		run.characterCustomization.BeFemale = inventory.BeFemale.Value;
+		run.opponentPlayer.username = inventory.UserID;
+		run.opponentBestScore = Score.Instance.score;
+		run.hasOpponentSetScore = true;
+		MatchServer.Server.SendRun((int)run.world.worldType, run);
 	}
 
 	public static void ClearChallengeIfHasBeenPerformedIn()

@@ -157,7 +157,7 @@ public class World : ScriptableObject
         get
         {
             var game = Game.Instance;
-            return GetWorldForType(game != null ? game.currentWorldType : (WorldType)Utils.Mod(Inventory.Instance.SelectedWorldType.Value, worlds.Length));
+            return GetWorldForType(game != null ? game.currentWorldType : worlds[Utils.Mod(Inventory.Instance.SelectedWorldType.Value, worlds.Length)].worldType);
         }
     }
 
@@ -224,9 +224,18 @@ public class World : ScriptableObject
     }
     #endregion
 
+    /// <summary>
+    /// Inventory.TotalDistanceReached is brought up to the sum of the distances reached in every
+    /// world, so what is walked anywhere counts towards the next unlock.
+    /// </summary>
     public bool IsUnlocked()
     {
-        return Inventory.Instance.TotalDistanceReached.Value >= unlockRequirementInsertNumber;
+        int total = 0;
+        foreach (var world in worlds)
+        {
+            total += world.DistanceReachedBaseValue.Value;
+        }
+        return Inventory.Instance.TotalDistanceReached.SetMax(total) >= unlockRequirementInsertNumber;
     }
 
     public bool IsUnlockedOrIsCurrentChallengeWorld()

@@ -1,3 +1,4 @@
+using static TestGame;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -9,19 +10,9 @@ public class StartTests
     // The scene loaded again with no saved progress; the inventory drops the values it keeps.
     static Game Boot()
     {
-        PlayerLoop.Reset();
-        PlayerPrefs.DeleteAll();
-        Inventory.Instance.Reload();
-        Game game = MainScene.Build();
-        Run(4f);
-        return game;
+        return TestGame.Boot();
     }
 
-    static void Run(float seconds)
-    {
-        for (int i = 0; i < seconds * 60f; i++)
-            MainScene.Frame();
-    }
 
     static MeshButton Button(string name)
     {

@@ -1,30 +1,45 @@
+using static TestGame;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 // The street's jobs, run on the scene the start builds.
 public class StreetTests
 {
-    static Game Boot()
+    // A new start of the program, with the saved progress kept or wiped.
+    static Game Boot(bool keepProgress = false)
     {
-        PlayerLoop.Reset();
-        PlayerPrefs.DeleteAll();
-        foreach (FieldInfo field in typeof(Game).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-            if (!field.IsLiteral && !field.IsInitOnly)
-                field.SetValue(null, null);
-        typeof(Game).TypeInitializer.Invoke(null, null);
-        Inventory.Instance.Reload();
-        Game game = MainScene.Build();
-        Run(4f);
-        return game;
+        return TestGame.Boot(keepProgress);
     }
 
-    static void Run(float seconds)
+
+    static void Hold(bool down)
     {
-        for (int i = 0; i < seconds * 60f; i++)
+        Input.SetHold(down, new Vector2(Screen.width * 0.5f, Screen.height * 0.5f));
+        MainScene.Frame();
+    }
+
+    // Holds until the lifted foot would land clear past the next crack (or on it), lets go and
+    // waits for the landing.
+    static void Step(Ground ground, bool ontoCrack)
+    {
+        BiPed biPed = BiPed.Instance;
+        Crack next = ground.ClosestCrackAfterPosition(biPed.inFrontFoot.tippyToePos.z);
+        Hold(true);
+        Foot foot = biPed.currentFoot;
+        for (int i = 0; i < 600; i++)
+        {
+            float z = Foot.CalculateLanding(foot).solePos.z;
+            Crack under = ground.CrackOverlapping(z, foot.footCollision);
+            if (ontoCrack ? under == next : under == null && z - foot.footLength > next.maxPos)
+                break;
             MainScene.Frame();
+        }
+        Hold(false);
+        for (int i = 0; i < 600 && !foot.isAttachedToGround && !biPed.hasFallenOver; i++)
+            MainScene.Frame();
+        Run(0.1f);
     }
 
     static List<Crack> Cracks(Ground ground)
@@ -35,47 +50,105 @@ public class StreetTests
         return list;
     }
 
-    static void Hold(bool down) { Input.SetHold(down, new Vector2(Screen.width * 0.5f, Screen.height * 0.5f)); MainScene.Frame(); }
-
-    static void Show(string what)
+    [Fact]
+    public void SteppingOverACrackScoresAndLandingOnOneKills()
     {
-        var b = BiPed.Instance;
-        System.Console.WriteLine(what + " t=" + Time.time.ToString("0.00") + " feet " + string.Join(" | ", b.feet.Select(f => f.name + " heel " + f.heelPos.z.ToString("0.000") + " toe " + f.tippyToePos.z.ToString("0.000") + " att " + f.isAttachedToGround)) + " last " + (b.lastCrackSteppedOver == null ? "-" : b.lastCrackSteppedOver.maxPos.ToString()) + " score " + Score.Instance.score + " dead " + b.deathType + " len " + b.feet[0].footLength);
+        Game game = Boot();
+        Step(game.mainPlayerGround, ontoCrack: false);
+        Assert.Equal(1, Score.Instance.score);
+        Assert.Equal(game.mainPlayerGround.ClosestCrackAfterPosition(-1f), BiPed.Instance.lastCrackSteppedOver);
+        Assert.False(BiPed.Instance.hasFallenOver);
+
+        game = Boot();
+        Step(game.mainPlayerGround, ontoCrack: true);
+        Assert.Equal(BiPed.DeathType.Crack, BiPed.Instance.deathType);
+        Assert.Equal(-1, BiPed.Instance.killedByCrack.stepCount);
+        Assert.True(game.HasPlayerDied);
+        Assert.True(game.youDied.activeSelf);
     }
 
-    // Holds until the lifted foot would land as wanted (clear of every crack past the next one,
-    // or on the next crack), then lets go and waits for it to land.
-    static void Step(Ground ground, bool ontoCrack)
+    // The street of a chunk index: the chunk asset, its cracks and coins and the scenery picked in
+    // it, the same when rebuilt and after a restart of the program.
+    static string Street(Game game)
     {
-        BiPed biPed = BiPed.Instance;
-        Foot foot = biPed.currentFoot;
-        Crack next = ground.ClosestCrackAfterPosition(biPed.inFrontFoot.tippyToePos.z);
-        Hold(true);
-        for (int i = 0; i < 600; i++)
+        var s = new System.Text.StringBuilder();
+        var chunks = game.levelChunks.transform;
+        for (int i = 0; i < chunks.childCount; i++)
         {
-            float z = Foot.CalculateLanding(foot).solePos.z;
-            Crack under = ground.CrackOverlapping(z, foot.footCollision);
-            if (ontoCrack ? under == next : (under == null && z - foot.footLength > next.maxPos))
-                break;
-            MainScene.Frame();
+            Transform chunk = chunks.GetChild(i);
+            s.Append(chunk.name + "@" + chunk.localPosition.z + ":");
+            foreach (var loader in chunk.GetComponentsInChildren<TaggedAssetLoader>())
+                for (int j = 0; j < loader.transform.childCount; j++)
+                    foreach (Transform prop in loader.transform.GetChild(j).GetComponentsInChildren<Transform>().Skip(1))
+                        s.Append(prop.name + prop.localPosition + ",");
+            s.AppendLine();
         }
-        Show("  release");
-        Hold(false);
-        Run(0.5f);
+        foreach (Crack c in Cracks(game.mainPlayerGround))
+            s.Append(c.maxPos + (c.hasCoin ? "$" : "") + (c.isCoinBag ? "B" : "") + " ");
+        return s.ToString();
     }
 
     [Fact]
-    public void Scratch()
+    public void TheChunkForAnIndexIsTheSameOnEveryLoad()
     {
         Game game = Boot();
-        game.movementProperties.footSpeed = 2f;
-        game.movementProperties.forwardAcceleration = 8f;
-        game.movementProperties.downSpeed = 10f;
-        game.movementProperties.zFrictionWhenTouchingGround = 0.5f;
-        Show("start");
-        for (int i = 0; i < 5; i++) { Step(game.mainPlayerGround, false); Show("after"); }
-        Step(game.mainPlayerGround, true); Show("after");
-        Run(3f);
-        System.Console.WriteLine(Program.ScreenText());
+        game.mainPlayerGround.allowCoins = true;
+        game.levelChunks.SetBaseChunkIndex(0, true);
+        Run(1f);
+        string first = Street(game);
+        Assert.Contains("$", first);
+        Assert.Equal(100, Cracks(game.mainPlayerGround).Count);
+
+        game.levelChunks.SetBaseChunkIndex(0, true);
+        Run(1f);
+        Assert.Equal(first, Street(game));
+
+        game = Boot();
+        game.mainPlayerGround.allowCoins = true;
+        game.levelChunks.SetBaseChunkIndex(0, true);
+        Run(1f);
+        Assert.Equal(first, Street(game));
+    }
+
+    [Fact]
+    public void CrackListStaysSortedAndOverlapRespectsLenience()
+    {
+        Game game = Boot();
+        Ground ground = game.mainPlayerGround;
+        var paver = new GameObject("Paver").transform;
+        paver.position = new Vector3(0f, 0f, 300f);
+        foreach (float z in new[] { 2f, 0f, 1f })
+        {
+            var crack = new Crack { localStartPoint = z };
+            crack.Lay(ground, paver, 0.25f);
+        }
+        List<Crack> cracks = Cracks(ground);
+        for (int i = 1; i < cracks.Count; i++)
+        {
+            Assert.True(cracks[i - 1].maxPos <= cracks[i].maxPos);
+            Assert.Equal(cracks[i - 1].crackIndex + 1, cracks[i].crackIndex);
+        }
+
+        Crack hole = ground.ClosestCrackAfterPosition(300.5f);
+        Assert.Equal(301f, hole.maxPos);
+        // A foot 0.4 long centred 0.15 before the hole reaches 0.05 into it.
+        Assert.True(hole.IsOverlapping(300.6f, 0.4f));
+        Assert.Same(hole, ground.CrackOverlapping(300.6f, 0.4f));
+        hole.OverlapLenience = 0.25f;
+        Assert.False(hole.IsOverlapping(300.6f, 0.4f));
+        Assert.Null(ground.CrackOverlapping(300.6f, 0.4f));
+        Assert.True(hole.IsOverlapping(300.7f, 0.4f));
+    }
+
+    [Fact]
+    public void BestScoreIsKeptAcrossARestart()
+    {
+        Game game = Boot();
+        Step(game.mainPlayerGround, ontoCrack: false);
+        Assert.Equal(1, Inventory.Instance.BestScore.Value);
+
+        Boot(keepProgress: true);
+        Assert.Equal(1, Inventory.Instance.BestScore.Value);
+        Assert.Equal(0, Score.Instance.score);
     }
 }

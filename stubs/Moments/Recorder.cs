@@ -1,4 +1,4 @@
-// Stand-in for the Moments GIF recorder: keeps its recording state machine and counts recorded frames; Save reports progress and a file path over the following frames but writes nothing to disk.
+// Stand-in for the Moments GIF recorder: keeps its recording state machine and counts recorded frames; Save reports progress and a file path over the following frames but writes nothing to disk. Pausing and saving are logged.
 using System;
 
 namespace Moments
@@ -36,7 +36,10 @@ namespace Moments
 				return;
 			m_Recording = false;
 			if (m_Frames > 0)
+			{
 				State = RecorderState.TemporalRecordingAvailable;
+				UnityEngine.Debug.Log("Moments: recorded " + m_Frames + " frames");
+			}
 		}
 
 		public void Save(string filename, string publicFilename, ExportType exportType, int maxFileSize)
@@ -70,6 +73,7 @@ namespace Moments
 				else
 				{
 					State = RecorderState.TemporalRecordingAvailable;
+					UnityEngine.Debug.Log("Moments: saved " + m_SavePath + " (" + m_Frames + " frames, not written)");
 					OnFileSaved?.Invoke(m_SaveId, m_SavePath);
 				}
 			}

@@ -205,7 +205,7 @@ namespace UnityEngine
             {
                 var inst = Cloner.Create(t);
                 Fill(inst, v, root);
-                if (!t.IsValueType) Cloner.FillNulls(inst, 1);
+                Cloner.FillNulls(inst, 1);
                 Cloner.AfterDeserialize(inst);
                 return inst;
             }

@@ -85,10 +85,13 @@ namespace UnityEngine
             s_invokes.RemoveAll(iv => iv.done);
         }
 
-        // Destroys every object at once (scene objects, loaded assets), forgets the Resources cache
-        // and the in-memory PlayerPrefs (read back from the file at next use), resets Time and Input.
+        // A new start of the program, for tests: destroys every object at once (scene objects,
+        // loaded assets), forgets the Resources cache and the in-memory PlayerPrefs (read back from
+        // the file at next use), resets Time's scale, Input and Random's seed, and sets the
+        // scripts' static fields back to their first values, as a restart (a domain reload) does.
         public static void Reset()
         {
+            ReloadScriptStatics();
             foreach (var go in s_objects.ToArray())
                 if (!go.m_destroyed && go.m_transform.m_parent is null) DestroyNow(go);
             foreach (var go in s_objects) MarkDestroyed(go);
@@ -102,6 +105,51 @@ namespace UnityEngine
             PlayerPrefs.Forget();
             Time.Reset();
             Input.Reset();
+            Random.Reset();
+        }
+
+        // The scripts' static fields as they stood after their types were first initialised,
+        // taken at the first Reset. The scripts' assemblies are those built against the engine,
+        // except test assemblies.
+        static List<(FieldInfo field, object value)> s_firstStatics;
+
+        static void ReloadScriptStatics()
+        {
+            if (s_firstStatics == null)
+            {
+                s_firstStatics = new List<(FieldInfo, object)>();
+                foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    var refs = asm.GetReferencedAssemblies();
+                    if (!Array.Exists(refs, r => r.Name == "Stubs") || Array.Exists(refs, r => r.Name.StartsWith("xunit"))) continue;
+                    Type[] types;
+                    try { types = asm.GetTypes(); }
+                    catch (ReflectionTypeLoadException e) { types = Array.FindAll(e.Types, t => t != null); }
+                    foreach (var t in types)
+                    {
+                        if (t.ContainsGenericParameters) continue;
+                        foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                            if (!f.IsLiteral && !f.IsInitOnly) s_firstStatics.Add((f, Copy(f.GetValue(null))));
+                    }
+                }
+                return;
+            }
+            foreach (var (field, value) in s_firstStatics) field.SetValue(null, Copy(value));
+        }
+
+        // A fresh copy of a first value: arrays and collections are copied so that what a run adds
+        // to them doesn't carry into the next start; engine objects of an earlier start are gone.
+        static object Copy(object value)
+        {
+            switch (value)
+            {
+                case null: return null;
+                case Object _: return null;
+                case Array a: return a.Clone();
+                case ICollection c when value.GetType().IsGenericType:
+                    return Activator.CreateInstance(value.GetType(), value);
+                default: return value;
+            }
         }
 
         static void Pass(int which)

@@ -9,6 +9,7 @@ namespace UnityEngine
         static System.Random s_Rng = new System.Random(DefaultSeed);
 
         public static void InitState(int seed) { s_Rng = new System.Random(seed); }
+        internal static void Reset() { InitState(DefaultSeed); }
 
         // Uniform in [0, 1], both ends included.
         public static float value => s_Rng.Next(0x1000001) / (float)0x1000000;

@@ -1,0 +1,185 @@
+using static TestGame;
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The coins' jobs: checkpoints, revives, the free gift and the interstitial ad, run on the scene
+// the start builds.
+public class CoinsAndRevivesTests
+{
+    // A new start of the program, with the saved progress kept or wiped (plus the given distance
+    // reached in the first world and coins).
+    static Game Boot(bool keepProgress = false, int distance = 0, int coins = 0, int games = 0)
+    {
+        return TestGame.Boot(keepProgress, () =>
+        {
+            if (distance > 0)
+                World.worlds[0].DistanceReachedBaseValue.Value = distance;
+            if (coins > 0)
+                Inventory.Instance.Coins.Value = coins;
+            if (games > 0)
+                Inventory.Instance.Games.Value = Inventory.Instance.LastForcedQuickmatchPopupForGame.Value = games;
+        });
+    }
+
+
+    // Holds until the lifted foot would land on the next crack (or clear past it), lets go and
+    // waits.
+    static void Step(bool ontoCrack)
+    {
+        BiPed biPed = BiPed.Instance;
+        Ground ground = Game.Instance.mainPlayerGround;
+        Crack next = ground.ClosestCrackAfterPosition(biPed.inFrontFoot.tippyToePos.z);
+        Input.SetHold(true, Vector2.zero);
+        Foot foot = biPed.currentFoot;
+        for (int i = 0; i < 600; i++)
+        {
+            float z = Foot.CalculateLanding(foot).solePos.z;
+            Crack under = ground.CrackOverlapping(z, foot.footCollision);
+            if (ontoCrack ? under == next : under == null && z - foot.footLength > next.maxPos)
+                break;
+            MainScene.Frame();
+        }
+        Input.SetHold(false, Vector2.zero);
+        Run(ontoCrack ? 4f : 1f);
+    }
+
+    static bool Shown(string button)
+    {
+        return UnityEngine.Object.FindObjectsOfType<MeshButton>().Any(b => b.isActiveAndEnabled && b.transform.lossyScale != Vector3.zero && b.name == button);
+    }
+
+    // Where a step past the crack at that distance lands: the checkpoint there is reached.
+    static void ReachDistance(int distance)
+    {
+        Crack crack = Game.Instance.mainPlayerGround.FindCrackWithIndex(distance + 1024);
+        crack.hasCoin = false;
+        crack.SteppedInBetween(BiPed.Instance.inFrontFoot);
+        Run(2f);
+    }
+
+    [Fact]
+    public void ACheckpointPaysOnceAndMoneybagsDoublesIt()
+    {
+        Game game = Boot();
+        Assert.Contains(Checkpoint.checkpoints, c => c.DistanceRequired == 50);
+        ReachDistance(50);
+        Assert.Equal(5, Inventory.Instance.Coins.Value);
+        Assert.Equal(1, game.currentSpeedupIndex);
+        ReachDistance(51);
+        Assert.Equal(5, Inventory.Instance.Coins.Value);
+
+        // A restart begins at that checkpoint: its flag is up and pays nothing more.
+        Boot(keepProgress: true);
+        Assert.Equal(5, Inventory.Instance.Coins.Value);
+        UnityEngine.Purchasing.UnityPurchasing.PayForTest("character.moneybags");
+        Assert.True(Game.CoinDoublerOwned);
+        ReachDistance(100);
+        Assert.Equal(15, Inventory.Instance.Coins.Value);
+    }
+
+    [Fact]
+    public void ReviveRuleRefusesANewBestAShortRunAndTheCutoffs()
+    {
+        Boot(distance: 50, games: 2);
+        Step(ontoCrack: false);
+        Assert.Equal(1, Score.effectiveScore);
+        Inventory.Instance.BestScore.Value = 10;
+        var rule = new ReviveRule
+        {
+            minDistanceReached = 50,
+            bestScoreCutoff = new[] { new ReviveRule.BestScoreCutoff { minScore = 10, minGames = 1 } },
+            effectiveScoreCuttoff = new[] { new ReviveRule.EffectiveScoreCuttoff { minScore = 1, minPercentBestScore = 0.5f, chanceToShow = 1f } },
+        };
+        Assert.True(rule.CanRevive);
+
+        Inventory.Instance.BestScore.Value = 1;
+        Assert.False(rule.CanRevive);
+        Inventory.Instance.BestScore.Value = 10;
+        rule.minDistanceReached = 51;
+        Assert.False(rule.CanRevive);
+        rule.minDistanceReached = 50;
+        Inventory.Instance.BestScoreWithoutRevive.Value = 3;
+        Assert.False(rule.CanRevive);
+        Inventory.Instance.BestScoreWithoutRevive.Value = 0;
+        Inventory.Instance.Games.Value = 0;
+        Assert.False(rule.CanRevive);
+    }
+
+    [Fact]
+    public void PayingForAReviveTakesTheCoinsAndRewinds()
+    {
+        Game game = Boot(distance: 50, coins: 100);
+        Inventory.Instance.TimeOfLastAdWatch.SetToNow();
+        DebugOptions.ForceAlwaysShowReviveOption = true;
+        try
+        {
+            Step(ontoCrack: true);
+        }
+        finally
+        {
+            DebugOptions.ForceAlwaysShowReviveOption = false;
+        }
+        Assert.True(game.HasPlayerDied);
+        Assert.True(game.mainButtons.shouldShowReviveMenu);
+
+        Program.Click("PayForRevive");
+        Assert.Equal(60, Inventory.Instance.Coins.Value);
+        Assert.True(BiPed.Instance.isReversingDeath);
+        Run(8f);
+        Assert.False(game.HasPlayerDied);
+        Assert.Equal(1, BiPed.Instance.numberOfRevives);
+        Assert.Equal(BiPed.DeathType.NotDead, BiPed.Instance.deathType);
+    }
+
+    [Fact]
+    public void TheFreeGiftPaysAndSetsTheNextGiftTime()
+    {
+        // The first gift waits until the end of the 8th game past the tutorial.
+        Game game = Boot(distance: 50, games: 6);
+        Step(ontoCrack: true);
+        Run(2f);
+        Assert.False(Shown("FreeGift"));
+        Program.Click("Continue");
+        Run(3f);
+        Step(ontoCrack: true);
+        Run(2f);
+        Program.Click("FreeGift");
+        Run(2f);
+        Assert.Equal(100, Inventory.Instance.Coins.Value);
+        Assert.False(Inventory.CanOpenNextFreeGift);
+        Assert.InRange(Inventory.Instance.TimeOfNextFreeGift.TimeUntil.TotalMinutes, 1.9, 2);
+
+        // The next one waits 20 minutes, which is worth a reminder; the waits end at 6 hours.
+        Inventory.Instance.TimeOfNextFreeGift.TimeUntil = TimeSpan.FromSeconds(-1);
+        int coins = Inventory.Instance.Coins.Value + Inventory.Instance.CoinsToAwardNextGift.Value;
+        game.mainButtons.OpenFreeGift();
+        Run(2f);
+        Assert.Equal(coins, Inventory.Instance.Coins.Value);
+        Assert.InRange(Inventory.Instance.TimeOfNextFreeGift.TimeUntil.TotalMinutes, 19.9, 20);
+        Assert.True(game.mainButtons.shouldShowSetReminderMenu);
+        Program.Click("NoToSetReminder");
+        Assert.False(Inventory.Instance.RemindersEnabled.Bool);
+
+        Inventory.Instance.GiftsOpened.Value = 9;
+        Inventory.Instance.TimeOfNextFreeGift.TimeUntil = TimeSpan.FromSeconds(-1);
+        game.mainButtons.OpenFreeGift();
+        Run(2f);
+        Assert.InRange(Inventory.Instance.TimeOfNextFreeGift.TimeUntil.TotalHours, 5.9, 6);
+    }
+
+    [Fact]
+    public void NoInterstitialWhileMoneybagsIsOwnedOrSoonAfterAPurchase()
+    {
+        Boot();
+        var prefs = new Game.ADPrefs { chance = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)), minTimeAfterPurchase = 30f };
+        Assert.True(prefs.CanShowInterstitial());
+        UnityEngine.Purchasing.UnityPurchasing.PayForTest("character.moneybags");
+        Assert.False(prefs.CanShowInterstitial());
+        Inventory.Instance.MoneybagsOwned.Bool = false;
+        Assert.False(prefs.CanShowInterstitial());
+        Inventory.Instance.TimeOfLastPurchase.TimeSince = TimeSpan.FromMinutes(31);
+        Assert.True(prefs.CanShowInterstitial());
+    }
+}
