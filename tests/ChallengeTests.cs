@@ -20,35 +20,12 @@ public class ChallengeTests
     }
 
 
-    static void Hold(bool down)
-    {
-        Input.SetHold(down, new Vector2(Screen.width * 0.5f, Screen.height * 0.5f));
-        MainScene.Frame();
-    }
 
-    // Lifts the back foot, holds until it would land clear past the next crack (or on it), lets go
-    // and waits for the landing; onto a crack it returns as the foot lands, before the fall
-    // (whose ragdoll and combo payout a replay doesn't repeat).
+    // A step; onto a crack it returns as the foot lands, before the fall (whose ragdoll and combo
+    // payout a replay doesn't repeat).
     static void Step(bool ontoCrack)
     {
-        BiPed biPed = BiPed.Instance;
-        Ground ground = Game.Instance.mainPlayerGround;
-        Crack next = ground.ClosestCrackAfterPosition(biPed.inFrontFoot.tippyToePos.z);
-        Hold(true);
-        // A few frames, so a fixed step has picked the foot to lift.
-        Run(0.05f);
-        Foot foot = biPed.currentFoot;
-        for (int i = 0; i < 600; i++)
-        {
-            float z = Foot.CalculateLanding(foot).solePos.z;
-            Crack under = ground.CrackOverlapping(z, foot.footCollision);
-            if (ontoCrack ? under == next : under == null && z - foot.footLength > next.maxPos)
-                break;
-            MainScene.Frame();
-        }
-        Hold(false);
-        for (int i = 0; i < 600 && !foot.isAttachedToGround && !biPed.hasFallenOver; i++)
-            MainScene.Frame();
+        TestGame.Step(ontoCrack);
         if (!ontoCrack)
             Run(0.1f);
     }

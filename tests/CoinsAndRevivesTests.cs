@@ -24,24 +24,9 @@ public class CoinsAndRevivesTests
     }
 
 
-    // Holds until the lifted foot would land on the next crack (or clear past it), lets go and
-    // waits.
     static void Step(bool ontoCrack)
     {
-        BiPed biPed = BiPed.Instance;
-        Ground ground = Game.Instance.mainPlayerGround;
-        Crack next = ground.ClosestCrackAfterPosition(biPed.inFrontFoot.tippyToePos.z);
-        Input.SetHold(true, Vector2.zero);
-        Foot foot = biPed.currentFoot;
-        for (int i = 0; i < 600; i++)
-        {
-            float z = Foot.CalculateLanding(foot).solePos.z;
-            Crack under = ground.CrackOverlapping(z, foot.footCollision);
-            if (ontoCrack ? under == next : under == null && z - foot.footLength > next.maxPos)
-                break;
-            MainScene.Frame();
-        }
-        Input.SetHold(false, Vector2.zero);
+        TestGame.Step(ontoCrack);
         Run(ontoCrack ? 4f : 1f);
     }
 

@@ -14,31 +14,10 @@ public class StreetTests
     }
 
 
-    static void Hold(bool down)
-    {
-        Input.SetHold(down, new Vector2(Screen.width * 0.5f, Screen.height * 0.5f));
-        MainScene.Frame();
-    }
 
-    // Holds until the lifted foot would land clear past the next crack (or on it), lets go and
-    // waits for the landing.
     static void Step(Ground ground, bool ontoCrack)
     {
-        BiPed biPed = BiPed.Instance;
-        Crack next = ground.ClosestCrackAfterPosition(biPed.inFrontFoot.tippyToePos.z);
-        Hold(true);
-        Foot foot = biPed.currentFoot;
-        for (int i = 0; i < 600; i++)
-        {
-            float z = Foot.CalculateLanding(foot).solePos.z;
-            Crack under = ground.CrackOverlapping(z, foot.footCollision);
-            if (ontoCrack ? under == next : under == null && z - foot.footLength > next.maxPos)
-                break;
-            MainScene.Frame();
-        }
-        Hold(false);
-        for (int i = 0; i < 600 && !foot.isAttachedToGround && !biPed.hasFallenOver; i++)
-            MainScene.Frame();
+        TestGame.Step(ontoCrack, ground);
         Run(0.1f);
     }
 

@@ -29,4 +29,34 @@ public static class TestGame
         for (int i = 0; i < seconds * 60f; i++)
             MainScene.Frame();
     }
+
+    public static void Hold(bool down)
+    {
+        Input.SetHold(down, new Vector2(Screen.width * 0.5f, Screen.height * 0.5f));
+        MainScene.Frame();
+    }
+
+    // Lifts the back foot, holds until the game's own landing prediction puts it clear past the
+    // next crack (or on it), lets go and waits until the foot lands or the player falls.
+    public static void Step(bool ontoCrack, Ground ground = null)
+    {
+        BiPed biPed = BiPed.Instance;
+        ground = ground ?? Game.Instance.mainPlayerGround;
+        Crack next = ground.ClosestCrackAfterPosition(biPed.inFrontFoot.tippyToePos.z);
+        Hold(true);
+        // A few frames, so a fixed step has picked the foot to lift.
+        Run(0.05f);
+        Foot foot = biPed.currentFoot;
+        for (int i = 0; i < 600; i++)
+        {
+            float z = Foot.CalculateLanding(foot).solePos.z;
+            Crack under = ground.CrackOverlapping(z, foot.footCollision);
+            if (ontoCrack ? under == next : under == null && z - foot.footLength > next.maxPos)
+                break;
+            MainScene.Frame();
+        }
+        Hold(false);
+        for (int i = 0; i < 600 && !foot.isAttachedToGround && !biPed.hasFallenOver; i++)
+            MainScene.Frame();
+    }
 }
