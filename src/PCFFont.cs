@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Threading;
 using UnityEngine;
 
@@ -33,7 +32,7 @@ public class PCFFont
 
     // X11's misc-fixed 6x10 (public domain, ISO 10646 encoded): its 10-pixel line is the line
     // height the text layout assumes.
-    const string FontFile = "6x10.pcf";
+    const string FontFile = "6x10";
 
     // PCF table types and format bits.
     const int PCF_PROPERTIES = 1 << 0;
@@ -77,7 +76,7 @@ public class PCFFont
         sharedMaterial_Flyback = new Material();
         sharedMaterial_Flyback.name = "PCFFont_Flyback";
 
-        Load(File.ReadAllBytes(FindFontFile()));
+        Load(((TextAsset)Resources.Load(FontFile)).bytes);
 
         codepoints.AddRange(glyphs.Keys);
         codepoints.Sort();
@@ -90,23 +89,6 @@ public class PCFFont
             glyphs[codepoint].work = work;
             ThreadPool.QueueUserWorkItem(work.TriangulateMeshThread);
         }
-    }
-
-    // The file lies in the Resources folder the engine stand-in reads: $RESOURCES_DIR, else the
-    // first Resources folder walking up from the working folder, then from the program's folder.
-    static string FindFontFile()
-    {
-        string env = Environment.GetEnvironmentVariable("RESOURCES_DIR");
-        if (!string.IsNullOrEmpty(env)) { return Path.Combine(env, FontFile); }
-        foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
-        {
-            for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
-            {
-                string file = Path.Combine(d.Name == "Resources" ? d.FullName : Path.Combine(d.FullName, "Resources"), FontFile);
-                if (File.Exists(file)) { return file; }
-            }
-        }
-        return FontFile;
     }
 
     static int ReadInt32(byte[] data, int at, bool msbFirst)

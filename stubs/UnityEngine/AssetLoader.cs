@@ -60,7 +60,13 @@ namespace UnityEngine
             if (s_cache.TryGetValue(key, out var cached) && Object.Alive(cached)) return cached;
             if (Root == null) return null;
             string file = Path.Combine(Root, key + ".json");
-            if (!File.Exists(file)) return null;
+            if (!File.Exists(file))
+            {
+                string raw = Path.Combine(Root, key + ".bytes");
+                if (!File.Exists(raw)) return null;
+                var asset = new TextAsset { bytes = File.ReadAllBytes(raw), name = key.Substring(key.LastIndexOf('/') + 1) };
+                return s_cache[key] = asset;
+            }
             using var doc = JsonDocument.Parse(File.ReadAllText(file), s_options);
             return Build(doc.RootElement, key, key.Substring(key.LastIndexOf('/') + 1), null);
         }
