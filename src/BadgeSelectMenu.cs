@@ -113,9 +113,9 @@ public class BadgeSelectMenu : MonoBehaviour
 		}
 		
 		purchased.CopyTo(badgeResortOrder, 0);
-		// The first unbought but unlocked badge the coins pay for, counted from the end of the
-		// purchased block (the block's end when none is affordable).
-		firstAffordableIndex = purchased.Count + Mathf.Max(0, owned.FindIndex(i => CharacterBadgeProperty.Instance.badges[i].CanAfford()));
+		// The first unbought but unlocked badge sits right after the purchased block, e.g. 4
+		// purchased badges put it at slot 4.
+		firstAffordableIndex = purchased.Count;
 		owned.CopyTo(badgeResortOrder, purchased.Count);
 		locked.CopyTo(badgeResortOrder, purchased.Count + owned.Count);
 

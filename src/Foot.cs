@@ -672,7 +672,7 @@ public class Foot
 				Crack crack3 = null;
 				if (ground != null)
 				{
-					crack3 = ground.CrackOverlapping(flag2 ? tippyToePos.z : heelPos.z, footCollision);
+					crack3 = ground.CrackOverlapping(flag2 ? tippyToePos.z : heelPos.z, 0f);
 				}
 				// The crack under the lowest of toe and heel is checked first. The whole sole is
 				// rechecked when that finds nothing and the foot has just rocked or is nearly

@@ -3042,6 +3042,7 @@ public class Game : MonoBehaviour
                 {
                     try
                     {
+                        UTNotifications.Manager.Instance.ScheduleNotification(savedTime.Value, Strings.SpecialDelivery.Translation, Strings.DeliveryReadyNotification.Translation, 0);
                     }
                     catch (Exception)
                     {

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 // Badges, achievements and leaderboards, run on the scene the start builds. The badge table:
-// 0 Empty, 1 Random (1000), 2 Star (500), 3 Heart (100), 4 Flower (250), then the badges of the
+// 0 Empty, 1 Heart (100), 2 Flower (250), 3 Star (500), 4 Random (1000), then the badges of the
 // achievements 5 Cracked (crack_10), 6 Gift (gifts_10), 7 Tyre (car_10), 8 Medal (games_100).
 public class BadgeTests
 {
@@ -50,8 +50,7 @@ public class BadgeTests
         BadgeSelectMenu menu = game.badgeSelectMenu;
         game.IsInBadgeSelect = true;
         Run(2f);
-        for (int i = 0; i < 3; i++)
-            Tap(0.9f);
+        Tap(0.9f);
         Assert.Equal("Heart", Shown(menu).name);
 
         Assert.False(menu.acceptButton.interactable);
@@ -69,13 +68,13 @@ public class BadgeTests
         Assert.Equal("Heart", Worn(game));
 
         game = Boot(keepProgress: true);
-        Assert.True(CharacterBadgeProperty.Instance.badges[3].IsPurchased());
+        Assert.True(CharacterBadgeProperty.Instance.badges[1].IsPurchased());
         Assert.Equal(50, Inventory.Instance.Coins.Value);
         Assert.Equal("Heart", Worn(game));
     }
 
     [Fact]
-    public void TheBuyABadgeButtonOpensOnTheFirstBadgeThePlayerCanAfford()
+    public void TheBuyABadgeButtonOpensOnTheFirstUnboughtBadgeTheCheapest()
     {
         Game game = Boot();
         Inventory.Instance.Coins.Value = 150;
@@ -94,7 +93,7 @@ public class BadgeTests
         Run(0.1f);
         game.IsInBadgeSelect = true;
         Run(1f);
-        Assert.Equal(new[] { 0, 4, 6, 1, 2, 3, 5, 7, 8 }, Order(game.badgeSelectMenu));
+        Assert.Equal(new[] { 0, 2, 6, 1, 3, 4, 5, 7, 8 }, Order(game.badgeSelectMenu));
         Assert.Equal("2/8", Program.ShownText(game.badgeSelectMenu.badgeCounter));
     }
 

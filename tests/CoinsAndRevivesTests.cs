@@ -144,8 +144,23 @@ public class CoinsAndRevivesTests
         Assert.Equal(coins, Inventory.Instance.Coins.Value);
         Assert.InRange(Inventory.Instance.TimeOfNextFreeGift.TimeUntil.TotalMinutes, 19.9, 20);
         Assert.True(game.mainButtons.shouldShowSetReminderMenu);
-        Program.Click("NoToSetReminder");
-        Assert.False(Inventory.Instance.RemindersEnabled.Bool);
+
+        // With reminders on, the game moving itself to the background (Escape on the menu)
+        // schedules one for the next gift; with them off, nothing is scheduled.
+        var scheduled = UTNotifications.Manager.Instance.scheduled;
+        scheduled.Clear();
+        Run(4f);
+        Program.Click("YesToSetReminder");
+        Run(4f);
+        Input.PressKey(KeyCode.Escape);
+        Run(0.1f);
+        var reminder = Assert.Single(scheduled);
+        Assert.Equal(Inventory.Instance.TimeOfNextFreeGift.Value, reminder.time);
+        Assert.Equal(Strings.DeliveryReadyNotification.Translation, reminder.text);
+        Inventory.Instance.RemindersEnabled.Bool = false;
+        Input.PressKey(KeyCode.Escape);
+        Run(0.1f);
+        Assert.Single(scheduled);
 
         Inventory.Instance.GiftsOpened.Value = 9;
         Inventory.Instance.TimeOfNextFreeGift.TimeUntil = TimeSpan.FromSeconds(-1);

@@ -38,6 +38,14 @@ public class StreetTests
         Assert.Equal(game.mainPlayerGround.ClosestCrackAfterPosition(-1f), BiPed.Instance.lastCrackSteppedOver);
         Assert.False(BiPed.Instance.hasFallenOver);
 
+        // A heel landing just past a hole stands; the check under heel or toe takes that point alone.
+        game = Boot();
+        Crack hole = game.mainPlayerGround.ClosestCrackAfterPosition(-1f);
+        TestGame.Step(false, game.mainPlayerGround, justClear: true);
+        Run(0.1f);
+        Assert.InRange(BiPed.Instance.inFrontFoot.heelPos.z - hole.maxPos, 0f, BiPed.Instance.inFrontFoot.footLength * 0.5f);
+        Assert.False(BiPed.Instance.hasFallenOver);
+
         game = Boot();
         Step(game.mainPlayerGround, ontoCrack: true);
         Assert.Equal(BiPed.DeathType.Crack, BiPed.Instance.deathType);

@@ -37,8 +37,9 @@ public static class TestGame
     }
 
     // Lifts the back foot, holds until the game's own landing prediction puts it clear past the
-    // next crack (or on it), lets go and waits until the foot lands or the player falls.
-    public static void Step(bool ontoCrack, Ground ground = null)
+    // next crack (its heel half a foot past it, or just past it), or on it, lets go and waits until
+    // the foot lands or the player falls.
+    public static void Step(bool ontoCrack, Ground ground = null, bool justClear = false)
     {
         BiPed biPed = BiPed.Instance;
         ground = ground ?? Game.Instance.mainPlayerGround;
@@ -51,7 +52,7 @@ public static class TestGame
         {
             float z = Foot.CalculateLanding(foot).solePos.z;
             Crack under = ground.CrackOverlapping(z, foot.footCollision);
-            if (ontoCrack ? under == next : under == null && z - foot.footLength > next.maxPos)
+            if (ontoCrack ? under == next : under == null && z - foot.footLength * (justClear ? 0.5f : 1f) > next.maxPos)
                 break;
             MainScene.Frame();
         }

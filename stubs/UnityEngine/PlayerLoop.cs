@@ -201,6 +201,20 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogException(e); }
         }
 
+        // OnApplicationPause(paused) to every live script, as a device sends when the app goes to
+        // the background or comes back.
+        internal static void ApplicationPause(bool paused)
+        {
+            foreach (var b in s_behaviours.ToArray())
+                for (var t = b.GetType(); t != null && t != typeof(MonoBehaviour) && b.isActiveAndEnabled && !b.m_destroyed; t = t.BaseType)
+                {
+                    var m = t.GetMethod("OnApplicationPause", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(bool) }, null);
+                    if (m == null) continue;
+                    try { m.Invoke(b, new object[] { paused }); } catch (Exception e) { Debug.LogException(e); }
+                    break;
+                }
+        }
+
         // Awake/OnEnable/OnDisable of a non-script object (a ScriptableObject asset).
         internal static void CallOn(Object o, int which)
         {
