@@ -101,6 +101,8 @@ public static partial class MainScene
 
         game.worldSelectMenu = BuildWorldSelect(root.transform);
         game.stickerEditorMenu = Add<StickerEditorMenu>("StickerEditorMenu", root.transform);
+        stickerEditorCanvas = Obj("Canvas", game.stickerEditorMenu.transform).transform;
+        Button("StickerEditorBack", stickerEditorCanvas, () => game.IsInStickerEditor = false, null);
         game.challengePrepareMenu = Add<ChallengePrepareMenu>("ChallengePrepareMenu", root.transform);
         game.challengePrepareMenu.localPlayerUI = PlayerUI("LocalPlayer", game.worldSelectMenu.challengesPrepareCanvas.transform);
         game.challengePrepareMenu.opponentPlayerUI = PlayerUI("OpponentPlayer", game.worldSelectMenu.challengesPrepareCanvas.transform);
@@ -146,11 +148,19 @@ public static partial class MainScene
         return game;
     }
 
-    // One frame of the engine: the scripts' frame, then the cameras draw in order (main, HUD, UI),
-    // calling their scripts' OnPreCull, OnPreRender and OnPostRender.
+    // The sticker editor's canvas, which comes in with the editor as its animation in the scene does.
+    static Transform stickerEditorCanvas;
+
+    // One frame of the engine: the scripts' frame (the scene's animations follow it), then the
+    // cameras draw in order (main, HUD, UI), calling their scripts' OnPreCull, OnPreRender and
+    // OnPostRender.
     public static void Frame()
     {
         PlayerLoop.Frame();
+        if (stickerEditorCanvas != null)
+            stickerEditorCanvas.localScale = Vector3.one * Game.Instance.stickerEditorMenuAmount;
+        // The game shares with nearby players at a scored step and at a death.
+        StreetScreen.shared |= Score.Instance != null && (Score.Instance.score != 0 || Game.Instance.HasPlayerDied);
         foreach (var camera in Camera.FindObjectsOfType<Camera>())
         {
             if (!camera.isActiveAndEnabled)
@@ -193,7 +203,7 @@ public static partial class MainScene
         Named("CharacterSlicesUnlockedCounter", t);
         var coinsFromAd = Named("CoinsEarnedFromAd", t);
         buttons.coinsEarnedFromAdText = Text("Text", coinsFromAd, Strings.CoinsEarnedFromAd);
-        buttons.coinsEarnedFromAdNumberText = Text("Number", coinsFromAd, null);
+        buttons.coinsEarnedFromAdNumberText = Text("Number", coinsFromAd, Strings.NumberOfCoinsEarned);
 
         // The end-of-run popups.
         var revive = Named("ReviveMenu", t);
@@ -208,13 +218,14 @@ public static partial class MainScene
         Button("SkipDoubleCoins", doubleCoins, buttons.SkipDoubleCoinsMenuPressed, null);
         buttons.doubleCoinsCounter = Add<NumericCounter>("Counter", doubleCoins);
         buttons.doubleCoinsCounter.valueSource = NumericCounter.ValueSource.CustomDesiredValue;
-        buttons.doubleCoinsNumber = Text("Number", doubleCoins, null);
+        buttons.doubleCoinsNumber = Text("Number", doubleCoins, Strings.NumberOfCoinsEarned);
         var badgeUnlock = Named("BadgeUnlockMenu", t);
         Button("SkipBadgeUnlock", badgeUnlock, buttons.SkipBadgeUnlockMenuPressed, null);
         buttons.badgeUnlockPreview = Add<BadgeUnlockUI>("BadgeUnlockPreview", badgeUnlock);
         var reminder = Named("SetReminderMenu", t);
         Button("YesToSetReminder", reminder, buttons.YesToSetReminder, Strings.Ok);
         Button("NoToSetReminder", reminder, buttons.NoToSetReminder, Strings.Cancel);
+        buttons.timeTillFreeGiftReminderText = Text("TimeTillFreeGift", reminder, null);
 
         // The end-of-run menu: offers in the middle, the bottom row below.
         buttons.mainMenuCanvas = Obj("MainMenuCanvas", t).transform;
@@ -266,6 +277,7 @@ public static partial class MainScene
         score.coinCounterTransform = score.coinCounter.transform;
         score.bestScoreText = Text("BestScore", score.transform, Strings.BestScore);
         score.comboSounds = new AudioClip[0];
+        score.comboTextPrefab = (Resources.Load("Effects/ComboText") as GameObject).GetComponent<FontRenderer>();
         return score;
     }
 

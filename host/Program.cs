@@ -31,7 +31,7 @@ public static class Program
                 case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg)); Run(1); break;
                 case "click": Click(arg); Run(1); break;
                 case "screen": Console.Write(ScreenText()); break;
-                // The debug panel's action of that name (SROptions), and a link opened on the device.
+                // The debug panel's entry of that name (SROptions), and a link opened on the device.
                 case "option": Option(arg); Run(1); break;
                 case "url": PlayerPrefs.SetString("url", arg); Run(1); break;
                 case "quit": return 0;
@@ -41,11 +41,34 @@ public static class Program
         return 0;
     }
 
-    // A button of the debug panel: an error in it is logged, as the engine does.
-    static void Option(string name)
+    // An entry of the debug panel: a button runs (an error in it is logged, as the engine does), a
+    // switch toggles, `NAME=VALUE` sets another entry from its text.
+    public static void Option(string arg)
     {
-        try { typeof(SROptions).GetMethod(name).Invoke(SROptions.Current, null); }
+        string[] nameValue = arg.Split('=', 2);
+        MethodInfo method = typeof(SROptions).GetMethod(nameValue[0], Type.EmptyTypes);
+        PropertyInfo property = typeof(SROptions).GetProperty(nameValue[0]);
+        try
+        {
+            if (method != null && nameValue.Length == 1)
+                method.Invoke(SROptions.Current, null);
+            else if (property != null && nameValue.Length == 1 && property.PropertyType == typeof(bool))
+                property.SetValue(SROptions.Current, !(bool)property.GetValue(SROptions.Current));
+            else if (property != null && nameValue.Length == 2)
+                property.SetValue(SROptions.Current, Convert.ChangeType(nameValue[1], property.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
+            else
+            {
+                Console.WriteLine("no option " + arg);
+                return;
+            }
+            if (property != null)
+                Console.WriteLine(property.Name + " = " + property.GetValue(SROptions.Current));
+        }
         catch (TargetInvocationException e) { Debug.LogError(e.InnerException); }
+        catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException)
+        {
+            Console.WriteLine("cannot set " + arg);
+        }
     }
 
     static Vector2 touchAt;

@@ -5,6 +5,10 @@ using UnityEngine;
 
 public static class StreetScreen
 {
+    // Whether the game has shared with nearby players yet (it does at a scored step and at a
+    // death); until then the packet buffer holds memory the game never wrote.
+    public static bool shared;
+
     public static void Append(StringBuilder s)
     {
         BiPed biPed = BiPed.Instance;
@@ -22,7 +26,7 @@ public static class StreetScreen
         // What the phone advertises to nearby players (RealtimeScoreSharing's buffer; the radio itself
         // is empty in the code).
         var buffer = (System.IntPtr)typeof(RealtimeScoreSharing).GetField("__unmanagedAddr", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-        if (buffer != System.IntPtr.Zero)
+        if (shared && buffer != System.IntPtr.Zero)
         {
             var packet = System.Runtime.InteropServices.Marshal.PtrToStructure<RealtimeScoreSharing.DataPacket>(buffer);
             s.AppendLine($"shared nearby: score {packet.score}, legs {packet.legs}, body {packet.body}, head {packet.head}");

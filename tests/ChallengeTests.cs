@@ -75,15 +75,29 @@ public class ChallengeTests
     }
 
     // The link the system hands over is read within a second; "makesticker" opens the sticker
-    // editor, a gift needs the maker's key, which the game only holds as a placeholder.
+    // editor, which records a clip while it is up and saves it once its back button is pressed.
     [Fact]
-    public void AGiftLinkWithAWrongUserOrABadPayloadGrantsNothing()
+    public void TheStickerLinkOpensTheEditorAndItsBackButtonSavesTheClip()
     {
         Game game = Boot();
+        RecordGameplay recorder = game.mainButtons.gameplayRecorder;
         PlayerPrefs.SetString("url", "steppypants://makesticker");
         Run(1.5f);
         Assert.Equal(MenuState.StickerEditor, game.menuState);
+        Run(1f);
+        Assert.True(recorder.IsRecording);
 
+        Program.Click("StickerEditorBack");
+        Run(3f);
+        Assert.NotEqual(MenuState.StickerEditor, game.menuState);
+        Assert.True(recorder.HasSaved);
+    }
+
+    // A gift link needs the maker's key, which the game only holds as a placeholder.
+    [Fact]
+    public void AGiftLinkWithAWrongUserOrABadPayloadGrantsNothing()
+    {
+        Boot();
         int coins = Inventory.Instance.Coins.Value;
         string gift = "{\"userid\":\"someone else\",\"uniqueGift\":\"gift1\",\"Coins\":100}";
         foreach (string payload in new[] { System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(gift)), "not a payload" })
@@ -135,6 +149,15 @@ public class ChallengeTests
 
         SROptions.Current.DistancePlus100();
         Assert.Equal(200, Inventory.Instance.DistanceReached.Value);
+
+        // Typed: a switch toggles, another setting takes its text, an unknown name is refused.
+        Program.Option("Invincible");
+        Program.Option("ForcedCameraAngle=2");
+        Program.Option("NoSuchThing");
+        Assert.Equal(2, DebugOptions.ForcedCameraAngle);
+        Step(ontoCrack: true);
+        Run(1f);
+        Assert.False(BiPed.Instance.hasFallenOver);
 
         SROptions.Current.ResetProgress();
         Run(1f);

@@ -144,12 +144,13 @@ public class CoinsAndRevivesTests
         Assert.Equal(coins, Inventory.Instance.Coins.Value);
         Assert.InRange(Inventory.Instance.TimeOfNextFreeGift.TimeUntil.TotalMinutes, 19.9, 20);
         Assert.True(game.mainButtons.shouldShowSetReminderMenu);
+        Run(4f);
+        Assert.StartsWith("Delivery in 19m", Program.ShownText(game.mainButtons.timeTillFreeGiftReminderText));
 
         // With reminders on, the game moving itself to the background (Escape on the menu)
         // schedules one for the next gift; with them off, nothing is scheduled.
         var scheduled = UTNotifications.Manager.Instance.scheduled;
         scheduled.Clear();
-        Run(4f);
         Program.Click("YesToSetReminder");
         Run(4f);
         Input.PressKey(KeyCode.Escape);
@@ -167,6 +168,26 @@ public class CoinsAndRevivesTests
         game.mainButtons.OpenFreeGift();
         Run(2f);
         Assert.InRange(Inventory.Instance.TimeOfNextFreeGift.TimeUntil.TotalHours, 5.9, 6);
+    }
+
+    [Fact]
+    public void DoubleCoinsOfferedAfterAMissionShowsTheRunsCoinsAndTheAdPaysThem()
+    {
+        Game game = Boot(distance: 50, coins: 10);
+        Inventory.Instance.GetItem("doubleCoinsChance", 3).Value = 10;
+        SteppyAds.FetchIncentivised();
+        Step(ontoCrack: false);
+        game.thisGame.missionCompleted = true;
+        game.thisGame.coinsCollected = 7;
+        TestGame.Step(ontoCrack: true);
+        Run(2f);
+        Assert.True(game.mainButtons.shouldShowDoubleCoinsMenu);
+        Assert.Equal("+7 coins", Program.ShownText(game.mainButtons.doubleCoinsNumber));
+
+        Program.Click("WatchAdForDoubleCoins");
+        Run(1f);
+        Assert.Equal(17, Inventory.Instance.Coins.Value);
+        Assert.Equal("+7 coins", Program.ShownText(game.mainButtons.coinsEarnedFromAdNumberText));
     }
 
     [Fact]

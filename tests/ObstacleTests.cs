@@ -151,6 +151,10 @@ public class ObstacleTests
         UnityEngine.Object.Destroy(onMainRoad.gameObject);
         Run(0.1f);
         Assert.True(atCrossing.hasDecidedToCrossCrossing);
+        // It drives across, turns and goes on up the main road.
+        Run(2.5f);
+        Assert.True(atCrossing.isOnMainRoad);
+        Assert.InRange(atCrossing.transform.position.z, 10f, 20f);
 
         // The engine reports the car touching the player's foot: the player is knocked over there.
         BiPed biPed = BiPed.Instance;
@@ -199,8 +203,10 @@ public class ObstacleTests
         Inventory.Instance.SelectedHead.Value = 3;
         game.characterTurnTable.Reload();
         Run(1f);
+        Assert.DoesNotContain("shared nearby", Program.ScreenText());
         Step(ontoCrack: false);
         Assert.Equal(new byte[] { 0xFF, 0xFF, 1, 2, 3 }, Packet());
+        Assert.Contains("shared nearby: score -1, legs 1, body 2, head 3", Program.ScreenText());
         BiPed.Instance.FallOver(BiPed.DeathType.Crack, null);
         Run(1f);
         Assert.Equal(new byte[] { 1, 0, 1, 2, 3 }, Packet());

@@ -95,6 +95,18 @@ public class WorldAndMissionTests
     }
 
     [Fact]
+    public void ThreeStepsInARowInThePresentsWorldShowTheirComboText()
+    {
+        Boot(distance: 300);
+        Inventory.Instance.SelectedWorldType.Value = 2;
+        Boot(keepProgress: true);
+        for (int i = 0; i < 3; i++)
+            Step(ontoCrack: false);
+        Run(2f);
+        Assert.Contains(Object.FindObjectsOfType<FontRenderer>(), t => t.name == "ComboText(Clone)" && Program.ShownText(t) == "Combo +3");
+    }
+
+    [Fact]
     public void TheTimedWorldScoresTimeAndKeepsTheShortestAsBest()
     {
         Boot(distance: 300);
