@@ -14,6 +14,7 @@ public static partial class MainScene
     {
         var root = new GameObject("Scene");
         root.SetActive(false);
+        StreetScreen.shared = false;
 
         var game = Add<Game>("Game", root.transform);
 
