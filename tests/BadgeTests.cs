@@ -9,22 +9,6 @@ using Xunit;
 // achievements 5 Cracked (crack_10), 6 Gift (gifts_10), 7 Tyre (car_10), 8 Medal (games_100).
 public class BadgeTests
 {
-    // A new start of the program, with the saved progress kept or wiped.
-    static Game Boot(bool keepProgress = false)
-    {
-        return TestGame.Boot(keepProgress);
-    }
-
-
-    // A tap at a point of the screen, given as fractions of its size.
-    static void Tap(float x, float y = 0.5f)
-    {
-        Input.SetHold(true, new Vector2(Screen.width * x, Screen.height * y));
-        Run(0.1f);
-        Input.SetHold(false, new Vector2(Screen.width * x, Screen.height * y));
-        Run(1f);
-    }
-
     // The badge index shown at each place of the menu's list, and the one at its middle.
     static int[] Order(BadgeSelectMenu menu)
     {
@@ -50,7 +34,8 @@ public class BadgeTests
         BadgeSelectMenu menu = game.badgeSelectMenu;
         game.IsInBadgeSelect = true;
         Run(2f);
-        Tap(0.9f);
+        Tap(0.9f, 0.5f);
+        Run(1f);
         Assert.Equal("Heart", Shown(menu).name);
 
         Assert.False(menu.acceptButton.interactable);

@@ -18,12 +18,6 @@ public class ObstacleTests
     }
 
 
-    static void Hold(bool down)
-    {
-        Input.SetHold(down, new Vector2(Screen.width * 0.5f, Screen.height * 0.5f));
-        MainScene.Frame();
-    }
-
     // Holds until the lifted foot would land on the next crack or clear past it, lets go and waits.
     static void Step(bool ontoCrack)
     {

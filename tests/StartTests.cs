@@ -7,13 +7,6 @@ using Xunit;
 // The start's jobs, run on the scene the start builds.
 public class StartTests
 {
-    // The scene loaded again with no saved progress; the inventory drops the values it keeps.
-    static Game Boot()
-    {
-        return TestGame.Boot();
-    }
-
-
     static MeshButton Button(string name)
     {
         return Object.FindObjectsOfType<MeshButton>().First(b => b.isActiveAndEnabled && b.name == name);

@@ -18,15 +18,6 @@ public class StoreAndCharacterTests
     }
 
 
-    // A tap at a point of the screen, given as fractions of its size.
-    static void Tap(float x, float y)
-    {
-        Input.SetHold(true, new Vector2(Screen.width * x, Screen.height * y));
-        Run(0.1f);
-        Input.SetHold(false, new Vector2(Screen.width * x, Screen.height * y));
-        Run(0.1f);
-    }
-
     static void Click(string name)
     {
         Object.FindObjectsOfType<MeshButton>().First(b => b.isActiveAndEnabled && b.name == name).OnPressed();

@@ -7,17 +7,9 @@ using Xunit;
 // The street's jobs, run on the scene the start builds.
 public class StreetTests
 {
-    // A new start of the program, with the saved progress kept or wiped.
-    static Game Boot(bool keepProgress = false)
+    static void Step(Ground ground, bool ontoCrack, bool justClear = false)
     {
-        return TestGame.Boot(keepProgress);
-    }
-
-
-
-    static void Step(Ground ground, bool ontoCrack)
-    {
-        TestGame.Step(ontoCrack, ground);
+        TestGame.Step(ontoCrack, ground, justClear);
         Run(0.1f);
     }
 
@@ -41,8 +33,7 @@ public class StreetTests
         // A heel landing just past a hole stands; the check under heel or toe takes that point alone.
         game = Boot();
         Crack hole = game.mainPlayerGround.ClosestCrackAfterPosition(-1f);
-        TestGame.Step(false, game.mainPlayerGround, justClear: true);
-        Run(0.1f);
+        Step(game.mainPlayerGround, ontoCrack: false, justClear: true);
         Assert.InRange(BiPed.Instance.inFrontFoot.heelPos.z - hole.maxPos, 0f, BiPed.Instance.inFrontFoot.footLength * 0.5f);
         Assert.False(BiPed.Instance.hasFallenOver);
 

@@ -30,6 +30,15 @@ public static class TestGame
             MainScene.Frame();
     }
 
+    // A tap at a point of the screen, given as fractions of its size.
+    public static void Tap(float x, float y)
+    {
+        Input.SetHold(true, new Vector2(Screen.width * x, Screen.height * y));
+        Run(0.1f);
+        Input.SetHold(false, new Vector2(Screen.width * x, Screen.height * y));
+        Run(0.1f);
+    }
+
     public static void Hold(bool down)
     {
         Input.SetHold(down, new Vector2(Screen.width * 0.5f, Screen.height * 0.5f));

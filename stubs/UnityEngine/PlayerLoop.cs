@@ -206,13 +206,14 @@ namespace UnityEngine
         internal static void ApplicationPause(bool paused)
         {
             foreach (var b in s_behaviours.ToArray())
-                for (var t = b.GetType(); t != null && t != typeof(MonoBehaviour) && b.isActiveAndEnabled && !b.m_destroyed; t = t.BaseType)
-                {
-                    var m = t.GetMethod("OnApplicationPause", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(bool) }, null);
-                    if (m == null) continue;
-                    try { m.Invoke(b, new object[] { paused }); } catch (Exception e) { Debug.LogException(e); }
-                    break;
-                }
+            {
+                if (!b.isActiveAndEnabled || b.m_destroyed) continue;
+                MethodInfo m = null;
+                for (var t = b.GetType(); t != typeof(MonoBehaviour) && m == null; t = t.BaseType)
+                    m = t.GetMethod("OnApplicationPause", BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(bool) }, null);
+                if (m == null) continue;
+                try { m.Invoke(b, new object[] { paused }); } catch (Exception e) { Debug.LogException(e); }
+            }
         }
 
         // Awake/OnEnable/OnDisable of a non-script object (a ScriptableObject asset).

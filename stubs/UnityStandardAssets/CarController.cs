@@ -21,6 +21,13 @@ namespace UnityStandardAssets.Vehicles.Car
 
 		public Vector3 FrontAxisCenter { get { return transform.position; } }
 
+		Rigidbody m_body;
+
+		void Awake()
+		{
+			m_body = GetComponent<Rigidbody>();
+		}
+
 		public void Move(float steering, float accel, float footbrake, float handbrake)
 		{
 			SteerInput = Mathf.Clamp(steering, -1f, 1f);
@@ -29,14 +36,13 @@ namespace UnityStandardAssets.Vehicles.Car
 			HandbrakeInput = Mathf.Clamp(handbrake, 0f, 1f);
 
 			float dt = Time.fixedDeltaTime;
-			Rigidbody body = GetComponent<Rigidbody>();
-			float speed = Mathf.Max(0f, Vector3.Dot(body.velocity, transform.forward));
+			float speed = Mathf.Max(0f, Vector3.Dot(m_body.velocity, transform.forward));
 			speed += AccelInput * Acceleration * dt;
 			speed = Mathf.MoveTowards(speed, 0f, (BrakeInput + HandbrakeInput) * Braking * dt);
 			float turnDegrees = speed * Mathf.Tan(SteerInput * MaximumSteerAngle * Mathf.Deg2Rad) / WheelBase * Mathf.Rad2Deg * dt;
-			body.rotation = Quaternion.AngleAxis(turnDegrees, Vector3.up) * body.rotation;
-			body.velocity = transform.forward * speed;
-			body.position += body.velocity * dt;
+			m_body.rotation = Quaternion.AngleAxis(turnDegrees, Vector3.up) * m_body.rotation;
+			m_body.velocity = transform.forward * speed;
+			m_body.position += m_body.velocity * dt;
 		}
 
 		public void ResetCar()
