@@ -44,7 +44,7 @@ public class Car : MonoBehaviour
 	{
 		stuckBehindCar = null;
 		didHitPlayer = false;
-		didKillPlayer = true;
+		didKillPlayer = false;
 		hasDecidedToCrossCrossing = false;
 		wasMoving = false;
 		// Cars spawned to the right of x = 0.5 start out on the main road.

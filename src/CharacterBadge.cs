@@ -139,9 +139,11 @@ public class CharacterBadge : CharacterAttachement {
         if (info.badgeType == CharacterBadgeProperty.BadgeType.RANDOM) {
             /// create an array of possible badges
             CharacterBadgeProperty.BadgeInfo[] randomBadges = System.Array.FindAll(CharacterBadgeProperty.Instance.badges, x => x.IsPurchased() && x.badgeType == CharacterBadgeProperty.BadgeType.NORMAL);
-            // Range with ints excludes the max; if no NORMAL badge is owned, the array is empty
-            // and indexing it fails.
-            info = randomBadges[UnityEngine.Random.Range(0, randomBadges.Length)];
+            // Range with ints excludes the max; if no NORMAL badge is owned, the random badge's own
+            // prefab is worn.
+            if (randomBadges.Length > 0) {
+                info = randomBadges[UnityEngine.Random.Range(0, randomBadges.Length)];
+            }
         }
         
         if (info.prefab != null) {

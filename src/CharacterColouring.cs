@@ -113,13 +113,14 @@ public class CharacterColouring : ScriptableObject
         outTex.anisoLevel = 0;
         outTex.Create();
 
+        // Taken before the Blit, which makes outTex the active target.
+        RenderTexture original_render_target = RenderTexture.active;
         Graphics.Blit(original, outTex);
 
         GL.PushMatrix();
         // Pixel coordinates with y going down, so portion.uv is measured from the top-left.
         GL.LoadPixelMatrix(0f, original.width, original.height, 0f);
 
-        RenderTexture original_render_target = RenderTexture.active;
         Graphics.SetRenderTarget(outTex);
         
         foreach (TexturePortion portion in portions )

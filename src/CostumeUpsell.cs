@@ -325,8 +325,8 @@ public class CostumeUpsell : MonoBehaviour
 		}
 		
 		// Checked every frame, so the menu closes as soon as the character is bought or the player
-		// dies.
-		if(charToPurchase.isFullyUnlocked || Game.Instance.HasPlayerDied)
+		// dies; another stand's menu is left alone.
+		if(inMenu && (charToPurchase.isFullyUnlocked || Game.Instance.HasPlayerDied))
 		{
 			Game.Instance.ExitInGameMenu();
 		}

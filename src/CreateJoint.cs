@@ -29,8 +29,8 @@ public class CreateJoint : MonoBehaviour
 			SoftJointLimit downLimit = new SoftJointLimit();
 			upLimit.limit = 50;
 			downLimit.limit = -50;
-			m_joint.lowAngularXLimit = upLimit;
-			m_joint.highAngularXLimit = downLimit;
+			m_joint.lowAngularXLimit = downLimit;
+			m_joint.highAngularXLimit = upLimit;
 		}
 	}
 	void Update()

@@ -85,7 +85,7 @@ public class FontRendererExtended : FontRenderer {
                     if (numStart == index) {
                         scalePropertyStack.Add(1);
                     } else {
-                        scalePropertyStack.Add(float.Parse(t.Substring(numStart, (index - numStart))));
+                        scalePropertyStack.Add(float.Parse(t.Substring(numStart, (index - numStart)), CultureInfo.InvariantCulture));
                     }
                     continue;
                 }
@@ -833,9 +833,6 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
         }
 
         if (t != renderingText || renderingInstertedNumber != numberToInsert || renderingInsertedString != stringToInsert) {
-            renderingInstertedNumber = numberToInsert;
-            renderingInsertedString = stringToInsert;
-
             if (String.IsNullOrEmpty(t)) {
                 ReleaseMeshes();
                 return;
@@ -847,11 +844,13 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
             // touching renderingText, so the rebuild is retried on a later frame.
             if (!pcfFont.HasProcessedGlyph(maxCodePoint)) return;
             // While a finished layout still waits for its meshes, no new one is built.
-            // renderingText is only set after this point, so the change is detected again next
-            // frame.
+            // renderingText and the inserted values are only set after this point, so the change
+            // is detected again next frame.
             if (newGlyphsToRender.Count > 0) return;
 
             renderingText = t;
+            renderingInstertedNumber = numberToInsert;
+            renderingInsertedString = stringToInsert;
 
             // A non-empty stringToInsert takes precedence over numberToInsert. If formatting
             // throws, t stays as the unformatted text.
@@ -878,8 +877,8 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
                 var glyphWidth = pcfFont.GetDWidthForGlyph(ch);
 
                 // "<scale=1.5>" pushes 1.5 and "<scale=>" pushes 1. The index is left on '>', so
-                // the loop increment steps past it. float.Parse uses the current culture and
-                // throws on text that is not a number.
+                // the loop increment steps past it. float.Parse reads a dot as the decimal point
+                // whatever the culture, and throws on text that is not a number.
                 if (Utils.StartsWithFromIndex(t, index, "<scale=")) {
                     index += "<scale=".Length;
                     var numStart = index;
@@ -889,7 +888,7 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
                     if (numStart == index) {
                         scalePropertyStack.Add(1);
                     } else {
-                        scalePropertyStack.Add(float.Parse(t.Substring(numStart, (index - numStart))));
+                        scalePropertyStack.Add(float.Parse(t.Substring(numStart, (index - numStart)), CultureInfo.InvariantCulture));
                     }
                     continue;
                 }

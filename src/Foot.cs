@@ -557,13 +557,13 @@ public class Foot
 						FootTransform footTransform = CalculateLanding(this);
 						expectedLandingSolePosition = footTransform.solePos;
 						expectedLandingRotation = footTransform.rotation;
-						if (shouldLandAtSamePositionAsOtherFoot)
+						if (shouldLandAtSamePositionAsOtherFoot && footTransform.position.z != vector.z)
 						{
 							// Rescales forward speed by the ratio of the wanted travel to the
 							// predicted travel, then predicts again. For example, if the other
 							// foot is 0.2 ahead and the first prediction travels 0.4, speed is
-							// halved. The divisor is zero when the prediction does not move
-							// forward.
+							// halved. A prediction that does not move forward has no speed to
+							// rescale and is kept.
 							currentVelocity.z *= (otherFoot.currentBasePosition.z - vector.z) / (footTransform.position.z - vector.z);
 							footTransform = CalculateLanding(this);
 						}

@@ -966,6 +966,7 @@ public class Game : MonoBehaviour
         {
             if (cuttoutMaskTexture.width != desiredPixelWidth || cuttoutMaskTexture.height != desiredPixelHeight)
             {
+                Destroy(cuttoutMaskTexture);
                 cuttoutMaskTexture = null;
             }
         }
@@ -974,6 +975,7 @@ public class Game : MonoBehaviour
         {
             if (cuttoutMaskTextureB.width != desiredPixelWidth || cuttoutMaskTextureB.height != desiredPixelHeight)
             {
+                Destroy(cuttoutMaskTextureB);
                 cuttoutMaskTextureB = null;
             }
         }

@@ -100,10 +100,10 @@ public class LagToTransform : MonoBehaviour
 		transform.position = Utils.RotateAroundPoint(transform.position, rotation, point);
 		m_positionVel = rotation * m_positionVel;
 		
-		m_lastSetRotation *= rotation;
-		m_currRotation *= rotation;
-		m_prevRotation *= rotation;
-		transform.rotation *= rotation;
+		m_lastSetRotation = rotation * m_lastSetRotation;
+		m_currRotation = rotation * m_currRotation;
+		m_prevRotation = rotation * m_prevRotation;
+		transform.rotation = rotation * transform.rotation;
 
 		m_angularVelocity = rotation * m_angularVelocity;
 	}

@@ -644,6 +644,7 @@ public class MainButtons : MonoBehaviour {
 		}
 
 		adWatchIsForRevive = false;
+		adIsForDoubleCoins = false;
 		delayBottomButtons = false;
 		shouldShowUploadCanvas = false;
 		shouldShowReviveMenu = false;

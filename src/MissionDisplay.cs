@@ -114,7 +114,7 @@ public class MissionDisplay : MonoBehaviour
                 counterText = counterTranslation.Translation;
                 // The counter template is split on braces around the number slot. Three parts mean
                 // text before and after it. With one side missing, a leading "0" part means the
-                // slot comes first and only the text after it is shown.
+                // slot comes first and only the text after it, if any, is shown.
                 string[] counterTextSplit = counterTranslation.Translation.Split(new char[] { '{', '}' }, System.StringSplitOptions.RemoveEmptyEntries);
                 if (counterTextSplit.Length == 3)
                 {
@@ -134,7 +134,7 @@ public class MissionDisplay : MonoBehaviour
                 {
                     preCounter.SetActualText(string.Empty);
                     preCounter.gameObject.SetActive(false);
-                    postCounter.SetActualText(counterTextSplit[1]);
+                    postCounter.SetActualText(counterTextSplit.Length > 1 ? counterTextSplit[1] : string.Empty);
                     postCounter.gameObject.SetActive(true);
                 }
                 

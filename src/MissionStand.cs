@@ -237,7 +237,7 @@ public class MissionStand : MonoBehaviour
         }
 
         // Closes the stand menu once a mission is accepted or the player dies.
-        if(Mission.Instance.HasActiveMission || Game.Instance.HasPlayerDied)
+        if(inExtendedMenu && (Mission.Instance.HasActiveMission || Game.Instance.HasPlayerDied))
         {
             Game.Instance.ExitInGameMenu();
         }

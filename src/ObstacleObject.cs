@@ -193,6 +193,7 @@ public class ObstacleObject
 			if (visual == null)
 			{
 				Debug.LogFormat("Crack, {0} no longer has a visual", info.name);
+				return;
 			}
 		
 			// Geyser and web code index these caches by the Child enum, so the order of children
@@ -471,7 +472,7 @@ public class ObstacleObject
 						foreach (Collider c in rigidbody.colliders)
 						{
 							if (c.bounds.max.z >= flameMin && c.bounds.min.z <= flameMax
-								&& c.bounds.max.x >= -0.2f && c.bounds.max.x <= 0.2f && c.bounds.min.y < 2f)
+								&& c.bounds.max.x >= -0.2f && c.bounds.min.x <= 0.2f && c.bounds.min.y < 2f)
 							{
 								hitOne = true;
 								hitBody = true;

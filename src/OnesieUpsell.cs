@@ -232,10 +232,10 @@ public class OnesieUpsell : MonoBehaviour
 		var spawnAt = World.Instance.LastCheckpointDistance;
 		var posPos = transform.localPosition + World.Instance.characterDepthOffset + Vector3.forward * Game.Instance.GetWorldPositionForDistanceReached(spawnAt);
 		
-		// Only reported, this check does not block spawning
 		if (!Ground.MainPlayerInstance.CanSpawnMidgroundElementAtPos(posPos.z, onesieWorldLength))
 		{
 			Debug.Log(name + " Fail : Pavers are blocking midground characters.");
+			return false;
 		}
 	
 		// If we're going to spawn. I'm cloning this instead of instantiating prefab so the prefab can reference itself.
@@ -332,7 +332,7 @@ public class OnesieUpsell : MonoBehaviour
 		}
 
 		// Owning the pack or dying closes the pack menu on every frame while this object exists.
-		if (PackOwned.Bool || Game.Instance.HasPlayerDied)
+		if (inGameMenu && (PackOwned.Bool || Game.Instance.HasPlayerDied))
 		{
 			Game.Instance.ExitInGameMenu();
 		}

@@ -473,7 +473,7 @@ public class PlayMusicWithSteps : MonoBehaviour
 
             if (currentlyMainTrack == intro)
             {
-                menu.shouldContinue = menu.isPlaying && menu.beat >= 8 && menu.beat < menu.beatsPerBar - 0.5f;
+                menu.shouldContinue = menu.isPlaying && menu.beat >= 8 && menu.beat % menu.beatsPerBar < menu.beatsPerBar - 0.5f;
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
 
@@ -34,19 +35,31 @@ public static class SceneRender
                     child.parent = null;
                     child.gameObject.DestroyObject();
                 }
+
+                foreach (var material in capturedMaterials)
+                {
+                    Object.Destroy(material);
+                }
+                capturedMaterials.Clear();
             }
             captureMeshes = value;
         }
     }
+
+    static List<Material> capturedMaterials = new List<Material>();
 
     static GameObject rootCaptureObject;
     static GameObject Root
     {
         get
         {
-            // Created lazily on first use. The "meshes" and "particles" children are found again
-            // by name on every access, and recreated if they are gone.
-            return rootCaptureObject ?? (rootCaptureObject = new GameObject("rootCapture"));
+            // Created lazily on first use, and again once destroyed. The "meshes" and "particles"
+            // children are found again by name on every access, and recreated if they are gone.
+            if (rootCaptureObject == null)
+            {
+                rootCaptureObject = new GameObject("rootCapture");
+            }
+            return rootCaptureObject;
         }
     }
     static GameObject MeshRoot
@@ -189,12 +202,18 @@ public static class SceneRender
 
             // The material property block is not carried over to the captured object. Only _Color
             // and _MainTex are copied onto a per-renderer material instance, and the colour hex is
-            // added to its name so tinted copies can be told apart.
+            // added to its name so tinted copies can be told apart. A block that sets no colour
+            // reads it as zero: the material keeps its own then. The instances are destroyed with
+            // the next capture's clearing.
             if (properties != null)
             {
+                capturedMaterials.Add(renderer.material);
                 Color color = properties.GetVector("_Color");
-                renderer.material.SetColor("_Color", color);
-                renderer.material.name += "_color_" + color.ToRGBHex();
+                if (color != Color.clear)
+                {
+                    renderer.material.SetColor("_Color", color);
+                    renderer.material.name += "_color_" + color.ToRGBHex();
+                }
                 if (properties.GetTexture("_MainTex") != null)
                 {
                     renderer.material.SetTexture("_MainTex", properties.GetTexture("_MainTex"));

@@ -72,6 +72,7 @@ public class SocialAvatarIcon : MonoBehaviour
 			}
 			this.target.sprite = sprite;
 		}
+		www.Dispose();
 		yield break;
 	}
 

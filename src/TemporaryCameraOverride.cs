@@ -44,7 +44,6 @@ public class TemporaryCameraOverride : MonoBehaviour {
 			if (cameraState.drag > 0f) {
 				cameraState.drag = 0f;
 			}
-			makeNextFrameInstant = false;
 		}
 		if (shakeMagnitude > 0f) {
 			// The shake offset changes shakeChangeSpeed times per second and holds steady between
@@ -77,7 +76,7 @@ public class TemporaryCameraOverride : MonoBehaviour {
 			CameraState result = new CameraState();
 			result.pos = base.transform.position;
 			result.rot = base.transform.rotation;
-			result.drag = drag;
+			result.drag = makeNextFrameInstant && drag > 0f ? 0f : drag;
 			result.acceleration = acceleration;
 			result.pos += result.rot * Vector3.up * currentCameraShakeOffset.y + result.rot * Vector3.right * currentCameraShakeOffset.x;
 			if (fov > 0f) {
@@ -92,11 +91,12 @@ public class TemporaryCameraOverride : MonoBehaviour {
 
 	/// <summary>
 	/// Writes the override again after other Update calls, so this state is the one left in place
-	/// for the frame.
+	/// for the frame; the snap's zero drag is kept through it.
 	/// </summary>
 	public void LateUpdate() {
 		if (MainCamera.s_Instance != null) {
 			MainCamera.overrideCameraState = cameraState;
 		}
+		makeNextFrameInstant = false;
 	}
 }

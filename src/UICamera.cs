@@ -36,7 +36,7 @@ public class UICamera : MonoBehaviour
 
     void OnDisable()
     {
-        _instance = this;
+        _instance = null;
     }
 
     void OnPreCull()

@@ -1343,9 +1343,9 @@ public static class Utils
 			int version = 0;
 			var strVersion = SystemInfo.operatingSystem;
 			int versionStart = strVersion.IndexOfAny("0123456789".ToCharArray());
-			int versionEnd = strVersion.IndexOf('.', versionStart);
 			
 			if (versionStart >= 0) {
+				int versionEnd = strVersion.IndexOf('.', versionStart);
 				if (versionEnd < versionStart) versionEnd = strVersion.Length;
 				// Reads the first run of digits up to the next dot: "iOS 14.2" gives 14. A string
 				// with no digits gives 0.
@@ -1424,7 +1424,7 @@ public static class Utils
 											// not called.
 											break;
 										}
-										else if (paramList[0].ParameterType.IsByRef)
+										else if (typeof(UnityEngine.Object).IsAssignableFrom(paramList[0].ParameterType))
 										{
 											method.Invoke(m, new object[] {animationEvent.objectReferenceParameter});
 											break;

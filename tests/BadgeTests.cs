@@ -58,6 +58,27 @@ public class BadgeTests
         Assert.Equal("Heart", Worn(game));
     }
 
+    // The random badge wears one of the bought badges, or its own while none is bought.
+    [Fact]
+    public void TheRandomBadgeWearsABoughtBadgeOrItsOwnWhenNoneIsBought()
+    {
+        Game game = Boot();
+        Inventory.Instance.Coins.Value = 1000;
+        game.IsInBadgeSelect = true;
+        Run(2f);
+        for (int i = 0; i < 4; i++)
+            Tap(0.9f, 0.5f);
+        Run(1f);
+        Assert.Equal("Random", Shown(game.badgeSelectMenu).name);
+        game.badgeSelectMenu.acceptButton.OnPressed();
+        Run(2f);
+        Assert.Equal("Random", Worn(game));
+
+        Inventory.Instance.GetItem("badge.Star").Bool = true;
+        game = Boot(keepProgress: true);
+        Assert.Equal("Star", Worn(game));
+    }
+
     [Fact]
     public void TheBuyABadgeButtonOpensOnTheFirstUnboughtBadgeTheCheapest()
     {

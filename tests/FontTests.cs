@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
@@ -85,8 +86,32 @@ public class FontTests
         Assert.Equal(86, Width("stride across a street ledge", 86), 3);
     }
 
+    // A scale tag's number reads the same where a comma is the decimal separator: "ab" at 1.5
+    // and "c" at 1.
     [Fact]
-    public void ExtendedTextSetWhileGlyphsArePendingIsDrawnOnceTheyAreReady()
+    public void AScaleTagReadsItsNumberInAnyCulture()
+    {
+        PlayerLoop.Reset();
+        PlayerPrefs.DeleteAll();
+        PCFFont font = FontReadyUpTo('z');
+        var renderer = new GameObject("Text").AddComponent<FontRenderer>();
+        renderer.fontSize = font.size;
+        renderer.SetActualText("<scale=1.5>ab</scale>c");
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            renderer.UpdateText();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal(2 * 6 * 1.5f + 6, renderer.preferredWidth, 3);
+    }
+
+    [Fact]
+    public void TextOrNumberSetWhileGlyphsArePendingIsDrawnOnceTheyAreReady()
     {
         PlayerLoop.Reset();
         PlayerPrefs.DeleteAll();
@@ -102,5 +127,19 @@ public class FontTests
         toast.UpdateText();
         // "3 steps": six glyphs of 6 texels and a space of 4.
         Assert.Equal((6 * 6 + 4) * toast.unitsPerFontTexel, toast.preferredWidth, 3);
+
+        // A plain renderer's number changed while its last layout waits for the glyphs of a
+        // font still loading is drawn once they are ready.
+        var count = new GameObject("Count").AddComponent<FontRenderer>();
+        count.numberToInsert = 3;
+        count.SetActualText("{0} steps");
+        count.UpdateText();
+        typeof(PCFFont).GetField("s_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        count.numberToInsert = 12;
+        count.UpdateText();
+        FontReadyUpTo('}');
+        count.UpdateText();
+        count.UpdateText();
+        Assert.Equal((7 * 6 + 4) * count.unitsPerFontTexel, count.preferredWidth, 3);
     }
 }

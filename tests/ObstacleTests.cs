@@ -94,6 +94,13 @@ public class ObstacleTests
         Assert.Equal(BiPed.DeathType.Burned, BiPed.Instance.deathType);
         Run(1f);
         Assert.True(game.HasPlayerDied);
+
+        // The fallen body keeps burning while a part of it reaches over the flame, here the left
+        // foot lying across its right edge.
+        BiPed.Instance.MoveWholeBody(Vector3.right * 0.35f);
+        float burnedAt = BiPed.Instance.m_lastBurnedAtTime;
+        Run(3.2f);
+        Assert.True(BiPed.Instance.m_lastBurnedAtTime > burnedAt);
     }
 
     [Fact]

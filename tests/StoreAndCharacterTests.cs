@@ -45,7 +45,13 @@ public class StoreAndCharacterTests
         Inventory.Instance.Coins.Value = 130;
         machine.PurchaseLaunch();
         Assert.Equal(30, Inventory.Instance.Coins.Value);
-        Run(12f);
+        // In flight the head is pulled toward the belly; after the landing the spin dies down.
+        Run(5f);
+        CharacterRigidbody belly = BiPed.Instance.belly, head = BiPed.Instance.head;
+        Assert.True(Vector3.Dot(head.body.velocity - belly.body.velocity, belly.centerOfMassPos - head.centerOfMassPos) > 0f);
+        float spin = belly.body.angularVelocity.magnitude;
+        Run(7f);
+        Assert.True(belly.body.angularVelocity.magnitude < spin / 10f);
         Assert.True(Robot.legs.isUnlocked);
         Assert.Equal(1, Robot.unlockedCombinationIndex);
         Assert.Equal(2, Inventory.Instance.CharacterUnlockCount.Value);
@@ -147,5 +153,35 @@ public class StoreAndCharacterTests
         game = Boot(keepProgress: true);
         Assert.Equal(Chef.characterIndex, game.characterTurnTable.GetSelectedSlice(CharacterSlice.Type.Head).characterIndex);
         Assert.Equal(0, game.characterTurnTable.GetSelectedSlice(CharacterSlice.Type.Legs).characterIndex);
+    }
+
+    static MeshRenderer[] Captured()
+    {
+        Input.PressKey(KeyCode.O);
+        MainScene.Frame();
+        return Object.FindObjectsOfType<Transform>().Single(t => t.name == "rootCapture").GetComponentsInChildren<MeshRenderer>();
+    }
+
+    // The O key keeps the meshes drawn in a frame as objects; the prize machine's locked pieces,
+    // drawn with a block that sets no colour, keep their material's. A new capture clears the last
+    // one with its materials, and a capture root lost with its scene is made again.
+    [Fact]
+    public void TheOKeyKeepsTheDrawnFrameWithItsColours()
+    {
+        Game game = Boot(distance: Game.LengthPerChunk);
+        game.IsInLauncherSelect = true;
+        Run(1f);
+        Inventory.Instance.Coins.Value = 100;
+        game.launcherMachine.PurchaseLaunch();
+        Run(8f);
+        MeshRenderer[] locked = Captured().Where(r => r.sharedMaterial.name.StartsWith("Wedge (Instance)")).ToArray();
+        Assert.NotEmpty(locked);
+        Assert.All(locked, r => Assert.Equal(Color.white, r.sharedMaterial.color));
+
+        Material kept = locked[0].sharedMaterial;
+        Object.Destroy(Object.FindObjectsOfType<Transform>().Single(t => t.name == "rootCapture").gameObject);
+        MainScene.Frame();
+        Assert.NotEmpty(Captured());
+        Assert.True(kept == null);
     }
 }

@@ -5,6 +5,8 @@ namespace UnityEngine
     public enum ParticleSystemRenderMode { Billboard = 0, Mesh = 4 }
     public enum ParticleSystemSimulationSpace { Local = 0, World = 1 }
 
+    // As in Unity, a particle system comes with its renderer.
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public class ParticleSystem : Component
     {
         bool emissionEnabled = true;

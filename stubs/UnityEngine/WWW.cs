@@ -8,5 +8,6 @@ namespace UnityEngine
         public string url { get; }
         public string error => "No network: " + url;
         public Texture2D texture => null;
+        public void Dispose() { }
     }
 }
