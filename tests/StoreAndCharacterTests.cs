@@ -155,11 +155,16 @@ public class StoreAndCharacterTests
         Assert.Equal(0, game.characterTurnTable.GetSelectedSlice(CharacterSlice.Type.Legs).characterIndex);
     }
 
+    static GameObject CaptureRoot()
+    {
+        return Object.FindObjectsOfType<Transform>().Single(t => t.name == "rootCapture").gameObject;
+    }
+
     static MeshRenderer[] Captured()
     {
         Input.PressKey(KeyCode.O);
         MainScene.Frame();
-        return Object.FindObjectsOfType<Transform>().Single(t => t.name == "rootCapture").GetComponentsInChildren<MeshRenderer>();
+        return CaptureRoot().GetComponentsInChildren<MeshRenderer>();
     }
 
     // The O key keeps the meshes drawn in a frame as objects; the prize machine's locked pieces,
@@ -179,7 +184,7 @@ public class StoreAndCharacterTests
         Assert.All(locked, r => Assert.Equal(Color.white, r.sharedMaterial.color));
 
         Material kept = locked[0].sharedMaterial;
-        Object.Destroy(Object.FindObjectsOfType<Transform>().Single(t => t.name == "rootCapture").gameObject);
+        Object.Destroy(CaptureRoot());
         MainScene.Frame();
         Assert.NotEmpty(Captured());
         Assert.True(kept == null);
