@@ -54,11 +54,11 @@ public class PositionInFrontOfCamera : MonoBehaviour
 	public static Vector3 GetWorldPosWithWorldXWorldYScreenX(float worldX, float worldY, float percentageAcrossTheScreen, Camera cam)
 	{
 		Plane plane = new Plane();
-		Ray ray1 = cam.ViewportPointToRay(new Vector3(percentageAcrossTheScreen, 0f, 0f));
-		Ray ray2 = cam.ViewportPointToRay(new Vector3(percentageAcrossTheScreen, 0.5f, 0f));
-		Ray ray3 = cam.ViewportPointToRay(new Vector3(percentageAcrossTheScreen, 1f, 0f));
-		Vector3 crossProd = Vector3.Cross((ray1.GetPoint(1) - ray3.GetPoint(1)).normalized, ray2.direction);
-		plane.SetNormalAndPosition(crossProd.normalized, ray2.origin);
+		Ray bottomRay = cam.ViewportPointToRay(new Vector3(percentageAcrossTheScreen, 0f, 0f));
+		Ray middleRay = cam.ViewportPointToRay(new Vector3(percentageAcrossTheScreen, 0.5f, 0f));
+		Ray topRay = cam.ViewportPointToRay(new Vector3(percentageAcrossTheScreen, 1f, 0f));
+		Vector3 crossProd = Vector3.Cross((bottomRay.GetPoint(1) - topRay.GetPoint(1)).normalized, middleRay.direction);
+		plane.SetNormalAndPosition(crossProd.normalized, middleRay.origin);
 		Ray ray = new Ray(new Vector3(worldX, worldY, cam.transform.position.z - 100.0f), Vector3.forward);
 		float distanceFromOrigin = 0;
 		if(plane.Raycast(ray, out distanceFromOrigin))
@@ -154,7 +154,6 @@ public class PositionInFrontOfCamera : MonoBehaviour
 		return cameraState;
 	}
 	
-	#region Original code
 	public static Vector3 GetPositionInFrontOfCamera(CameraState cameraState, Vector3 offsetFromCamera, bool useWorldPosForX, bool useWorldPosForY, bool scaleWithAspect)
 	{
 		Transform camTransform = MainCamera.InstanceTransform;
@@ -222,7 +221,6 @@ public class PositionInFrontOfCamera : MonoBehaviour
 		}
 		return Vector3.zero;
 	}
-	#endregion
 	
 	public void UpdateTransform()
 	{
