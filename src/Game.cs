@@ -160,7 +160,7 @@ public class Game : MonoBehaviour
             if (DebugOptions.Force_9x16_AspectRatio)
                 return 9f / 16f;
             
-            return ((float)Screen.width) / ((float)Screen.height);
+            return ((float)Screen.width) / Screen.height;
         }
     }
 
@@ -506,18 +506,16 @@ public class Game : MonoBehaviour
     /// </summary>
     public int GetDistanceForWorldPosition(float zPos)
     {
-        int distanceReached = distanceReachedAtStartScene + Mathf.FloorToInt(zPos);
-        return distanceReached;
+        return distanceReachedAtStartScene + Mathf.FloorToInt(zPos);
     }
 
     /// <summary>
     /// Inverse of GetDistanceForWorldPosition apart from the floor: distance 312 with start 300
     /// gives z 12.
     /// </summary>
-    public float GetWorldFromDistance(int zPos)
+    public float GetWorldFromDistance(int distance)
     {
-        float worldPos = zPos - distanceReachedAtStartScene;
-        return worldPos;
+        return distance - distanceReachedAtStartScene;
     }
 
     public float GetWorldPositionForDistanceReached(int distanceReached)
@@ -631,7 +629,7 @@ public class Game : MonoBehaviour
 
         // Moves things back by how far the checkpoint moved, e.g. checkpoint 400 with scene start
         // 300 gives an offset of -100 in z.
-        Vector3 offsetWorldPositions = (-Vector3.forward) * ((float)(lastCheckpointDistance - distanceReachedAtStartScene));
+        Vector3 offsetWorldPositions = (-Vector3.forward) * (lastCheckpointDistance - distanceReachedAtStartScene);
 
         // When the world changes nothing is carried over, so there is nothing to shift.
         if (prevWorld != world)
@@ -1708,10 +1706,9 @@ public class Game : MonoBehaviour
         }
 
         escapePressed = false;
-        KeyCode escapeKeyCode = KeyCode.Escape;
         // Escape closes the debug panel first, then unpauses, then quits, then pauses; otherwise
         // it is left for others through escapePressed.
-        if (BlockInput == false && Input.GetKeyDown(escapeKeyCode))
+        if (BlockInput == false && Input.GetKeyDown(KeyCode.Escape))
         {
             // Handle dismissing the SROptions menu first, before
             // the player really tries to leave the game.
@@ -1889,8 +1886,7 @@ public class Game : MonoBehaviour
                         }
 
                         Vector3 referenceOffset = localPosition - theCoin.position;
-                        Vector3 normalisedOffset = referenceOffset;
-                        if (normalisedOffset.magnitude > 0.001f)
+                        if (referenceOffset.magnitude > 0.001f)
                         {
                             theCoin.angularVelocity += Vector3.Cross(theCoin.rotation * Vector3.up, referenceOffset.normalized) * 5.5f;
                         }
@@ -2020,13 +2016,13 @@ public class Game : MonoBehaviour
         int desiredValuePerCoin = totalValue/desiredCoins;
 
         //This gets any remainder caused by dividing the other way around.
-        int oddsAndS = totalValue - (desiredValuePerCoin * desiredCoins);
+        int remainder = totalValue - (desiredValuePerCoin * desiredCoins);
         
         AddCollectedCoins(desiredValuePerCoin, position, rotation, destination, desiredCoins, timeDelayBetweenEachCoin, upOnly, forwardsOnly);
 
-        if(oddsAndS > 0)
+        if(remainder > 0)
         {
-            AddCollectedCoins(oddsAndS, position, rotation, destination, 1, timeDelayBetweenEachCoin, upOnly, forwardsOnly);
+            AddCollectedCoins(remainder, position, rotation, destination, 1, timeDelayBetweenEachCoin, upOnly, forwardsOnly);
         }
     }
 
@@ -2046,8 +2042,8 @@ public class Game : MonoBehaviour
         public Vector3 PosAtTime(float t)
         {
             // The arc is highest halfway, e.g. at t 0.5 the offset is nearly full.
-            Vector3 fn = offset * Mathf.Sin(t * 3.14f);
-            return Vector3.Lerp(origin, destination, t) + fn;
+            Vector3 arcOffset = offset * Mathf.Sin(t * 3.14f);
+            return Vector3.Lerp(origin, destination, t) + arcOffset;
         }
     }
 
@@ -2175,11 +2171,11 @@ public class Game : MonoBehaviour
     /// </summary>
     public void DoSpeedup()
     {
-        int v = currentSpeedupIndex + 1;
+        int nextSpeedupIndex = currentSpeedupIndex + 1;
 
-        v = Mathf.Min(v, World.Instance.incrementalSpeeds.Length - 1);
+        nextSpeedupIndex = Mathf.Min(nextSpeedupIndex, World.Instance.incrementalSpeeds.Length - 1);
 
-        currentSpeedupIndex = v;
+        currentSpeedupIndex = nextSpeedupIndex;
         if (World.Instance.worldType != WorldType.Holiday)
         {
             World.Instance.PlaySpeedupSound(currentSpeedupIndex, speedupSoundVolume);
@@ -2195,9 +2191,7 @@ public class Game : MonoBehaviour
                 return false;
             if (HasPlayerDied && BiPed.Instance != null)
             {
-                float timeSincePlayerDied = timeSincePlayerLastDied;
-
-                return timeSincePlayerDied < timeSlowdownCurve.GetAnimationCurveLength();
+                return timeSincePlayerLastDied < timeSlowdownCurve.GetAnimationCurveLength();
             }
 
             return false;
@@ -2211,17 +2205,17 @@ public class Game : MonoBehaviour
     {
         get
         {
-            float popScale = 1f;
+            float timeScale = 1f;
             if (DebugOptions.SuperSlomo)
             {
-                popScale *= 0.1f;
+                timeScale *= 0.1f;
             }
             else if (DebugOptions.Slomo)
             {
-                popScale *= 0.5f;
+                timeScale *= 0.5f;
             }
 
-            return popScale;
+            return timeScale;
         }
     }
 
@@ -2252,7 +2246,7 @@ public class Game : MonoBehaviour
     {
         get
         {
-            float v = 1f;
+            float slowdownScale = 1f;
             if(!World.Instance.AutoRevive)
             {
                 // A non-stretch death starts the slowdown at the moment of death, unless a later
@@ -2265,10 +2259,10 @@ public class Game : MonoBehaviour
                 if (timeSlowdownStartingAtTime >= 0f)
                 {
                     float timeAfterDeath = unscaledTime - timeSlowdownStartingAtTime;
-                    v *= timeSlowdownCurve.Evaluate(timeAfterDeath);
+                    slowdownScale *= timeSlowdownCurve.Evaluate(timeAfterDeath);
                 }
             }
-            return v;
+            return slowdownScale;
         }
     }
 
@@ -2517,8 +2511,7 @@ public class Game : MonoBehaviour
 
             MenuState previousState = menuState;
 
-            bool changed = value != menuState;
-            if (changed)
+            if (value != menuState)
             {
                 previousMenuState = previousState;
 
@@ -2628,12 +2621,12 @@ public class Game : MonoBehaviour
                     creditsSettingsMenuAmount = 0f;
                     settingsSubState = SettingsSubState.Main;
 
-                    var carsSettings = Game.Instance.carsRoot;
+                    var cars = Game.Instance.carsRoot;
 
                     // Backwards loop because cars can be destroyed.
-                    for (int i = carsSettings.childCount - 1; i >= 0; --i)
+                    for (int i = cars.childCount - 1; i >= 0; --i)
                     {
-                        var carBehaviour = carsSettings.GetChild(i).GetComponent<Car>();
+                        var carBehaviour = cars.GetChild(i).GetComponent<Car>();
 
                         if(carBehaviour != null)
                         {
@@ -2844,10 +2837,10 @@ public class Game : MonoBehaviour
     /// </summary>
     public void Quit()
     {
-        using (AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+        using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
         {
-            AndroidJavaObject ca = up.GetStatic<AndroidJavaObject>("currentActivity");
-            ca.Call<bool>("moveTaskToBack", new object[] { true });
+            AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+            activity.Call<bool>("moveTaskToBack", new object[] { true });
         }
     }
 
@@ -3151,8 +3144,7 @@ public class Game : MonoBehaviour
             returnState.pos = headLookat + 
                 new Vector3(pauseMenuHeadCameraPositionOffset.x, pauseMenuHeadCameraPositionOffset.y, pauseMenuHeadCameraPositionOffset.z * Mathf.Sign(gameplayPosition.z - gameplayLookat.z));
 
-            Vector3 forcedAxis = headLookat;
-            returnState.rot = Quaternion.LookRotation(forcedAxis - returnState.pos, Vector3.up);
+            returnState.rot = Quaternion.LookRotation(headLookat - returnState.pos, Vector3.up);
 
             return returnState;
         }
@@ -3178,7 +3170,7 @@ public class Game : MonoBehaviour
     {
         get
         {
-            return GetGameplayCameraPosition(characterSpawnOffset - Vector3.forward * (float)distanceReachedAtStartScene, 0);
+            return GetGameplayCameraPosition(characterSpawnOffset - Vector3.forward * distanceReachedAtStartScene, 0);
         }
     }
 
@@ -3213,15 +3205,15 @@ public class Game : MonoBehaviour
             int distanceReached = GetDistanceForWorldPosition(characterPos.z);
             
             int levelQueueIndex = distanceReached / Game.LengthPerChunk;
-            int val0Index = levelChunks.GetGameplayCameraIndexForChunk(levelQueueIndex);
-            int val1Index = levelChunks.GetGameplayCameraIndexForChunk(levelQueueIndex + 1);
+            int cameraIndex = levelChunks.GetGameplayCameraIndexForChunk(levelQueueIndex);
+            int nextCameraIndex = levelChunks.GetGameplayCameraIndexForChunk(levelQueueIndex + 1);
             
             // Blends the cameras of this chunk and the next from 20 to 95 percent of the way
             // through it.
             return Vector3.Lerp(
-                GetGameplayCameraPosition(characterPos, val0Index),
-                GetGameplayCameraPosition(characterPos, val1Index),
-                Mathf.InverseLerp(0.2f, 0.95f, (Utils.Mod(characterPos.z, (float)Game.LengthPerChunk) / Game.LengthPerChunk)));
+                GetGameplayCameraPosition(characterPos, cameraIndex),
+                GetGameplayCameraPosition(characterPos, nextCameraIndex),
+                Mathf.InverseLerp(0.2f, 0.95f, (Utils.Mod(characterPos.z, Game.LengthPerChunk) / Game.LengthPerChunk)));
         }
         else
         {
@@ -3237,13 +3229,13 @@ public class Game : MonoBehaviour
         {
             int distanceReached = GetDistanceForWorldPosition(characterPos.z);
             int levelQueueIndex = distanceReached / Game.LengthPerChunk;
-            int val0Index = levelChunks.GetGameplayCameraIndexForChunk(levelQueueIndex);
-            int val1Index = levelChunks.GetGameplayCameraIndexForChunk(levelQueueIndex + 1);
+            int cameraIndex = levelChunks.GetGameplayCameraIndexForChunk(levelQueueIndex);
+            int nextCameraIndex = levelChunks.GetGameplayCameraIndexForChunk(levelQueueIndex + 1);
 
             return Vector3.Lerp(
-                GetGameplayCameraLookat(characterPos, val0Index),
-                GetGameplayCameraLookat(characterPos, val1Index),
-                Mathf.InverseLerp(0.2f, 0.95f, (Utils.Mod(characterPos.z, (float)Game.LengthPerChunk) / Game.LengthPerChunk)));
+                GetGameplayCameraLookat(characterPos, cameraIndex),
+                GetGameplayCameraLookat(characterPos, nextCameraIndex),
+                Mathf.InverseLerp(0.2f, 0.95f, (Utils.Mod(characterPos.z, Game.LengthPerChunk) / Game.LengthPerChunk)));
         }
         else
         {
@@ -3427,7 +3419,7 @@ public class Game : MonoBehaviour
                 if (bipedInstance != null)
                 {
                     // this makes the player look slightly towards the speedup effects when moving faster
-                    float lerpTowardsStare = Mathf.Lerp(0.5f, 0.9f, (float)currentSpeedupIndex / (float)(World.Instance.incrementalSpeeds.Length - 1));
+                    float lerpTowardsStare = Mathf.Lerp(0.5f, 0.9f, (float)currentSpeedupIndex / (World.Instance.incrementalSpeeds.Length - 1));
 
                     if (HasPlayerStartedStepping == false)
                     {
@@ -3513,10 +3505,9 @@ public class Game : MonoBehaviour
 
         var camTransform = MainCamera.InstanceTransform;
         Vector3 camPos = camTransform.position;
-        var levelBack = levelBackAmount;
 
         // The sky follows the camera but sits at the road height.
-        camPos.y = (1f - levelBack) * roadHeight + (1f / 16f) + (LightingSettings.Instance.m_currentState.roadHeightOffset);
+        camPos.y = (1f - levelBackAmount) * roadHeight + (1f / 16f) + (LightingSettings.Instance.m_currentState.roadHeightOffset);
 
         skySphere.position = camPos;
     }
