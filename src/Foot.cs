@@ -214,17 +214,17 @@ public class Foot
 	{
 		get
 		{
-			Vector3 vector = tippyToePos;
-			Vector3 vector2 = heelPos;
-			Vector3 b = Vector3.forward * footLength * 0.5f;
+			Vector3 toe = tippyToePos;
+			Vector3 heel = heelPos;
+			Vector3 halfFoot = Vector3.forward * footLength * 0.5f;
 			Vector3 result = Vector3.zero;
-			if (vector.y <= vector2.y)
+			if (toe.y <= heel.y)
 			{
-				result = vector - b;
+				result = toe - halfFoot;
 			}
 			else
 			{
-				result = vector2 + b;
+				result = heel + halfFoot;
 			}
 			return result;
 		}
@@ -302,8 +302,7 @@ public class Foot
 	{
 		get
 		{
-			Foot[] feet = biPed.feet;
-			foreach (Foot foot in feet)
+			foreach (Foot foot in biPed.feet)
 			{
 				if (foot == this)
 				{
@@ -349,12 +348,12 @@ public class Foot
 				footStepEffectColourProperties = new MaterialPropertyBlock();
 			}
 			GlobalReferences instance = GlobalReferences.Instance;
-			Color value = color;
-			value.a = alpha;
+			Color outlineColor = color;
+			outlineColor.a = alpha;
 			// Fill is fully transparent; only the outline carries the alpha.
 			color.a = 0f;
 			footStepEffectColourProperties.SetColor("_Color", color);
-			footStepEffectColourProperties.SetColor("_OutlineColor", value);
+			footStepEffectColourProperties.SetColor("_OutlineColor", outlineColor);
 			Vector3 pos = new Vector3(defaultX, 0.06298828f, start);
 			Matrix4x4 matrix = Matrix4x4.TRS(pos, Quaternion.identity, new Vector3(0.25f, 1f, end - start));
 			SceneRender.DrawMesh(instance.FootStepEffectMesh, matrix, instance.footEffectMaterial, (int)Layers.Player, null, 0, footStepEffectColourProperties, castShadows: false, receiveShadows: true);
@@ -371,45 +370,45 @@ public class Foot
 		{
 			// Fades in over the first 0.15 s on the ground, and out within 0.15 s of the other
 			// foot starting to drop.
-			float num = Mathf.InverseLerp(0f, 0.15f, attachedToGroundForTime);
+			float alpha = Mathf.InverseLerp(0f, 0.15f, attachedToGroundForTime);
 			if (biPed.currentFoot != this && biPed.currentFoot.firstNeededToTouchGroundAtTime >= 0f)
 			{
 				float time = Time.time - biPed.currentFoot.firstNeededToTouchGroundAtTime;
-				num *= Mathf.InverseLerp(0.15f, 0f, time);
+				alpha *= Mathf.InverseLerp(0.15f, 0f, time);
 			}
 			if (biPed.deathType == BiPed.DeathType.Crack && biPed.footThatCausedDeath == this)
 			{
 				// For the foot whose crack caused death, the earlier fades are replaced by a
 				// fade-out between 0.8 and 1 s after death.
-				num = Mathf.InverseLerp(1f, 0.8f, biPed.unscaledTimeSinceDeath);
+				alpha = Mathf.InverseLerp(1f, 0.8f, biPed.unscaledTimeSinceDeath);
 			}
 			if (Game.Instance.playerFadeAmount > 0f)
 			{
-				num *= Utils.LinearInverse(Game.Instance.playerFadeAmount);
+				alpha *= Utils.LinearInverse(Game.Instance.playerFadeAmount);
 			}
-			if (num > 0f)
+			if (alpha > 0f)
 			{
 				Crack crack = biPed.ground.ClosestCrackAfterPosition(footStepEffectPosition);
 				Color color = footStepEffectColor;
-				float num2 = float.MaxValue;
-				float num3 = float.MaxValue;
+				float holeStart = float.MaxValue;
+				float holeEnd = float.MaxValue;
 				if (crack != null)
 				{
 					Crack prevCrack = crack.prevCrack;
-					bool flag = crack.crackType == Crack.CrackType.FILLED;
-					if (!flag)
+					bool isFilled = crack.crackType == Crack.CrackType.FILLED;
+					if (!isFilled)
 					{
 						// The highlight is split around the hole of an open crack, with 1/1024
 						// taken off each side so it stops just short of the edges.
-						num2 = crack.minPos + 1f / 1024f;
-						num3 = crack.maxPos - 1f / 1024f;
+						holeStart = crack.minPos + 1f / 1024f;
+						holeEnd = crack.maxPos - 1f / 1024f;
 					}
-					bool flag2 = World.Instance.noRedStepEffect;
-					if (crack.IsOverlapping(footStepEffectPosition + footLength / 2f, footLength) && !flag && !flag2)
+					bool noRedEffect = World.Instance.noRedStepEffect;
+					if (crack.IsOverlapping(footStepEffectPosition + footLength / 2f, footLength) && !isFilled && !noRedEffect)
 					{
 						color = Color.red;
 					}
-					else if (!biPed.hasGivenUpLiftingCurrentFoot && biPed.currentFoot == this && !flag2)
+					else if (!biPed.hasGivenUpLiftingCurrentFoot && biPed.currentFoot == this && !noRedEffect)
 					{
 						color = Color.red;
 					}
@@ -420,8 +419,8 @@ public class Foot
 				}
 				if (!World.Instance.noStepEffects)
 				{
-					DrawEffect(footStepEffectPosition, Mathf.Min(footStepEffectPosition + footLength, num2), color, num);
-					DrawEffect(num3, footStepEffectPosition + footLength, color, num);
+					DrawEffect(footStepEffectPosition, Mathf.Min(footStepEffectPosition + footLength, holeStart), color, alpha);
+					DrawEffect(holeEnd, footStepEffectPosition + footLength, color, alpha);
 				}
 			}
 		}
@@ -441,28 +440,28 @@ public class Foot
 		result.toeAnchor = foot.toeAnchor;
 		result.heelAnchor = foot.heelAnchor;
 		result.footLength = foot.footLength;
-		Vector3 vector = foot.currentVelocity;
-		float num = Time.fixedDeltaTime * foot.biPed.currentSpeedMultiplier;
+		Vector3 velocity = foot.currentVelocity;
+		float dt = Time.fixedDeltaTime * foot.biPed.currentSpeedMultiplier;
 		float z = foot.otherFoot.solePos.z;
 		BiPed biPed = foot.biPed;
 		float averageLegLength = foot.biPed.averageLegLength;
-		Quaternion quaternion = foot.defaultRotation;
-		bool flag = false;
+		Quaternion restRotation = foot.defaultRotation;
+		bool landed = false;
 		// Steps the drop frame by frame until the lowest point of the foot reaches 0.0625; the
 		// loop also stops if the sole position stops being a valid vector, so a diverging velocity
 		// cannot spin forever.
-		while (!flag && Utils.IsValidVector(result.solePos))
+		while (!landed && Utils.IsValidVector(result.solePos))
 		{
-			float num2 = result.solePos.z - z;
-			vector.z *= GetFrictionChange(biPed.movementProperties.zFrictionWhenDroppingFoot, num);
-			vector.y -= biPed.movementProperties.downSpeed * num;
-			Quaternion quaternion2 = quaternion;
-			float t = Mathf.Clamp(num2 / (averageLegLength * biPed.movementProperties.spreadLengthOfFullAngle), -1f, 1f);
-			quaternion2 *= Quaternion.AngleAxis((0f - biPed.movementProperties.footAngleWhenFullyStretched) * t, Vector3.right);
-			result.rotation = Quaternion.Slerp(result.rotation, quaternion2, GetRotationChangeRate(num));
-			result.position += vector * num;
-			float num3 = result.solePos.z - z;
-			if (num3 >= averageLegLength * biPed.movementProperties.fullySpreadLength)
+			float spread = result.solePos.z - z;
+			velocity.z *= GetFrictionChange(biPed.movementProperties.zFrictionWhenDroppingFoot, dt);
+			velocity.y -= biPed.movementProperties.downSpeed * dt;
+			Quaternion targetRotation = restRotation;
+			float t = Mathf.Clamp(spread / (averageLegLength * biPed.movementProperties.spreadLengthOfFullAngle), -1f, 1f);
+			targetRotation *= Quaternion.AngleAxis((0f - biPed.movementProperties.footAngleWhenFullyStretched) * t, Vector3.right);
+			result.rotation = Quaternion.Slerp(result.rotation, targetRotation, GetRotationChangeRate(dt));
+			result.position += velocity * dt;
+			float spreadAfterMove = result.solePos.z - z;
+			if (spreadAfterMove >= averageLegLength * biPed.movementProperties.fullySpreadLength)
 			{
 				// Pulls the sole back so it is never more than fullySpreadLength leg lengths ahead
 				// of the other foot, matching ClampFrontFoot.
@@ -473,7 +472,7 @@ public class Foot
 				// Lifts the predicted foot so its lowest point rests exactly on y = 0, which is
 				// where the returned landing pose is read from.
 				result.position.y -= result.lowestFootHeight;
-				flag = true;
+				landed = true;
 			}
 			result.frameCount++;
 		}
@@ -505,7 +504,7 @@ public class Foot
 
 	public void UpdateFoot()
 	{
-		float num = Time.fixedDeltaTime * biPed.currentSpeedMultiplier;
+		float dt = Time.fixedDeltaTime * biPed.currentSpeedMultiplier;
 		DrawDebug();
 		Crack crack = null;
 		if (biPed.HasStartedStepping || !isAttachedToGround)
@@ -529,18 +528,17 @@ public class Foot
 					heelPoints.Add(heelPos);
 				}
 			}
-			float num2 = biPed.movementProperties.maxGroundedDistanceBetweenFeet;
-			float num3 = lowestFootHeight;
-			Vector3 vector = __currentBasePosition;
-			Vector3 vector2 = tippyToePos;
-			Vector3 vector3 = heelPos;
-			Vector3 vector4 = solePos;
-			Vector3 result2 = vector;
+			float maxGroundedDistance = biPed.movementProperties.maxGroundedDistanceBetweenFeet;
+			Vector3 basePositionBefore = __currentBasePosition;
+			Vector3 toeBefore = tippyToePos;
+			Vector3 heelBefore = heelPos;
+			Vector3 soleBefore = solePos;
+			Vector3 newBasePosition = basePositionBefore;
 			speedVariance = Mathf.Lerp(speedVariance, desiredSpeedVariance, 0.03f);
 			if (currentAcceleration > 0f)
 			{
-				float num4 = Mathf.Pow(biPed.movementProperties.footSpeedVariance, speedVariance);
-				currentVelocity.z = Mathf.Min(currentVelocity.z + num * currentAcceleration * num4, currentMaxSpeed * num4);
+				float speedVarianceScale = Mathf.Pow(biPed.movementProperties.footSpeedVariance, speedVariance);
+				currentVelocity.z = Mathf.Min(currentVelocity.z + dt * currentAcceleration * speedVarianceScale, currentMaxSpeed * speedVarianceScale);
 				currentAcceleration = 0f;
 			}
 			if (!isAttachedToGround)
@@ -552,26 +550,26 @@ public class Foot
 					// ground resets it to -1.
 					if (firstNeededToTouchGroundAtTime < 0f)
 					{
-						solePosWhenLetGoOfFoot = vector4;
+						solePosWhenLetGoOfFoot = soleBefore;
 						firstNeededToTouchGroundAtTime = Time.time;
 						FootTransform footTransform = CalculateLanding(this);
 						expectedLandingSolePosition = footTransform.solePos;
 						expectedLandingRotation = footTransform.rotation;
-						if (shouldLandAtSamePositionAsOtherFoot && footTransform.position.z != vector.z)
+						if (shouldLandAtSamePositionAsOtherFoot && footTransform.position.z != basePositionBefore.z)
 						{
 							// Rescales forward speed by the ratio of the wanted travel to the
 							// predicted travel, then predicts again. For example, if the other
 							// foot is 0.2 ahead and the first prediction travels 0.4, speed is
 							// halved. A prediction that does not move forward has no speed to
 							// rescale and is kept.
-							currentVelocity.z *= (otherFoot.currentBasePosition.z - vector.z) / (footTransform.position.z - vector.z);
+							currentVelocity.z *= (otherFoot.currentBasePosition.z - basePositionBefore.z) / (footTransform.position.z - basePositionBefore.z);
 							footTransform = CalculateLanding(this);
 						}
 						expectedLandingFrame = footTransform.frameCount + frameCount;
 						if (biPed.ground != null)
 						{
-							Crack crack2 = biPed.ground.CrackOverlapping(footTransform.solePos.z, footCollision);
-							if (crack2 != null)
+							Crack landingCrack = biPed.ground.CrackOverlapping(footTransform.solePos.z, footCollision);
+							if (landingCrack != null)
 							{
 								isLikelyToLandOnCrack = true;
 							}
@@ -584,24 +582,24 @@ public class Foot
 							letGoPoints.Add(footTransform.heelPos);
 						}
 					}
-					currentVelocity.y -= biPed.movementProperties.downSpeed * num;
+					currentVelocity.y -= biPed.movementProperties.downSpeed * dt;
 					currentAcceleration = 0f;
 				}
-				currentVelocity.z *= GetFrictionChange(biPed.movementProperties.zFrictionWhenDroppingFoot, num);
-				if (distanceToOtherFoot > num2)
+				currentVelocity.z *= GetFrictionChange(biPed.movementProperties.zFrictionWhenDroppingFoot, dt);
+				if (distanceToOtherFoot > maxGroundedDistance)
 				{
 					// Once the feet are more than maxGroundedDistanceBetweenFeet apart, fall speed
 					// and forward speed are damped harder the further past that limit the foot
 					// goes, reaching full damping 0.05 and 0.15 beyond it.
-					currentVelocity.y *= Mathf.Pow(0.65f, Mathf.InverseLerp(num2, num2 + 0.05f, distanceToOtherFoot));
-					currentVelocity.z *= Mathf.Pow(0.5f, Mathf.InverseLerp(num2, num2 + 0.15f, distanceToOtherFoot));
+					currentVelocity.y *= Mathf.Pow(0.65f, Mathf.InverseLerp(maxGroundedDistance, maxGroundedDistance + 0.05f, distanceToOtherFoot));
+					currentVelocity.z *= Mathf.Pow(0.5f, Mathf.InverseLerp(maxGroundedDistance, maxGroundedDistance + 0.15f, distanceToOtherFoot));
 				}
 			}
 			else
 			{
-				currentVelocity *= GetFrictionChange(biPed.movementProperties.zFrictionWhenTouchingGround, num);
+				currentVelocity *= GetFrictionChange(biPed.movementProperties.zFrictionWhenTouchingGround, dt);
 			}
-			Quaternion quaternion = defaultRotation;
+			Quaternion targetRotation = defaultRotation;
 			float t = Mathf.Clamp(distanceToOtherFoot / (biPed.averageLegLength * biPed.movementProperties.spreadLengthOfFullAngle), -1f, 1f);
 			if (isAttachedToGround)
 			{
@@ -633,22 +631,21 @@ public class Foot
 			{
 				t = 0f;
 			}
-			quaternion *= Quaternion.AngleAxis((0f - biPed.movementProperties.footAngleWhenFullyStretched) * t, Vector3.right);
-			__currentRotation = Quaternion.Slerp(__currentRotation, quaternion, GetRotationChangeRate(num));
+			targetRotation *= Quaternion.AngleAxis((0f - biPed.movementProperties.footAngleWhenFullyStretched) * t, Vector3.right);
+			__currentRotation = Quaternion.Slerp(__currentRotation, targetRotation, GetRotationChangeRate(dt));
 			if (isAttachedToGround)
 			{
-				Vector3 b = Vector3.forward * footLength * 0.5f;
-				bool flag = vector2.y < vector3.y;
-				bool flag2 = tippyToePos.y < heelPos.y;
+				bool toeWasLower = toeBefore.y < heelBefore.y;
+				bool toeIsLower = tippyToePos.y < heelPos.y;
 				currentVelocity.y = 0f;
-				Vector3 b2 = vector4 + currentVelocity * num;
-				b2.y = 0.0625f;
+				Vector3 targetSole = soleBefore + currentVelocity * dt;
+				targetSole.y = 0.0625f;
 				if (IsStuckToGround)
 				{
-					Vector3 vector5 = new Vector3(0f, 1f, 0.8f);
+					Vector3 stuckPushDirection = new Vector3(0f, 1f, 0.8f);
 					if (stuckToGroundAtPos.z > otherFoot.solePos.z + 0.1f)
 					{
-						vector5 = new Vector3(0f, 0.8f, -0.4f);
+						stuckPushDirection = new Vector3(0f, 0.8f, -0.4f);
 					}
 					if (stuckToGroundTimer > 0)
 					{
@@ -657,33 +654,33 @@ public class Foot
 						// and drops back in height as the timer runs down. It pushes up and
 						// backward instead if the stuck point is more than 0.1 ahead of the other
 						// foot.
-						b2 = Vector3.Lerp(vector4, stuckToGroundAtPos + vector5 * Mathf.Lerp(0.5f, 0f, StuckPercentage()) * stuckToGroundForce, 0.25f);
+						targetSole = Vector3.Lerp(soleBefore, stuckToGroundAtPos + stuckPushDirection * Mathf.Lerp(0.5f, 0f, StuckPercentage()) * stuckToGroundForce, 0.25f);
 					}
 					else
 					{
-						b2 = Vector3.Lerp(vector4, stuckToGroundAtPos, 0.25f);
+						targetSole = Vector3.Lerp(soleBefore, stuckToGroundAtPos, 0.25f);
 					}
 					stuckToGroundForce *= 0.85f;
 				}
 				// Moves the base by the wanted change in the sole, because the sole is a point
 				// derived from the toe and heel, not the transform origin.
-				result2 += b2 - solePos;
-				__currentBasePosition = result2;
-				Crack crack3 = null;
+				newBasePosition += targetSole - solePos;
+				__currentBasePosition = newBasePosition;
+				Crack crackUnderFoot = null;
 				if (ground != null)
 				{
-					crack3 = ground.CrackOverlapping(flag2 ? tippyToePos.z : heelPos.z, 0f);
+					crackUnderFoot = ground.CrackOverlapping(toeIsLower ? tippyToePos.z : heelPos.z, 0f);
 				}
 				// The crack under the lowest of toe and heel is checked first. The whole sole is
 				// rechecked when that finds nothing and the foot has just rocked or is nearly
 				// flat, or when the crack found is a WEB.
-				bool num5 = crack3 == null && (flag2 != flag || Quaternion.Angle(__currentRotation, defaultRotation) < 10f);
-				num5 |= crack3 != null && crack3.crackType == Crack.CrackType.WEB;
-				if (num5)
+				bool recheckWholeSole = crackUnderFoot == null && (toeIsLower != toeWasLower || Quaternion.Angle(__currentRotation, defaultRotation) < 10f);
+				recheckWholeSole |= crackUnderFoot != null && crackUnderFoot.crackType == Crack.CrackType.WEB;
+				if (recheckWholeSole)
 				{
-					crack3 = ((ground != null) ? ground.CrackOverlapping(solePos.z, footCollision) : null);
+					crackUnderFoot = ((ground != null) ? ground.CrackOverlapping(solePos.z, footCollision) : null);
 				}
-				if (crack3 != null && ground != null)
+				if (crackUnderFoot != null && ground != null)
 				{
 					// The foot being lifted only marks a slide; any other grounded foot over a
 					// crack counts as stepping on it.
@@ -696,20 +693,20 @@ public class Foot
 					}
 					else
 					{
-						crack3.SteppedOn(this);
+						crackUnderFoot.SteppedOn(this);
 					}
 				}
 			}
 			else
 			{
-				Vector3 b3 = Vector3.zero;
+				Vector3 chaserCorrection = Vector3.zero;
 				if (biPed.isChaser)
 				{
-					float num6 = defaultX - __currentBasePosition.x;
-					b3 = Vector3.right * (num6 * 2f);
+					float xOffset = defaultX - __currentBasePosition.x;
+					chaserCorrection = Vector3.right * (xOffset * 2f);
 				}
-				result2 += (b3 + currentVelocity) * num;
-				__currentBasePosition = result2;
+				newBasePosition += (chaserCorrection + currentVelocity) * dt;
+				__currentBasePosition = newBasePosition;
 				ClampFrontFoot();
 				if (needsToTouchGround)
 				{
@@ -718,9 +715,9 @@ public class Foot
 						// Spreads the predicted forward travel over the fall by height, so the
 						// sole reaches the predicted landing z exactly as it reaches 0.0625.
 						float t2 = Mathf.InverseLerp(solePosWhenLetGoOfFoot.y, 0.0625f, solePos.y);
-						float num7 = Mathf.Lerp(solePosWhenLetGoOfFoot.z, expectedLandingSolePosition.z, t2);
-						result2.z += num7 - solePos.z;
-						__currentBasePosition = result2;
+						float landingZ = Mathf.Lerp(solePosWhenLetGoOfFoot.z, expectedLandingSolePosition.z, t2);
+						newBasePosition.z += landingZ - solePos.z;
+						__currentBasePosition = newBasePosition;
 					}
 					if (lowestFootHeight <= 0.0625f)
 					{
@@ -741,8 +738,8 @@ public class Foot
 							isAttachedToGround = true;
 							if (shouldLandAtSamePositionAsOtherFoot)
 							{
-								result2.z += otherFoot.solePos.z - solePos.z;
-								__currentBasePosition = result2;
+								newBasePosition.z += otherFoot.solePos.z - solePos.z;
+								__currentBasePosition = newBasePosition;
 							}
 							float position = (heelIsLower ? heelPos.z : tippyToePos.z);
 							crack = ((ground != null) ? ground.FurthestCrackBeforePosition(position) : null);
@@ -754,14 +751,14 @@ public class Foot
 				}
 				if (desiredYPos >= 0f)
 				{
-					result2.y += desiredYPos - lowestFootHeight;
+					newBasePosition.y += desiredYPos - lowestFootHeight;
 					desiredYPos = -1f;
 					// Keeps only downward velocity from the height snap, so moving the foot to
 					// desiredYPos never throws it upward.
-					currentVelocity.y = Mathf.Min(0f, (result2.y - vector.y) / num);
+					currentVelocity.y = Mathf.Min(0f, (newBasePosition.y - basePositionBefore.y) / dt);
 				}
 			}
-			__currentBasePosition = result2;
+			__currentBasePosition = newBasePosition;
 			ClampFrontFoot();
 		}
 		if (isAttachedToGround && footStepEffectPosition >= 0f)
@@ -773,17 +770,17 @@ public class Foot
 		if (!hasClaimedScoreForLastStep && ground != null && isAttachedToGround && (biPed.hasGivenUpLiftingCurrentFoot || biPed.currentFoot != this))
 		{
 			hasClaimedScoreForLastStep = true;
-			float position2 = ((tippyToePos.y < heelPos.y) ? tippyToePos.z : heelPos.z);
-			Crack crack4 = ((ground != null) ? ground.FurthestCrackBeforePosition(position2) : null);
+			float lowerEndZ = ((tippyToePos.y < heelPos.y) ? tippyToePos.z : heelPos.z);
+			Crack steppedCrack = ((ground != null) ? ground.FurthestCrackBeforePosition(lowerEndZ) : null);
 			// Credits the WEB crack ahead when the sole has already passed its hole center.
-			if (crack4 != null && crack4.nextCrack != null && crack4.nextCrack.crackType == Crack.CrackType.WEB && solePos.z > crack4.nextCrack.centerOfCrackHole.z)
+			if (steppedCrack != null && steppedCrack.nextCrack != null && steppedCrack.nextCrack.crackType == Crack.CrackType.WEB && solePos.z > steppedCrack.nextCrack.centerOfCrackHole.z)
 			{
-				crack4 = crack4.nextCrack;
+				steppedCrack = steppedCrack.nextCrack;
 			}
-			if (crack4 != null)
+			if (steppedCrack != null)
 			{
-				crack4.SteppedInBetween(this);
-				footStepEffectColor = crack4.currentComboColor;
+				steppedCrack.SteppedInBetween(this);
+				footStepEffectColor = steppedCrack.currentComboColor;
 				stuckToGroundForce = 0f;
 			}
 		}
@@ -822,51 +819,51 @@ public class Foot
 				}
 				if (!hasPlayedHeelSound && (heelIsLower || onlyToeOrHeelClose))
 				{
-					RandomSoundCollection randomSoundCollection = null;
+					RandomSoundCollection heelSounds = null;
 					if (properties.allowWorldOverrideSounds && crack != null && World.Instance.paverSounds.HasCustom(crack))
 					{
 						World.Instance.paverSounds.PlayHeel(crack);
 					}
 					else if (bodySliceProperties != null && bodySliceProperties.overrideHeelStepSounds != null)
 					{
-						randomSoundCollection = bodySliceProperties.overrideHeelStepSounds;
+						heelSounds = bodySliceProperties.overrideHeelStepSounds;
 					}
 					else if (bodyContainer.initialPosition.x > 0f && properties.specificRightHeelStepSounds != null)
 					{
-						randomSoundCollection = properties.specificRightHeelStepSounds;
+						heelSounds = properties.specificRightHeelStepSounds;
 					}
 					else
 					{
-						randomSoundCollection = properties.heelStepSounds;
+						heelSounds = properties.heelStepSounds;
 					}
-					if (randomSoundCollection != null)
+					if (heelSounds != null)
 					{
-						RandomSoundCollectionHelper.PlayNextSound(randomSoundCollection, AudioMixerType.Foley);
+						RandomSoundCollectionHelper.PlayNextSound(heelSounds, AudioMixerType.Foley);
 					}
 					hasPlayedHeelSound = true;
 				}
 				if (!hasPlayedToeSound && (!heelIsLower || onlyToeOrHeelClose))
 				{
-					RandomSoundCollection randomSoundCollection2 = null;
+					RandomSoundCollection toeSounds = null;
 					if (properties.allowWorldOverrideSounds && crack != null && World.Instance.paverSounds.HasCustom(crack))
 					{
 						World.Instance.paverSounds.PlayToe(crack);
 					}
 					else if (bodySliceProperties != null && bodySliceProperties.overrideToeStepSounds != null)
 					{
-						randomSoundCollection2 = bodySliceProperties.overrideToeStepSounds;
+						toeSounds = bodySliceProperties.overrideToeStepSounds;
 					}
 					else if (bodyContainer.initialPosition.x > 0f && properties.specificRightToeStepSounds != null)
 					{
-						randomSoundCollection2 = properties.specificRightToeStepSounds;
+						toeSounds = properties.specificRightToeStepSounds;
 					}
 					else
 					{
-						randomSoundCollection2 = properties.toeStepSounds;
+						toeSounds = properties.toeStepSounds;
 					}
-					if (randomSoundCollection2 != null)
+					if (toeSounds != null)
 					{
-						RandomSoundCollectionHelper.PlayNextSound(randomSoundCollection2, AudioMixerType.Foley);
+						RandomSoundCollectionHelper.PlayNextSound(toeSounds, AudioMixerType.Foley);
 					}
 					hasPlayedToeSound = true;
 				}
@@ -884,11 +881,11 @@ public class Foot
 
 	private void ClampFrontFoot()
 	{
-		float num = solePos.z - otherFoot.solePos.z;
-		float num2 = biPed.averageLegLength * biPed.movementProperties.fullySpreadLength;
-		if (num >= num2)
+		float spread = solePos.z - otherFoot.solePos.z;
+		float maxSpread = biPed.averageLegLength * biPed.movementProperties.fullySpreadLength;
+		if (spread >= maxSpread)
 		{
-			__currentBasePosition.z += otherFoot.solePos.z + num2 - solePos.z;
+			__currentBasePosition.z += otherFoot.solePos.z + maxSpread - solePos.z;
 		}
 	}
 
@@ -919,32 +916,30 @@ public class Foot
 	/// </summary>
 	public void ChangeRotationButKeepAnchoredToGround(Quaternion newRotation)
 	{
-		Vector3 vector = tippyToePos;
-		Vector3 vector2 = heelPos;
+		Vector3 toeBefore = tippyToePos;
+		Vector3 heelBefore = heelPos;
 		currentRotation = newRotation;
-		Vector3 vector3;
-		Vector3 b = Vector3.forward * footLength * 0.5f;
-		if (vector.y <= vector2.y)
+		Vector3 sole;
+		Vector3 halfFoot = Vector3.forward * footLength * 0.5f;
+		if (toeBefore.y <= heelBefore.y)
 		{
-			vector3 = vector - b;
+			sole = toeBefore - halfFoot;
 		}
 		else
 		{
-			vector3 = vector2 + b;
+			sole = heelBefore + halfFoot;
 		}
-		if (vector3.y < 0f)
+		if (sole.y < 0f)
 		{
-			vector3.y = 0f;
+			sole.y = 0f;
 		}
 		if (tippyToePos.y < heelPos.y)
 		{
-			Vector3 vector4 = vector3 + b;
-			currentBasePosition = vector4 - Vector3.Scale(__currentRotation * toeAnchor, currentScale);
+			currentBasePosition = sole + halfFoot - Vector3.Scale(__currentRotation * toeAnchor, currentScale);
 		}
 		else
 		{
-			Vector3 vector5 = vector3 - b;
-			currentBasePosition = vector5 - Vector3.Scale(__currentRotation * heelAnchor, currentScale);
+			currentBasePosition = sole - halfFoot - Vector3.Scale(__currentRotation * heelAnchor, currentScale);
 		}
 	}
 
@@ -970,7 +965,7 @@ public class Foot
 	{
 		// 33 is the stuck duration this percentage is measured against; a larger timer gives a
 		// value above 1.
-		return (float)stuckToGroundTimer / 33f;
+		return stuckToGroundTimer / 33f;
 	}
 
 	/// <summary>
@@ -997,7 +992,7 @@ public class Foot
 	{
 		if (stuckToGroundForce > 0f)
 		{
-			return Mathf.Lerp(0.5f, 0f, (float)stuckToGroundTimer / 33f) * stuckToGroundForce;
+			return Mathf.Lerp(0.5f, 0f, stuckToGroundTimer / 33f) * stuckToGroundForce;
 		}
 		return 0f;
 	}
@@ -1031,13 +1026,13 @@ public class Foot
 		{
 			get
 			{
-				Vector3 vector = heelPos;
-				Vector3 vector2 = toePos;
-				if (vector2.y <= vector.y)
+				Vector3 heel = heelPos;
+				Vector3 toe = toePos;
+				if (toe.y <= heel.y)
 				{
-					return vector2 - Vector3.forward * footLength * 0.5f;
+					return toe - Vector3.forward * footLength * 0.5f;
 				}
-				return vector + Vector3.forward * footLength * 0.5f;
+				return heel + Vector3.forward * footLength * 0.5f;
 			}
 		}
 
