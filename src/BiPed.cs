@@ -334,8 +334,7 @@ public class BiPed : CharacterSlice
                 // This is true while any foot is in the air or has been attached for less than .25
                 // seconds. Before stepping starts, or after falling, the minimum stays at
                 // float.MaxValue and this is false.
-                bool shouldBePaused = minTimeAttached < .25f;
-                return shouldBePaused;
+                return minTimeAttached < .25f;
             }
             return false;
         }
@@ -650,16 +649,16 @@ public class BiPed : CharacterSlice
         // The timer path applies only to the main player, once more than 60 fixed frames have
         // passed since death.
         if( characterType == CharacterType.MainPlayer && WillAutoRevive && fixedFrameCount - m_fixedFrameOfDeath > 60 || recordedInputEvent.eventId == RecordedEventId.Resurect ){
-            float averageFootPos = 0;
+            float averageFootX = 0;
 
             foreach (var foot in feet) {
-                averageFootPos += foot.currentBasePosition.x;
+                averageFootX += foot.currentBasePosition.x;
             }
 
             // SafeRatio0 keeps an empty feet array from dividing by zero.
-            averageFootPos = Utils.SafeRatio0( averageFootPos, feet.Length );
+            averageFootX = Utils.SafeRatio0( averageFootX, feet.Length );
 
-            var newPosition = new Vector3( averageFootPos, .0625f, inFrontFoot.currentBasePosition.z );
+            var newPosition = new Vector3( averageFootX, .0625f, inFrontFoot.currentBasePosition.z );
 
             if( recordedInputEvent.eventId == RecordedEventId.Resurect ){
                 // use the recorded position
@@ -676,8 +675,8 @@ public class BiPed : CharacterSlice
                 Foot foot = Utils.GetElementOrDefault( feet, 0 );
                 if(foot != null)
                 {
-                    Vector3 toe = (foot.toeAnchor + foot.heelAnchor) * 0.5f;
-                    Vector3 footLocalAnchor = foot.bodyContainer.TransformInitialPoint(toe);
+                    Vector3 footMiddle = (foot.toeAnchor + foot.heelAnchor) * 0.5f;
+                    Vector3 footLocalAnchor = foot.bodyContainer.TransformInitialPoint(footMiddle);
                     if( ground != null )
                     {
                         // This pushes the spawn point forward until a foot-length span, plus a 0.1
@@ -729,14 +728,14 @@ public class BiPed : CharacterSlice
         if( !allBodiesWithinBounds )
         {
             var averagePos = Vector3.zero;
-            var num = 0;
+            var bodyCount = 0;
             var lowest = float.MaxValue;
             foreach (var bodyPart in allBodies) {
                 lowest = Mathf.Min( lowest, bodyPart.lastValidPosition.y );
-                num ++;
+                bodyCount ++;
                 averagePos += bodyPart.lastValidPosition;
             }
-            averagePos /= num;
+            averagePos /= bodyCount;
             // The height is clamped to at least .0625, the same resting height used for revives
             // and the average foot position, so the rebased body does not start below the ground.
             averagePos.y = Utils.Max( lowest, .0625f );
@@ -996,8 +995,7 @@ public class BiPed : CharacterSlice
             // error. For example, averageLegLength 1 and stretchMax 2.5 trip at a sole gap of
             // 2.499.
             float footSpreadLength = averageLegLength * ( stretchMax - .001f );
-            float spreadDiff = differenceBetweenSoles;
-            if( spreadDiff >= footSpreadLength ){
+            if( differenceBetweenSoles >= footSpreadLength ){
                 return true;
             }
         }
@@ -1146,7 +1144,7 @@ public class BiPed : CharacterSlice
 
     protected override void SliceCreated ()
     {
-        var groupCenterOfMass = 0;
+        var thighCount = 0;
 
         groinOffset = Vector3.zero;
 
@@ -1170,13 +1168,13 @@ public class BiPed : CharacterSlice
             }
             if( body.name.StartsWith( "Thigh") )
             {
-                groupCenterOfMass ++;
+                thighCount ++;
                 groinOffset += body.parentAnchorLocalPosition;
             }
         }
 
         // The groin is the average of the thigh anchor positions on the pelvis.
-        groinOffset *= 1f/groupCenterOfMass;
+        groinOffset *= 1f/thighCount;
         groinWorldOffset = pelvis.transform.position - groinPos;
 
         totalLegLength = 0f;
@@ -1191,8 +1189,7 @@ public class BiPed : CharacterSlice
             averageLegLength = totalLegLength / feet.Length;
         }
 
-        var truncatedPosition = pelvis.body.position;
-        pelvis.body.MovePosition( truncatedPosition );
+        pelvis.body.MovePosition( pelvis.body.position );
         // The backward impulse on creation sets the pelvis moving at once.
         pelvis.body.AddForce(Vector3.back*10,ForceMode.Impulse);
     }
@@ -1541,7 +1538,7 @@ public class BiPed : CharacterSlice
         {
             var comboIndex = crack.comboIndexOnStep;
             float handicap = 0.1f;
-            int max = 0;
+            int stepsBack = 0;
             // This walks back over every earlier crack that shares the combo index and schedules
             // each to lose its combo a little later. With handicap 0.1 shrinking by .75 after the
             // first step, the offsets are t, t+0.1, t+0.175 and t+0.23125.
@@ -1562,12 +1559,12 @@ public class BiPed : CharacterSlice
                 }
 
                 crack = crack.prevCrack;
-                if( max > 0 ){
+                if( stepsBack > 0 ){
                     handicap *= .75f;
                 }
 
                 timeOffset += handicap;
-                max += 1;
+                stepsBack += 1;
             }
         }
 
@@ -1878,10 +1875,8 @@ public class BiPed : CharacterSlice
             }
         }
 
-        int frame = fixedFrameCount;
-
         if( !hasFallenOver && recordedInputPlaybackState.startedReadingFromFixedFrame > 0 ){
-            var localFrame = frame - recordedInputPlaybackState.startedReadingFromFixedFrame;
+            var localFrame = fixedFrameCount - recordedInputPlaybackState.startedReadingFromFixedFrame;
 
             for (int i = 0; recordedInput != null && i < recordedInputPlaybackState.unhandledEventsCount; i++) {
                 var dealtWithIt = false;
@@ -2201,7 +2196,7 @@ public class BiPed : CharacterSlice
         // character alive and not invincible.
         if( (!hasFallenOver && !movementProperties.isInvincible && !DebugOptions.Invincible ) || (withDeathType == DeathType.MenuSwap && deathType != DeathType.MenuSwap) )
         {
-            var __this = this == Instance;
+            var isActiveInstance = this == Instance;
             if( becauseOfFoot == null ){
                 becauseOfFoot = currentFoot;
             }
@@ -2224,7 +2219,7 @@ public class BiPed : CharacterSlice
             m_fixedFrameOfDeath = fixedFrameCount;
             
             // A corpse is made only for the active character when no auto revive will follow.
-            if( __this && WillAutoRevive == false ){
+            if( isActiveInstance && WillAutoRevive == false ){
                 CharacterTurnTable.Instance.MakeCorpse( this );
             }
 
@@ -2254,7 +2249,7 @@ public class BiPed : CharacterSlice
 			          break;
 						}
             
-            if( __this )
+            if( isActiveInstance )
             {
                 // The item name is built from the enum name, so renaming a DeathType changes which
                 // counter is incremented.
@@ -2320,8 +2315,8 @@ public class BiPed : CharacterSlice
                 // For an ice death, the push scales with the gap between the soles. For example, a
                 // gap of 0.5 gives 75, and a gap above 1 goes beyond 100 because the lerp is
                 // unclamped.
-                var d = Mathf.Abs(footThatCausedDeath.solePos.z - footThatCausedDeath.otherFoot.solePos.z)/1;
-                footThatCausedDeath.bodyContainer.afterDeathAccelerationDirection = new Vector3(0,1.5f,1)*Mathf.LerpUnclamped(50,100,d);
+                var soleGap = Mathf.Abs(footThatCausedDeath.solePos.z - footThatCausedDeath.otherFoot.solePos.z)/1;
+                footThatCausedDeath.bodyContainer.afterDeathAccelerationDirection = new Vector3(0,1.5f,1)*Mathf.LerpUnclamped(50,100,soleGap);
             }
             foreach (var foot in feet)
             {
@@ -2330,7 +2325,7 @@ public class BiPed : CharacterSlice
                 foot.isAttachedToGround = false;
                 foot.rotationAtDeath = foot.currentRotation;
             }
-            if( __this )
+            if( isActiveInstance )
             {
                 if( WillAutoRevive == false ){
                     Game.Instance.PlayerDied();
