@@ -119,14 +119,14 @@ public class ChallengerBiped : MonoBehaviour
         currentScore = 0;
         
         SteppyChallenges.CharacterCustomisation c = ci.characterCustomization;
-        int head = System.Convert.ToInt32(c.Head);
-        int body = System.Convert.ToInt32(c.Body);
-        int legs = System.Convert.ToInt32(c.Legs);
+        int headIndex = System.Convert.ToInt32(c.Head);
+        int bodyIndex = System.Convert.ToInt32(c.Body);
+        int legsIndex = System.Convert.ToInt32(c.Legs);
         // Any nonzero value means female.
         bool beFemale = c.BeFemale == 0 ? false : true;
-        this.head = CharacterSlice.CreateSlice(CharacterSliceProperties.GetPropertiesForCharacterAndType(head, CharacterPart.Head), beFemale) as HeadSlice;
-        this.body = CharacterSlice.CreateSlice(CharacterSliceProperties.GetPropertiesForCharacterAndType(body, CharacterPart.Body), beFemale) as BodySlice;
-        this.legs = CharacterSlice.CreateSlice(CharacterSliceProperties.GetPropertiesForCharacterAndType(legs, CharacterPart.Legs), beFemale) as BiPed;
+        this.head = CharacterSlice.CreateSlice(CharacterSliceProperties.GetPropertiesForCharacterAndType(headIndex, CharacterPart.Head), beFemale) as HeadSlice;
+        this.body = CharacterSlice.CreateSlice(CharacterSliceProperties.GetPropertiesForCharacterAndType(bodyIndex, CharacterPart.Body), beFemale) as BodySlice;
+        this.legs = CharacterSlice.CreateSlice(CharacterSliceProperties.GetPropertiesForCharacterAndType(legsIndex, CharacterPart.Legs), beFemale) as BiPed;
         // Slices are linked both ways so legs, body and head move as one character.
         this.legs.forcedHeadSlice = this.head;
         this.head.forcedBiPedConnection = this.legs;
@@ -213,7 +213,7 @@ public class ChallengerBiped : MonoBehaviour
                 {
                     newLayer = Layers.UI_World3D.Index;
                 }
-                float scale2 = 1;
+                float counterScale = 1;
                 float fadeAlpha = 1;
                 float alignment = 0.5f;
                 float textWidth = 0.5f;
@@ -228,10 +228,10 @@ public class ChallengerBiped : MonoBehaviour
                 int scoreToUse = 0;
                 if(MainCamera.overrideCameraState.IsValid)
                 {
-                    scale2 = 0;
+                    counterScale = 0;
                 }
                 // Hidden while the camera is overridden or the unpause prompt shows.
-                scale2 *= Mathf.Clamp01(1 - MainButtons.Instance.UnpauseState.visibility);
+                counterScale *= Mathf.Clamp01(1 - MainButtons.Instance.UnpauseState.visibility);
                     if(legs != null)
                     {
                         // Recordings with score data show the live playback score. Otherwise the
@@ -323,7 +323,7 @@ public class ChallengerBiped : MonoBehaviour
                     else
                     {
                         // With no ghost, the counter only shows as it moves into the menu.
-                        scale2 *= addToLocation;
+                        counterScale *= addToLocation;
                         addToLocation = 1;
                     }
                 if(World.Instance.scoreType == World.ScoreType.TIMED)
@@ -349,13 +349,13 @@ public class ChallengerBiped : MonoBehaviour
                 counter.alignment = alignment;
                 if(nameTag != null)
                 {
-                    Vector3 pos2 = nameTag.transform.localPosition;
-                    pos2.x = -textWidth * alignment;
-                    pos2.y = Mathf.Lerp(0.25f * textScaleWhenPlayerDied, 0.2925f, addToLocation);
-                    nameTag.transform.localPosition = pos2;
+                    Vector3 nameTagPos = nameTag.transform.localPosition;
+                    nameTagPos.x = -textWidth * alignment;
+                    nameTagPos.y = Mathf.Lerp(0.25f * textScaleWhenPlayerDied, 0.2925f, addToLocation);
+                    nameTag.transform.localPosition = nameTagPos;
                 }
                 counter.transform.position = pos;
-                counter.transform.localScale = Vector3.one * scale2;
+                counter.transform.localScale = Vector3.one * counterScale;
                 if(arrow != null)
                 {
                     arrow.transform.localPosition = new Vector3(-(alignment - 0.5f) * 0.25f, -0.3f, 0);
