@@ -47,7 +47,7 @@ public class RecordGameplay : MonoBehaviour
 
 	public bool HasSaved
 	{
-		get { bool ret = m_hasSaved; return ret == true; }
+		get { return m_hasSaved; }
 	}
 
 	public float SaveProgress
