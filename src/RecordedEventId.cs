@@ -18,7 +18,7 @@ public static class RecordedEventId {
 		return (int)deathType + DeathTypesStart;
 	}
 	public static BiPed.DeathType GetDeathTypeForEventId(int eventId) {
-		if (eventId >= DeathTypesStart && eventId < DeathTypesStart + 9) {
+		if (eventId >= DeathTypesStart && eventId < DeathTypesStart + (int)BiPed.DeathType.Count) {
 			return (BiPed.DeathType) (eventId - DeathTypesStart);
 		}
 
