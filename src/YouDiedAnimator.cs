@@ -15,49 +15,49 @@ public class YouDiedAnimator : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
-        FontRenderer componentInChildren = base.GetComponentInChildren<FontRenderer>();
+        FontRenderer fontRenderer = base.GetComponentInChildren<FontRenderer>();
         if (Score.Instance.isNewBest)
         {
-            componentInChildren.translationKey = Strings.NewBest;
+            fontRenderer.translationKey = Strings.NewBest;
         }
         else if (BiPed.Instance != null && BiPed.Instance.deathType == BiPed.DeathType.ReachedCheckpoint)
         {
-            componentInChildren.translationKey = Strings.RaceModeFinish;
+            fontRenderer.translationKey = Strings.RaceModeFinish;
         }
         else
         {
-            List<string> list = new List<string>();
-            Translations instance = Translations.Instance;
+            List<string> phraseKeys = new List<string>();
+            Translations translations = Translations.Instance;
             // When a forced phrase is set, nothing is excluded, so the forced index refers to the
             // full list.
             if (DebugOptions.ForceDeathText >= 0)
             {
                 YouDiedAnimator.lastChosenKey = string.Empty;
             }
-            for (int i = 0; i < instance.NumTranslations; i++)
+            for (int i = 0; i < translations.NumTranslations; i++)
             {
-                string translationKey = instance.GetTranslationKey(i);
+                string translationKey = translations.GetTranslationKey(i);
                 // The last shown phrase is left out so the same one never appears twice in a row.
                 if (translationKey != YouDiedAnimator.lastChosenKey && translationKey.StartsWith("DeathPhrase"))
                 {
-                    if (instance.IsTranslated(i, Translations.SupportedLanguage.Unknown))
+                    if (translations.IsTranslated(i, Translations.SupportedLanguage.Unknown))
                     {
-                        list.Add(translationKey);
+                        phraseKeys.Add(translationKey);
                     }
                 }
             }
-            // The int overload excludes the maximum, so the index is always below list.Count.
-            int num = UnityEngine.Random.Range(0, list.Count);
+            // The int overload excludes the maximum, so the index is always below phraseKeys.Count.
+            int phraseIndex = UnityEngine.Random.Range(0, phraseKeys.Count);
             if (DebugOptions.ForceDeathText >= 0)
             {
                 // Clamped so a forced index past the end picks the last phrase.
-                num = Mathf.Min(DebugOptions.ForceDeathText, list.Count - 1);
+                phraseIndex = Mathf.Min(DebugOptions.ForceDeathText, phraseKeys.Count - 1);
             }
-            YouDiedAnimator.lastChosenKey = list.GetElementOrDefault(num);
-            componentInChildren.translationKey = new TranslationReference(YouDiedAnimator.lastChosenKey, false);
+            YouDiedAnimator.lastChosenKey = phraseKeys.GetElementOrDefault(phraseIndex);
+            fontRenderer.translationKey = new TranslationReference(YouDiedAnimator.lastChosenKey, false);
         }
-        componentInChildren.animateInStartingAtUnscaledTime = Game.unscaledTime;
-        componentInChildren.animateOutStartingAtUnscaledTime = Game.unscaledTime + this.holdTime;
+        fontRenderer.animateInStartingAtUnscaledTime = Game.unscaledTime;
+        fontRenderer.animateOutStartingAtUnscaledTime = Game.unscaledTime + this.holdTime;
         base.transform.localScale = Vector3.one;
     }
 
