@@ -54,11 +54,11 @@ public class ChallengePrepareMenu:MonoBehaviour
 			if(screenTransitionTransform != null)
 			{
 				// The slide only starts once the menu amount passes 0.5. Anchors keep the panel
-				// one screen tall: at zPos 0 it sits fully above the screen, and at 1 it covers
+				// one screen tall: at slideAmount 0 it sits fully above the screen, and at 1 it covers
 				// it.
-				float zPos = Game.GetDistanceForTime(Mathf.InverseLerp(0.5f, 1, Game.Instance.challengePrepareMenuAmount));
-				screenTransitionTransform.anchorMin = new Vector2(0, 1 - zPos);
-				screenTransitionTransform.anchorMax = new Vector2(1, 1 + (1-zPos));
+				float slideAmount = Game.GetDistanceForTime(Mathf.InverseLerp(0.5f, 1, Game.Instance.challengePrepareMenuAmount));
+				screenTransitionTransform.anchorMin = new Vector2(0, 1 - slideAmount);
+				screenTransitionTransform.anchorMax = new Vector2(1, 1 + (1-slideAmount));
 			}
 		}
 	}
