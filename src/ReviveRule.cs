@@ -92,7 +92,7 @@ public class ReviveRule
                             Inventory.Instance.ReviveOptionShowCount.Value < 5 ? 1f :
                             Mathf.Clamp(
                                 Mathf.Max(
-                                    (float)(Inventory.Instance.RevivesUsed.Value + 3)) / (float)Inventory.Instance.ReviveOptionShowCount.Value
+                                    (float)(Inventory.Instance.RevivesUsed.Value + 3)) / Inventory.Instance.ReviveOptionShowCount.Value
                                 + 0.25f
                                 , 0.5f, 1f);
 
