@@ -19,10 +19,10 @@ public class Score : MonoBehaviour
     {
         get
         {
-            BiPed b = BiPed.Instance;
-            if (b != null)
+            BiPed biPed = BiPed.Instance;
+            if (biPed != null)
             {
-                return b.totalTimeAliveStepping;
+                return biPed.totalTimeAliveStepping;
             }
             return 0f;
         }
@@ -37,8 +37,7 @@ public class Score : MonoBehaviour
 			// Example: 12.37 s gives 123. The stored m_score is ignored there.
 			if (World.Instance.scoreType == World.ScoreType.TIMED)
 			{
-				var score = (totalGameTime * 10f).FloorToInt ();
-                return score;
+				return (totalGameTime * 10f).FloorToInt ();
 			}
 
             return m_score;
@@ -132,7 +131,7 @@ public class Score : MonoBehaviour
         if (value > 0)
         {
             var currentTime = Game.unscaledTime;
-            FontRenderer comboText = (FontRenderer)Instantiate(comboTextPrefab);
+            FontRenderer comboText = Instantiate(comboTextPrefab);
             comboText.translationKey = Strings.Combo;
             comboText.numberToInsert = value;
             comboText.transform.SetLocalZPosition(zPos + comboText.transform.localPosition.z);
@@ -171,7 +170,7 @@ public class Score : MonoBehaviour
     {
 		var currentTime = Game.unscaledTime;
 
-		FontRenderer comboText = (FontRenderer)Instantiate(comboTextPrefab);
+		FontRenderer comboText = Instantiate(comboTextPrefab);
         comboText.translationKey = Strings.Faster;
         comboText.transform.localPosition += pos;
 
@@ -197,7 +196,7 @@ public class Score : MonoBehaviour
     {
 		var currentTime = Game.unscaledTime;
 
-		FontRenderer comboText = (FontRenderer)Instantiate(comboTextPrefab);
+		FontRenderer comboText = Instantiate(comboTextPrefab);
         comboText.translationKey = Strings.Combo;
         comboText.numberToInsert = value;
         comboText.transform.position = pos;
@@ -406,16 +405,16 @@ public class Score : MonoBehaviour
         // Moves at 2 units per second, so sliding fully in or out takes 0.5 s.
         coinCounterInAmount = Mathf.MoveTowards(coinCounterInAmount, shouldShowCoins ? 1f : 0f, Game.unscaledDeltaTime * 2f);
         
-		float alwaysInAmount = 0f;
-		Vector3 coinFinalPositionVector = menuFinalPosition.position;
+		float menuAlignment = 0f;
+		Vector3 counterFinalPosition = menuFinalPosition.position;
 		bool isChallenge = Game.Instance.IsChallengeLoaded;
 		if (isChallenge && finalMenuAmount > 0f)
 		{
-			alwaysInAmount = 0.5f;
-			coinFinalPositionVector = MainButtons.Instance.localChallengePlayerUI.scorePosition.position;
+			menuAlignment = 0.5f;
+			counterFinalPosition = MainButtons.Instance.localChallengePlayerUI.scorePosition.position;
 		}
 
-        counter.alignment = Mathf.Lerp(0.5f, alwaysInAmount, finalMenuAmount);
+        counter.alignment = Mathf.Lerp(0.5f, menuAlignment, finalMenuAmount);
 		coinCounter.alignment = Mathf.Lerp (0.5f, 1f, finalMenuAmount);
 
         counter.fontSize = Mathf.Lerp(scaleWhenInGame, scaleWhenInMenu, finalMenuAmount) * alphaMul;
@@ -453,7 +452,7 @@ public class Score : MonoBehaviour
 
         // The menu target is converted into menuTransform's local space and scaled by its local
         // scale. pushBack moves the counters up to 5 units back while a selection menu opens.
-        transform.localPosition = Vector3.Lerp(Vector3.zero, Vector3.Scale(menuTransform.InverseTransformPoint(coinFinalPositionVector), menuTransform.localScale), finalMenuAmount) - Vector3.forward * pushBack;
+        transform.localPosition = Vector3.Lerp(Vector3.zero, Vector3.Scale(menuTransform.InverseTransformPoint(counterFinalPosition), menuTransform.localScale), finalMenuAmount) - Vector3.forward * pushBack;
         coinCounterTransform.localPosition = Vector3.Lerp(Vector3.up * coinCounterLerp, Vector3.Scale(menuTransform.InverseTransformPoint(coinFinalPosition.position), menuTransform.localScale), finalMenuAmount) - Vector3.forward * pushBack;
         
 		// A zero font size hides the counter. The coin counter is then deactivated too, since it
