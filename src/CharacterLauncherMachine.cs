@@ -93,9 +93,9 @@ public class CharacterLauncherMachine : MonoBehaviour
             {
                 float blendTime = 0.75f;
 
-                float tile = GetPositionForTile(playerLandedOnTile);
+                float tilePos = GetPositionForTile(playerLandedOnTile);
                 float amount = Mathf.InverseLerp(playerLandedAtTime, playerLandedAtTime + blendTime, Time.time);
-                tempZFocus = Mathf.Lerp(tempZFocus, tile, Game.GetDistanceForTime(amount));
+                tempZFocus = Mathf.Lerp(tempZFocus, tilePos, Game.GetDistanceForTime(amount));
             }
 
             return tempZFocus;
@@ -288,8 +288,8 @@ public class CharacterLauncherMachine : MonoBehaviour
 
                 if (BiPed.ActiveDeadInstance != null)
                 {
-                    Vector3 shift2 = headPos.position - BiPed.ActiveDeadInstance.head.initialCenterOfMass;
-                    BiPed.ActiveDeadInstance.RebaseWholeBody(shift2, Quaternion.identity);
+                    Vector3 corpseBasePos = headPos.position - BiPed.ActiveDeadInstance.head.initialCenterOfMass;
+                    BiPed.ActiveDeadInstance.RebaseWholeBody(corpseBasePos, Quaternion.identity);
                 }
             }
             hitPlayerAtTime = -1f;
@@ -323,8 +323,8 @@ public class CharacterLauncherMachine : MonoBehaviour
 
                 if (BiPed.ActiveDeadInstance != null)
                 {
-                    Vector3 shift2 = headPos.position - BiPed.ActiveDeadInstance.head.initialCenterOfMass;
-                    BiPed.ActiveDeadInstance.RebaseWholeBody(shift2, Quaternion.identity);
+                    Vector3 corpseBasePos = headPos.position - BiPed.ActiveDeadInstance.head.initialCenterOfMass;
+                    BiPed.ActiveDeadInstance.RebaseWholeBody(corpseBasePos, Quaternion.identity);
                 }
             }
 
@@ -365,8 +365,8 @@ public class CharacterLauncherMachine : MonoBehaviour
         // Per-frame decay factor is friction, so the spin is an exponential decay: total remaining
         // travel is -velocity / ln(friction). Example: friction 0.95 gives ln ≈ -0.0513, so
         // velocity 5 coasts about 97.5 more indices.
-        float lastTileContribution = Mathf.Log(friction);
-		float willStopAt = rotatedToIndex - velocity * (1f / lastTileContribution);
+        float logFriction = Mathf.Log(friction);
+		float willStopAt = rotatedToIndex - velocity * (1f / logFriction);
 
 		// Adds a random 0..launchTypes.Length-1 so the wheel does not always stop on the same
 		// wedge; the wedge type is replaced below, only the number of whole turns survives.
@@ -524,8 +524,8 @@ public class CharacterLauncherMachine : MonoBehaviour
                 // Integer division keeps the number of whole wheel cycles already committed, then
                 // the desired wedge index is substituted so the stop lands on the rarity of the
                 // chosen tile. Example: 4 types, 27 → 6 cycles → 24 + desiredTypeIndex.
-                int wheelTurnTimes4 = willLandOnSelection / launchTypes.Length;
-                willLandOnSelection = wheelTurnTimes4 * launchTypes.Length + desiredTypeIndex;
+                int wholeCycles = willLandOnSelection / launchTypes.Length;
+                willLandOnSelection = wholeCycles * launchTypes.Length + desiredTypeIndex;
 
                 break;
             }
@@ -560,10 +560,10 @@ public class CharacterLauncherMachine : MonoBehaviour
         {
             if (unlockedSlice != null)
             {
-                var value = Inventory.GetSelectionValueForSliceType((int)unlockedSlice.type);
+                var selection = Inventory.GetSelectionValueForSliceType((int)unlockedSlice.type);
 
                 //set the value
-                value.Value = unlockedSlice.characterIndex;
+                selection.Value = unlockedSlice.characterIndex;
             }
 
             Game.Instance.mainButtons.RestartGameOrUnloadChallenge();
@@ -802,8 +802,8 @@ public class CharacterLauncherMachine : MonoBehaviour
                 // vertical error weighted by a third.
                 if (amountIn <= 0.1f && !hasClawStoppedMoving)
                 {
-                    Vector3 localPos = head.transform.TransformPoint(new Vector3(0f, 0f, 0.4f));
-                    Vector3 diff = headPos.position - localPos;
+                    Vector3 headFrontPos = head.transform.TransformPoint(new Vector3(0f, 0f, 0.4f));
+                    Vector3 diff = headPos.position - headFrontPos;
                     diff.y *= 0.33f; // y diff is okay
 
                     if (diff.magnitude < 0.2f)
@@ -844,11 +844,11 @@ public class CharacterLauncherMachine : MonoBehaviour
         if (velocity != 0f)
         {
             float dt = Time.deltaTime * 60f;
-            float lastTileContribution = Mathf.Log(friction);
+            float logFriction = Mathf.Log(friction);
             // Exact integral of the decaying velocity over dt frames at 60 fps, so the spin stays
             // frame-rate independent and agrees with the stop prediction in StartLaunch.
-            rotatedToIndex += velocity * (Mathf.Pow((float)Math.E, lastTileContribution * dt) / lastTileContribution - 1.0f / lastTileContribution);
-            velocity *= Mathf.Pow((float)Math.E, lastTileContribution * dt);
+            rotatedToIndex += velocity * (Mathf.Pow((float)Math.E, logFriction * dt) / logFriction - 1.0f / logFriction);
+            velocity *= Mathf.Pow((float)Math.E, logFriction * dt);
         }
 
         // We still need to play these remote indicators even if we're not going to be designators, so that
@@ -1002,8 +1002,8 @@ public class CharacterLauncherMachine : MonoBehaviour
                 // Tiles within 8 units of the machine origin are not drawn.
                 if (basePos.z - transform.position.z > 8f)
                 {
-                    Matrix4x4 mat = Matrix4x4.TRS(basePos + Vector3.up * 0.0625f * 2f, Quaternion.identity, new Vector3(tileWidth, 0.125f, distancePerTile - 0.0625f));
-                    Material mat2 = refs.defaultMaterial;
+                    Matrix4x4 tileMatrix = Matrix4x4.TRS(basePos + Vector3.up * 0.0625f * 2f, Quaternion.identity, new Vector3(tileWidth, 0.125f, distancePerTile - 0.0625f));
+                    Material tileMaterial = refs.defaultMaterial;
 
                     // Never lock up the special tiles
                     if (charProps != null)
@@ -1028,7 +1028,7 @@ public class CharacterLauncherMachine : MonoBehaviour
                         if (!isUnlocked)
                         {
                             block = capsuleUVoffset;
-                            mat2 = usedMat;
+                            tileMaterial = usedMat;
                         }
                         else
                         {
@@ -1050,7 +1050,7 @@ public class CharacterLauncherMachine : MonoBehaviour
                             {
                                 // Rarity selects a horizontal atlas slot of 1/32 width; rarity 1
                                 // is slot 0.
-                                typeOffset = (charProps.characterProperties.rarity- 1) / (float)32f;
+                                typeOffset = (charProps.characterProperties.rarity- 1) / 32f;
                             }
 
                         }
@@ -1067,7 +1067,7 @@ public class CharacterLauncherMachine : MonoBehaviour
                         }
                     }
 
-                    SceneRender.DrawMesh(tileMesh, mat, mat2, Layers.Default.Index, null, 0, block);
+                    SceneRender.DrawMesh(tileMesh, tileMatrix, tileMaterial, Layers.Default.Index, null, 0, block);
                 }
             }
         }
@@ -1173,7 +1173,7 @@ public class CharacterLauncherMachine : MonoBehaviour
 					CharacterRigidbody belly = bp.belly;
 					Vector3 bellyPos = belly.centerOfMassPos;
 
-					float mult = 1f;
+					float latterFrictionMult = 1f;
 					// Limbs other than the belly start at half pull and reach full pull after 5%
 					// of the jump.
 					float latterSpeedMult = Mathf.Lerp(0.5f, 1f, amountThroughJump * 20f);
@@ -1192,7 +1192,7 @@ public class CharacterLauncherMachine : MonoBehaviour
 
                             if (body != belly)
                             {
-                                frictionMult *= mult;
+                                frictionMult *= latterFrictionMult;
                                 speedMult *= latterSpeedMult;
                             }
 
@@ -1366,14 +1366,14 @@ public class CharacterLauncherMachine : MonoBehaviour
             {
                 // Inside a rarity, tile = 3 * character + slice type; the void tile at the end
                 // fails the numCharacters check and yields null.
-                int characterIndex = tileIndex - type.firstTile;
-                int theChar = characterIndex / 3;
+                int tileInRarity = tileIndex - type.firstTile;
+                int characterIndex = tileInRarity / 3;
 
-                if (theChar < type.numCharacters)
+                if (characterIndex < type.numCharacters)
                 {
-                    int sliceType = characterIndex % 3;
+                    int sliceType = tileInRarity % 3;
 
-                    CharacterProperties charProp = Utils.GetElementOrDefault(type.characters, theChar);
+                    CharacterProperties charProp = Utils.GetElementOrDefault(type.characters, characterIndex);
                     if (charProp != null)
                     {
                         return charProp.GetPropertiesForSliceType((CharacterSlice.Type)sliceType);
