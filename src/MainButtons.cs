@@ -757,18 +757,18 @@ public class MainButtons : MonoBehaviour {
 		// The upsells are tried in priority order: revive, then badge, then double coins, then
 		// upload. Each is considered only if none before it is already showing.
 		if (!shouldShowAnyUpsellsBeforeGameOver && BiPed.Instance.numberOfRevives == 0 && incentivisedAdIsReady && !isChallengeLoaded && Game.Instance.thisGame.missionCompleted && !Game.Instance.thisGame.purchaseSuccessful) {
-			InventoryItem previousShowCount = Inventory.Instance.GetItem("doubleCoinsChance", 3);
+			InventoryItem doubleCoinsChance = Inventory.Instance.GetItem("doubleCoinsChance", 3);
 			// The chance counter starts at 3, so a run that completed its mission first has a
 			// 3-in-10 chance to offer double coins. Each unshown run raises the chance by 1 in 10.
 			// After a showing the counter is set to 2 and then incremented, so it restarts at 3.
-			if (previousShowCount.Value > UnityEngine.Random.Range(0, 10)) {
+			if (doubleCoinsChance.Value > UnityEngine.Random.Range(0, 10)) {
 				shouldShowDoubleCoinsMenu = true;
 				doubleCoinsNumber.numberToInsert = Game.Instance.thisGame.coinsCollected;
 				doubleCoinsCounter.customDesiredValue = doubleCoinsMenuTimer;
 				doubleCoinsCounter.Reset();
-				previousShowCount.Value = 2;
+				doubleCoinsChance.Value = 2;
 			}
-			previousShowCount.Value++;
+			doubleCoinsChance.Value++;
 		}
 		
 		if (!shouldShowAnyUpsellsBeforeGameOver && gameplayRecorder.IsRecording && !isChallengeLoaded) {
@@ -816,19 +816,19 @@ public class MainButtons : MonoBehaviour {
 
 		bool showAQuickMatchPopupForThisGame = false;
 
-		const int level = 22;
+		const int unlockDistance = 22;
 
 		int currentWorldDistanceReached = World.worlds[0].DistanceReachedBaseValue.Value;
 		int currentGameCount = inv.Games.Value;
 
 		int gamesSinceQuickMatchLastShown = currentGameCount - inv.LastForcedQuickmatchPopupForGame.Value;
 
-		bool hasCrossedLevelSkip = false;
+		bool forceQuickMatchPopup = false;
 
 		// Quick-match prompts unlock when distance passes 22 after more than 5 games, or when
 		// distance reaches 29 at any game count.
-		bool isCurrentLevelSix = currentWorldDistanceReached > level && currentGameCount > 5 || !(currentWorldDistanceReached < 29);
-		if (SteppyChallenges.IsSupported && isCurrentLevelSix) {
+		bool quickMatchUnlocked = currentWorldDistanceReached > unlockDistance && currentGameCount > 5 || !(currentWorldDistanceReached < 29);
+		if (SteppyChallenges.IsSupported && quickMatchUnlocked) {
 			showAQuickMatchPopupForThisGame = true;
 		}
 
@@ -859,7 +859,7 @@ public class MainButtons : MonoBehaviour {
 
 			if (!willShowLimitedTime) {
 
-				if (isCurrentLevelSix && !inv.HasFiredMultiplayerUnlockedAnalyticEvent.Bool) {
+				if (quickMatchUnlocked && !inv.HasFiredMultiplayerUnlockedAnalyticEvent.Bool) {
 					inv.HasFiredMultiplayerUnlockedAnalyticEvent.Bool = true;
 					Analytics.CustomEvent ("multiplayer_unlocked", new Dictionary<string, object> { { "social_enabled", SteppyChallenges.IsSupported }, { "social_disabled", !SteppyChallenges.IsSupported }});
 				}
@@ -868,11 +868,11 @@ public class MainButtons : MonoBehaviour {
 				// (marker at 0 or below) or more than 40 games have passed since the last one.
 				bool quickmatchCountdownReset = inv.LastForcedQuickmatchPopupForGame.Value <= 0 || gamesSinceQuickMatchLastShown > 40;
 				if (showAQuickMatchPopupForThisGame && quickmatchCountdownReset) {
-					hasCrossedLevelSkip = true;
+					forceQuickMatchPopup = true;
 				}
 			}
 
-			if (hasCrossedLevelSkip) {
+			if (forceQuickMatchPopup) {
 				willShowQuickMatchReminder = true;
 				delayBottomButtons = true;
 
@@ -1207,14 +1207,14 @@ public class MainButtons : MonoBehaviour {
 		}
 
 		// finally, pump values in and out
-		float animSpeedNotUnscaled = Game.unscaledDeltaTime * 2f;
+		float unscaledAnimSpeed = Game.unscaledDeltaTime * 2f;
 
-		uploadCanvasInAmount = Utils.MoveUnilateralTowards(uploadCanvasInAmount, shouldShowUploadCanvas && specialButtonsInAmount < 0.1f && !gameplayRecorder.IsRecording, animSpeedNotUnscaled * 2, animSpeedNotUnscaled * 2);
+		uploadCanvasInAmount = Utils.MoveUnilateralTowards(uploadCanvasInAmount, shouldShowUploadCanvas && specialButtonsInAmount < 0.1f && !gameplayRecorder.IsRecording, unscaledAnimSpeed * 2, unscaledAnimSpeed * 2);
 		if (uploadCanvasInAmount > 0) {
 			specialButtonsVisible = false;
 		}
 		
-		float speed = animSpeedNotUnscaled;
+		float speed = unscaledAnimSpeed;
 		
 		// When the canvas toggles, the amounts jump at speed 100 instead of easing, so the buttons
 		// are not seen mid-animation.
@@ -1262,14 +1262,14 @@ public class MainButtons : MonoBehaviour {
 			// offset.
 			Vector2 viewportPoint = new Vector2(Utils.LinearInverse(Mathf.Cos(t * Mathf.PI * 0.5f)), Mathf.Sin(t * Mathf.PI * 0.5f));
 
-			Vector2 c1 = new Vector2(Mathf.LerpUnclamped(bottomOutOfFrame.x, topCenterPoint.x, viewportPoint.x), Mathf.LerpUnclamped(bottomOutOfFrame.y, topCenterPoint.y, viewportPoint.y));
-			Vector2 c2 = new Vector2(Mathf.LerpUnclamped(bottomOnScreenOffset.x, topCenterOffset.x, viewportPoint.x), Mathf.LerpUnclamped(bottomOnScreenOffset.y, topCenterOffset.y, viewportPoint.y));
+			Vector2 anchorPoint = new Vector2(Mathf.LerpUnclamped(bottomOutOfFrame.x, topCenterPoint.x, viewportPoint.x), Mathf.LerpUnclamped(bottomOutOfFrame.y, topCenterPoint.y, viewportPoint.y));
+			Vector2 offsetCentre = new Vector2(Mathf.LerpUnclamped(bottomOnScreenOffset.x, topCenterOffset.x, viewportPoint.x), Mathf.LerpUnclamped(bottomOnScreenOffset.y, topCenterOffset.y, viewportPoint.y));
 
-			uploadCanvas.anchorMin = c1;
-			uploadCanvas.anchorMax = c1;
+			uploadCanvas.anchorMin = anchorPoint;
+			uploadCanvas.anchorMax = anchorPoint;
 
-			uploadCanvas.offsetMin = c2 - bottomRightSize * 0.5f;
-			uploadCanvas.offsetMax = c2 + bottomRightSize * 0.5f;
+			uploadCanvas.offsetMin = offsetCentre - bottomRightSize * 0.5f;
+			uploadCanvas.offsetMax = offsetCentre + bottomRightSize * 0.5f;
 
 			uploadCanvas.localScale = new Vector3(scaleCurveX.Evaluate(uploadCanvasInAmount), scaleCurveY.Evaluate(uploadCanvasInAmount), uploadCanvasInAmount);
 			uploadCanvas.gameObject.SetActive(uploadCanvasInAmount > 0);
