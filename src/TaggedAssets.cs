@@ -26,11 +26,11 @@ public class TaggedAssets : ScriptableObject, ISerializationCallbackReceiver {
 
 		public float totalChance {
 			get {
-				float num = 0f;
+				float total = 0f;
 				for (int i = 0; i < count; i++) {
-					num += potentialAssets[i].matchChance;
+					total += potentialAssets[i].matchChance;
 				}
-				return num;
+				return total;
 			}
 		}
 
@@ -64,16 +64,16 @@ public class TaggedAssets : ScriptableObject, ISerializationCallbackReceiver {
 		/// the first total of 1 and lands on the second asset.
 		/// </summary>
 		public TaggedAsset PickRandom(float randUnilateral) {
-			float num = 0f;
+			float total = 0f;
 			for (int i = 0; i < count; i++) {
-				num += potentialAssets[i].matchChance;
+				total += potentialAssets[i].matchChance;
 			}
-			float num2 = randUnilateral * num;
-			num = 0f;
+			float target = randUnilateral * total;
+			total = 0f;
 			for (int j = 0; j < count; j++) {
 				PotentialTagMatch potentialTagMatch = potentialAssets[j];
-				num += potentialTagMatch.matchChance;
-				if (num2 < num) {
+				total += potentialTagMatch.matchChance;
+				if (target < total) {
 					return potentialTagMatch.asset;
 				}
 			}
@@ -177,10 +177,10 @@ public class TaggedAssets : ScriptableObject, ISerializationCallbackReceiver {
 					// An asset is excluded only when both it and the restriction have a positive
 					// identifier for a tag and the two differ; a 0 on either side matches
 					// anything.
-					for (int num = restrictTagsToIdentifiers.count - 1; num >= 0; num--) {
-						int identifierForTag = taggedAsset.GetIdentifierForTag(restrictTagsToIdentifiers.pairs[num].tag);
-						int identifier = restrictTagsToIdentifiers.pairs[num].identifier;
-						if (identifierForTag > 0 && identifier > 0 && identifierForTag != identifier) {
+					for (int j = restrictTagsToIdentifiers.count - 1; j >= 0; j--) {
+						int assetIdentifier = taggedAsset.GetIdentifierForTag(restrictTagsToIdentifiers.pairs[j].tag);
+						int requiredIdentifier = restrictTagsToIdentifiers.pairs[j].identifier;
+						if (assetIdentifier > 0 && requiredIdentifier > 0 && assetIdentifier != requiredIdentifier) {
 							taggedAsset = null;
 							break;
 						}
@@ -223,13 +223,13 @@ public class TaggedAssets : ScriptableObject, ISerializationCallbackReceiver {
 	/// Assets with no tags are removed before saving, so they never persist.
 	/// </summary>
 	public void OnBeforeSerialize() {
-		int num = 0;
-		while (num < assets.Count) {
-			if (assets[num].tags.Count == 0) {
-				assets.RemoveAt(num);
+		int i = 0;
+		while (i < assets.Count) {
+			if (assets[i].tags.Count == 0) {
+				assets.RemoveAt(i);
 			}
 			else {
-				num++;
+				i++;
 			}
 		}
 		serialisationIndex++;
