@@ -72,9 +72,9 @@ public class TaggedAssetLoader : RandomisedLevelComponent {
     public override void OnDisable() {
         if (hasStartedSpawning) {
             for (int i = 0; i < base.transform.childCount; i++) {
-                Transform transform = base.transform.GetChild(i);
-                if (transform.transform.childCount > 0) {
-                    Utils.DestroyObject(transform.transform.GetChild(0).gameObject, false);
+                Transform slot = base.transform.GetChild(i);
+                if (slot.transform.childCount > 0) {
+                    Utils.DestroyObject(slot.transform.GetChild(0).gameObject, false);
                 }
             }
             hasStartedSpawning = false;
@@ -92,8 +92,8 @@ public class TaggedAssetLoader : RandomisedLevelComponent {
         // With no slot children there would be nothing to spawn into, so a single slot at the
         // local origin is made.
         if (base.transform.childCount == 0) {
-            GameObject gameObject = new GameObject("origin");
-            gameObject.transform.SetParent(base.transform, false);
+            GameObject origin = new GameObject("origin");
+            origin.transform.SetParent(base.transform, false);
         }
         hasStartedSpawning = true;
         // The draw happens even when forceAtLeastOne is off, so the random sequence stays the same
@@ -122,16 +122,16 @@ public class TaggedAssetLoader : RandomisedLevelComponent {
         result.assetRandomness = Utils.NextUnilateral(rand);
         result.spawn = !Utils.NextBool(rand, chanceOfNothing);
         result.scale = Vector3.one;
-        Vector3 vector = new Vector3(Utils.NextUnilateral(rand), Utils.NextUnilateral(rand), Utils.NextUnilateral(rand));
+        Vector3 scaleExponents = new Vector3(Utils.NextUnilateral(rand), Utils.NextUnilateral(rand), Utils.NextUnilateral(rand));
         if (uniformScale) {
             // Uniform scale reuses the x exponent, so all three axes scale by the same factor.
-            vector.y = vector.x;
-            vector.z = vector.x;
+            scaleExponents.y = scaleExponents.x;
+            scaleExponents.z = scaleExponents.x;
         }
         for (int i = 0; i < 3; i++) {
             // The factor is scaleVariance raised to a value in [0,1]; with a variance of 2 and a
             // draw of 0.5 the factor is about 1.41, and a variance of 1 always gives 1.
-            result.scale[i] *= Mathf.Pow(scaleVariance[i], vector[i]);
+            result.scale[i] *= Mathf.Pow(scaleVariance[i], scaleExponents[i]);
             if (Utils.NextBool(rand, chanceOfSwappingAxis[i])) {
                 // A negative scale mirrors the asset along that axis.
                 result.scale[i] = 0f - result.scale[i];
@@ -156,7 +156,7 @@ public class TaggedAssetLoader : RandomisedLevelComponent {
     /// resumes on the next Update.
     /// </summary>
     private void LoadNextAsset(bool instantly) {
-        int num = 0;
+        int attempts = 0;
         while (currentlySpawningChild < base.transform.childCount) {
             if (nextAssetToSpawn == null) {
                 nextAssetSpawnState = GetSpawnState(random);
@@ -175,23 +175,23 @@ public class TaggedAssetLoader : RandomisedLevelComponent {
             }
             if (nextAssetToSpawn.isAssetLoaded) {
                 Transform parent = base.transform.GetChild(currentlySpawningChild);
-                GameObject gameObject = (nextAssetToSpawn.InstantiateAsset() as GameObject);
+                GameObject spawned = (nextAssetToSpawn.InstantiateAsset() as GameObject);
                 // Cleared before the null check, so an asset that fails to instantiate still moves
                 // on to the next slot.
                 nextAssetToSpawn = null;
                 currentlySpawningChild++;
-                if (gameObject != null) {
-                    gameObject.transform.localPosition = nextAssetSpawnState.offset;
-                    gameObject.transform.localScale = nextAssetSpawnState.scale;
+                if (spawned != null) {
+                    spawned.transform.localPosition = nextAssetSpawnState.offset;
+                    spawned.transform.localScale = nextAssetSpawnState.scale;
                     // worldPositionStays is false, so the offset and scale set above are kept as
                     // local values under the slot.
-                    gameObject.transform.SetParent(parent.transform, false);
-                    gameObject.SetActive(true);
+                    spawned.transform.SetParent(parent.transform, false);
+                    spawned.SetActive(true);
                     if (!instantly) {
                         break;
                     }
                 }
-            } else if (++num > 1000) {
+            } else if (++attempts > 1000) {
                 Debug.LogError("SOMETHING HAS GONE WRONG. Could not load asset " + nextAssetToSpawn.loadPath);
                 break;
             }
