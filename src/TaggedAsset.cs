@@ -87,10 +87,10 @@ public class TaggedAsset {
 	public AssetPool assetPool {
 		get {
 			if (_assetPool == null) {
-				GameObject gameObject = loadedAsset as GameObject;
-				if (gameObject != null) {
-					PoolableAsset comp = gameObject.GetOrCreateComponent<PoolableAsset>();
-					_assetPool = AssetPool.GetOrCreateAssetPoolForAsset(comp);
+				GameObject prefab = loadedAsset as GameObject;
+				if (prefab != null) {
+					PoolableAsset poolable = prefab.GetOrCreateComponent<PoolableAsset>();
+					_assetPool = AssetPool.GetOrCreateAssetPoolForAsset(poolable);
 				}
 			}
 			return _assetPool;
@@ -105,9 +105,9 @@ public class TaggedAsset {
 			return assetPool.InstantiateNewPoolableAsset().gameObject;
 		}
 		if (loadedAsset != null) {
-			UnityEngine.Object @object = UnityEngine.Object.Instantiate(loadedAsset);
-			@object.name = loadedAsset.name;
-			return @object;
+			UnityEngine.Object instance = UnityEngine.Object.Instantiate(loadedAsset);
+			instance.name = loadedAsset.name;
+			return instance;
 		}
 		return null;
 	}
@@ -119,9 +119,9 @@ public class TaggedAsset {
 		for (int i = 0; i < tags.Count; i++) {
 			if (tags[i].tag == tag) {
 				if (amount > 0f) {
-					Tag value = tags[i];
-					value.amount = amount;
-					tags[i] = value;
+					Tag entry = tags[i];
+					entry.amount = amount;
+					tags[i] = entry;
 				}
 				else {
 					tags.RemoveAt(i);
@@ -131,11 +131,11 @@ public class TaggedAsset {
 		}
 		// A new tag starts with identifier 0, which the matching code treats as no identifier.
 		if (amount > 0f) {
-			Tag item = new Tag {
+			Tag newTag = new Tag {
 				amount = amount,
 				tag = tag
 			};
-			tags.Add(item);
+			tags.Add(newTag);
 			tags.Sort((Tag cmp1, Tag cmp2) => cmp1.tag.CompareTo(cmp2.tag));
 		}
 	}
@@ -164,9 +164,9 @@ public class TaggedAsset {
 	public void SetIdentifierForTag(int tag, int identifier) {
 		for (int i = 0; i < tags.Count; i++) {
 			if (tags[i].tag == tag) {
-				Tag value = tags[i];
-				value.identifier = identifier;
-				tags[i] = value;
+				Tag entry = tags[i];
+				entry.identifier = identifier;
+				tags[i] = entry;
 			}
 		}
 	}
