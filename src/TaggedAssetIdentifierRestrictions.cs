@@ -17,25 +17,25 @@ public static class TaggedAssetIdentifierRestrictions {
 	}
 
 	public static void IdentifierWasChosenForTag(Transform forTransform, int tag, int identifier) {
-		RestrictedTagIdentifiers result = GetActiveTagRestrictions(forTransform);
-		if (result == null) {
+		RestrictedTagIdentifiers tagRestrictions = GetActiveTagRestrictions(forTransform);
+		if (tagRestrictions == null) {
 			// Entries of destroyed transforms are dropped whenever a new one is added.
 			foreach (Transform key in new List<Transform>(restrictions.Keys)) {
 				if (key == null) {
 					restrictions.Remove(key);
 				}
 			}
-			restrictions[forTransform] = result = new RestrictedTagIdentifiers();
+			restrictions[forTransform] = tagRestrictions = new RestrictedTagIdentifiers();
 		}
-		for (int i = 0; i < result.count; i++) {
-			if (result.pairs[i].tag == tag) {
-				result.pairs[i].identifier = identifier;
+		for (int i = 0; i < tagRestrictions.count; i++) {
+			if (tagRestrictions.pairs[i].tag == tag) {
+				tagRestrictions.pairs[i].identifier = identifier;
 				return;
 			}
 		}
-		if (result.count == result.pairs.Length) {
-			result.pairs = Utils.Resize(result.pairs, result.pairs.Length * 2);
+		if (tagRestrictions.count == tagRestrictions.pairs.Length) {
+			tagRestrictions.pairs = Utils.Resize(tagRestrictions.pairs, tagRestrictions.pairs.Length * 2);
 		}
-		result.pairs[result.count++] = new RestrictedTagIdentifiers.Pair { identifier = identifier, tag = tag };
+		tagRestrictions.pairs[tagRestrictions.count++] = new RestrictedTagIdentifiers.Pair { identifier = identifier, tag = tag };
 	}
 }
