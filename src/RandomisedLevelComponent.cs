@@ -75,14 +75,11 @@ public class RandomisedLevelComponent : MonoBehaviour
 		m_rand = null;
 	}
 	
-	#region Original code
 	System.Random m_rand;
 	public uint m_seed;
 	bool m_hasChosenSeed;
 	static uint topLevelSeed;
 	static bool hasChosenTopLevelSeed = false;
-	
-	#endregion
 	
 	/// <summary>
 	/// Forces the seed to be re-derived on re-enable, e.g. after the object is moved.
