@@ -425,35 +425,35 @@ public class PersistentLevelChunkPlacer : MonoBehaviour
                 restrictionsForChunk.Clear();
                 var prevChunkEnviron = GetEnvironmentTypeForChunkIndex(chunk - 1);
                 var currentChunkEnviron = GetEnvironmentTypeForChunkIndex(chunk);
-                TaggedAssets chunks = TaggedAssets.Instance;
-                s_reusableTagMatches.Reset(chunks.assets.Count);
+                TaggedAssets taggedAssets = TaggedAssets.Instance;
+                s_reusableTagMatches.Reset(taggedAssets.assets.Count);
             
-                for (int i = 0; i < chunks.assets.Count; i++)
+                for (int i = 0; i < taggedAssets.assets.Count; i++)
                 {
-                    var currentChunk = chunks.assets[i];
+                    var currentAsset = taggedAssets.assets[i];
                     float chance = 1;
 
                     if (chance > 0)
                     {
-                        chance *= prevChunkEnviron.tagConditionsForStartOfChunk.GetChanceForAssetOrOneIfInvalid(currentChunk);
+                        chance *= prevChunkEnviron.tagConditionsForStartOfChunk.GetChanceForAssetOrOneIfInvalid(currentAsset);
                     }
                     if (chance > 0)
                     {
-                        chance *= currentChunkEnviron.tagConditionsForEndOfChunk.GetChanceForAssetOrOneIfInvalid(currentChunk);
+                        chance *= currentChunkEnviron.tagConditionsForEndOfChunk.GetChanceForAssetOrOneIfInvalid(currentAsset);
                     }
                     if (chance > 0)
                     {
-                        chance *= difficulty.tags.GetChanceForAssetOrOneIfInvalid(currentChunk);
+                        chance *= difficulty.tags.GetChanceForAssetOrOneIfInvalid(currentAsset);
                     }
                     if (chance > 0 && prevChunkEnviron != currentChunkEnviron)
                     {
-                        chance *= tagConditionIfChunkEnvironmentsAreDifferent.GetChanceForAssetOrOneIfInvalid(currentChunk);
+                        chance *= tagConditionIfChunkEnvironmentsAreDifferent.GetChanceForAssetOrOneIfInvalid(currentAsset);
                     }
                     if (chance > 0 && prevChunkEnviron == currentChunkEnviron)
                     {
-                        chance *= (prevChunkEnviron.tagConditionsForMiddleChunks.GetChanceForAssetOrOneIfInvalid(currentChunk));
+                        chance *= (prevChunkEnviron.tagConditionsForMiddleChunks.GetChanceForAssetOrOneIfInvalid(currentAsset));
                     }
-                    s_reusableTagMatches.AddPossibleMatch(currentChunk, chance);
+                    s_reusableTagMatches.AddPossibleMatch(currentAsset, chance);
                 }
 
                 var currentChunkType = s_reusableTagMatches.PickRandom(chunkRand.NextUnilateral());
