@@ -223,7 +223,7 @@ public class Checkpoint : MonoBehaviour
         Utils.AddUnique<Checkpoint>(checkpoints, this);
         checkpoints.Sort(delegate (Checkpoint cmp1, Checkpoint cmp2)
         {
-            return ((Vector3)cmp1.transform.position).z.CompareTo(cmp2.transform.position.z);
+            return cmp1.transform.position.z.CompareTo(cmp2.transform.position.z);
         });
 	}
 	
