@@ -39,24 +39,23 @@ public class TimedPaverHelper : MonoBehaviour {
     }
 
     protected void MakePiecesList() {
-        GameObject[] array = new GameObject[2]
+        GameObject[] halves = new GameObject[2]
         {
             gameObject.FindDirectChild("First"),
             gameObject.FindDirectChild("Second")
         };
-        pieceList = new PaverPiece[array.Length][];
-        for (int i = 0; i < array.Length; i++) {
-            pieceList[i] = new PaverPiece[array[i].transform.childCount];
-            for (int j = 0; j < array[i].transform.childCount; j++) {
-                Transform transform = array[i].transform.GetChild(j);
+        pieceList = new PaverPiece[halves.Length][];
+        for (int i = 0; i < halves.Length; i++) {
+            pieceList[i] = new PaverPiece[halves[i].transform.childCount];
+            for (int j = 0; j < halves[i].transform.childCount; j++) {
+                Transform pieceTransform = halves[i].transform.GetChild(j);
                 PaverPiece paverPiece = default(PaverPiece);
                 // Stores world position but local scale.
-                paverPiece.position = transform.position;
-                paverPiece.scale = transform.localScale;
-                paverPiece.mesh = transform.GetComponent<MeshFilter>().sharedMesh;
-                paverPiece.material = transform.GetComponent<MeshRenderer>().sharedMaterial;
-                PaverPiece paverPiece2 = paverPiece;
-                pieceList[i][j] = paverPiece2;
+                paverPiece.position = pieceTransform.position;
+                paverPiece.scale = pieceTransform.localScale;
+                paverPiece.mesh = pieceTransform.GetComponent<MeshFilter>().sharedMesh;
+                paverPiece.material = pieceTransform.GetComponent<MeshRenderer>().sharedMaterial;
+                pieceList[i][j] = paverPiece;
             }
         }
     }
@@ -65,12 +64,12 @@ public class TimedPaverHelper : MonoBehaviour {
     /// The chosen array must be non-empty, or the index below is out of range.
     /// </summary>
     public void PlaySound(bool wobble, AudioSource source) {
-        AudioClip[] array = wobble ? wobbleSounds : collapseSounds;
-        int num = Random.Range(0, array.Length);
+        AudioClip[] clips = wobble ? wobbleSounds : collapseSounds;
+        int index = Random.Range(0, clips.Length);
         // Loads the clip data first when it is still unloaded.
-        if (array[num].loadState == AudioDataLoadState.Unloaded)
-            array[num].LoadAudioData();
-        source.clip = array[num];
+        if (clips[index].loadState == AudioDataLoadState.Unloaded)
+            clips[index].LoadAudioData();
+        source.clip = clips[index];
         source.volume = soundVolume;
         source.Play();
     }
