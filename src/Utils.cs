@@ -16,7 +16,7 @@ public static class Utils
 	/// <summary>
 	/// This is Euler's number at float precision.
 	/// </summary>
-	public const float e = 2.7182817f;
+	public const float e = (float)Math.E;
 
 	public static int CountTruths(bool val1)
 	{
@@ -714,7 +714,7 @@ public static class Utils
 	public static float NextUnilateral( this System.Random rand)
 	{
 		// The step size is 1/10000, and the range is 0 to 0.9999, never 1.
-		return Mathf.Clamp01((float)rand.Next(0, 10000) / (float)10000);
+		return Mathf.Clamp01((float)rand.Next(0, 10000) / 10000);
 	}
 
 	public static float NextBilateral( this System.Random rand)
