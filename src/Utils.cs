@@ -572,15 +572,15 @@ public static class Utils
 	}
 
 
-	public static T[] RemoveAt<T>(this T[] array, int RemoveAt)
+	public static T[] RemoveAt<T>(this T[] array, int indexToRemove)
 	{
-		// RemoveAt must be a valid index: the new array is one shorter, and every other element is
+		// indexToRemove must be a valid index: the new array is one shorter, and every other element is
 		// copied in order.
 		T[] newArray = new T[array.Length - 1];
 		int newi = 0;
 		for(int i = 0; i < array.Length; i++)
 		{
-			if (i != RemoveAt)
+			if (i != indexToRemove)
 			{
 				newArray[newi] = array[i];
 				newi++;
