@@ -55,43 +55,43 @@ public class WorldSelectMenu : MonoBehaviour
         // Blends the midday lighting of the two worlds on either side of the scroll position.
         get
         {
-            World clampedElementOrDefault = World.worlds.GetClampedElementOrDefault(this.currentSelectedWorld);
-            World clampedElementOrDefault2 = World.worlds.GetClampedElementOrDefault(this.currentSelectedWorld + 1);
-            float num = this.listPosition;
+            World fromWorld = World.worlds.GetClampedElementOrDefault(this.currentSelectedWorld);
+            World toWorld = World.worlds.GetClampedElementOrDefault(this.currentSelectedWorld + 1);
+            float t = this.listPosition;
             // A negative offset means the left neighbour is coming into view, so the pair shifts
             // down one and the factor moves into [0, 1]. For example, -0.3 becomes a blend of
             // (world-1, world) at 0.7.
-            if (num < 0f)
+            if (t < 0f)
             {
-                clampedElementOrDefault2 = clampedElementOrDefault;
-                clampedElementOrDefault = World.worlds.GetClampedElementOrDefault(this.currentSelectedWorld - 1);
-                num += 1f;
+                toWorld = fromWorld;
+                fromWorld = World.worlds.GetClampedElementOrDefault(this.currentSelectedWorld - 1);
+                t += 1f;
             }
-            LightingState settings = clampedElementOrDefault.weathers[0].midday.settings;
-            LightingState settings2 = clampedElementOrDefault2.weathers[0].midday.settings;
+            LightingState fromSettings = fromWorld.weathers[0].midday.settings;
+            LightingState toSettings = toWorld.weathers[0].midday.settings;
             // Locked worlds render at half colour, with alpha put back to 1 after the multiply.
-            if (!clampedElementOrDefault.IsUnlockedOrIsCurrentChallengeWorld())
+            if (!fromWorld.IsUnlockedOrIsCurrentChallengeWorld())
             {
-                settings.globalColoring *= 0.5f;
-                settings.globalColoring.a = 1f;
+                fromSettings.globalColoring *= 0.5f;
+                fromSettings.globalColoring.a = 1f;
             }
-            if (!clampedElementOrDefault2.IsUnlockedOrIsCurrentChallengeWorld())
+            if (!toWorld.IsUnlockedOrIsCurrentChallengeWorld())
             {
-                settings2.globalColoring *= 0.5f;
-                settings2.globalColoring.a = 1f;
+                toSettings.globalColoring *= 0.5f;
+                toSettings.globalColoring.a = 1f;
             }
             // Fog alpha and night lights are zeroed so the menu always shows plain daylight.
-            Color fogColor = settings.fogColor;
-            fogColor.a = 0f;
-            settings.fogColor = fogColor;
-            Color fogColor2 = settings2.fogColor;
-            fogColor2.a = 0f;
-            settings2.fogColor = fogColor2;
-            settings.nightLightAmount = 0f;
-            settings2.nightLightAmount = 0f;
-            LightingState result = LightingState.Lerp(settings, settings2, num);
+            Color fromFogColor = fromSettings.fogColor;
+            fromFogColor.a = 0f;
+            fromSettings.fogColor = fromFogColor;
+            Color toFogColor = toSettings.fogColor;
+            toFogColor.a = 0f;
+            toSettings.fogColor = toFogColor;
+            fromSettings.nightLightAmount = 0f;
+            toSettings.nightLightAmount = 0f;
+            LightingState result = LightingState.Lerp(fromSettings, toSettings, t);
             // The effect can't be blended, so the nearer world's effect wins.
-            result.effect = ((num < 0.5f) ? settings.effect : settings2.effect);
+            result.effect = ((t < 0.5f) ? fromSettings.effect : toSettings.effect);
             return result;
         }
     }
@@ -116,9 +116,9 @@ public class WorldSelectMenu : MonoBehaviour
     public void UpdateMenu()
     {
         // The menu only shows in the second half of its transition: an amount of 0.75 maps to 0.5.
-        float num = Mathf.InverseLerp(0.5f, 1f, Game.Instance.worldSelectMenuAmount);
-        float num2 = Mathf.InverseLerp(0.5f, 1f, Game.Instance.worldSelectMenuAmount + Game.Instance.challengePrepareMenuAmount);
-        float num3 = num;
+        float menuAmount = Mathf.InverseLerp(0.5f, 1f, Game.Instance.worldSelectMenuAmount);
+        float menuOrPrepareAmount = Mathf.InverseLerp(0.5f, 1f, Game.Instance.worldSelectMenuAmount + Game.Instance.challengePrepareMenuAmount);
+        float buttonsAmount = menuAmount;
         if (this.enterGameWhenWorldIsLoaded)
         {
             this.hideMenuButtons = true;
@@ -132,7 +132,7 @@ public class WorldSelectMenu : MonoBehaviour
         {
             // After a level load the buttons stay hidden. The factor falls from 1 to 0 over the
             // first 0.25 s.
-            num3 = Mathf.Min(num3, Mathf.InverseLerp(0.25f, 0f, Game.unscaledTime - Game.Instance.unscaledTimeOfLevelLoad));
+            buttonsAmount = Mathf.Min(buttonsAmount, Mathf.InverseLerp(0.25f, 0f, Game.unscaledTime - Game.Instance.unscaledTimeOfLevelLoad));
             if (Game.Instance.IsInWorldSelect)
             {
                 if (SteppyChallenges.currentChallengeInfo.world == null)
@@ -157,24 +157,23 @@ public class WorldSelectMenu : MonoBehaviour
                 this.switchToWorld = WorldType.AllWorlds;
             }
         }
-        bool flag = num > 0f;
+        bool uiCanvasActive = menuAmount > 0f;
         if (!Game.Instance.IsInWorldSelect && Game.Instance.anySelectionMenuInAmount < 0.75f)
         {
-            flag = false;
+            uiCanvasActive = false;
         }
-        this.uiCanvas.SetActive(flag);
+        this.uiCanvas.SetActive(uiCanvasActive);
         if (this.challengesPrepareCanvas != null)
         {
-            float num4 = Mathf.InverseLerp(0.5f, 1f, Game.Instance.challengePrepareMenuAmount);
-            bool active = num4 > 0f && SteppyChallenges.currentChallengeInfo.IsValidChallenge && !SteppyChallenges.currentChallengeInfo.hasPerformedInChallenge;
+            float prepareAmount = Mathf.InverseLerp(0.5f, 1f, Game.Instance.challengePrepareMenuAmount);
+            bool active = prepareAmount > 0f && SteppyChallenges.currentChallengeInfo.IsValidChallenge && !SteppyChallenges.currentChallengeInfo.hasPerformedInChallenge;
             if (!Game.Instance.IsInChallengePrepare && Game.Instance.anySelectionMenuInAmount < 0.75f)
             {
                 active = false;
             }
             this.challengesPrepareCanvas.SetActive(active);
         }
-        bool hasPlayerDied = Game.Instance.HasPlayerDied;
-        if (hasPlayerDied)
+        if (Game.Instance.HasPlayerDied)
         {
             base.transform.position = Vector3.forward * (Game.Instance.mainMenuCameraLookat.z + 2f);
         }
@@ -182,73 +181,73 @@ public class WorldSelectMenu : MonoBehaviour
         {
             base.transform.position = Vector3.forward * Game.Instance.characterSpawnOffsetInChunk;
         }
-        this.bottomOffset.gameObject.SetActive(num3 > 0f);
-        this.bottomOffset.anchorMin = new Vector2(0f, Game.GetDistanceForTimeHalfInverted(num3) - 1f);
-        this.bottomOffset.anchorMax = new Vector2(1f, Game.GetDistanceForTimeHalfInverted(num3));
-        this.topOffset.anchorMin = new Vector2(0f, 1f - Game.GetDistanceForTimeHalfInverted(num));
-        this.topOffset.anchorMax = new Vector2(1f, 2f - Game.GetDistanceForTimeHalfInverted(num));
-        bool flag2 = num == 1f;
+        this.bottomOffset.gameObject.SetActive(buttonsAmount > 0f);
+        this.bottomOffset.anchorMin = new Vector2(0f, Game.GetDistanceForTimeHalfInverted(buttonsAmount) - 1f);
+        this.bottomOffset.anchorMax = new Vector2(1f, Game.GetDistanceForTimeHalfInverted(buttonsAmount));
+        this.topOffset.anchorMin = new Vector2(0f, 1f - Game.GetDistanceForTimeHalfInverted(menuAmount));
+        this.topOffset.anchorMax = new Vector2(1f, 2f - Game.GetDistanceForTimeHalfInverted(menuAmount));
+        bool menuFullyIn = menuAmount == 1f;
         Vector3 mousePosition = Input.mousePosition;
         // Converts to viewport units. Clamping to width-1 keeps x below 1.
-        mousePosition.x = Mathf.Clamp(mousePosition.x, 0f, (float)(Screen.width - 1)) / (float)Screen.width;
-        mousePosition.y = Mathf.Clamp(mousePosition.y, 0f, (float)(Screen.height - 1)) / (float)Screen.height;
-        Vector3 b = Vector3.zero;
-        bool flag3 = false;
+        mousePosition.x = Mathf.Clamp(mousePosition.x, 0f, Screen.width - 1) / Screen.width;
+        mousePosition.y = Mathf.Clamp(mousePosition.y, 0f, Screen.height - 1) / Screen.height;
+        Vector3 touchPos = Vector3.zero;
+        bool inputOn = false;
         if (Game.Instance.IsInputHeld)
         {
             if (Game.Instance.IsInWorldSelect)
             {
-                if (flag2)
+                if (menuFullyIn)
                 {
-                    flag3 = true;
+                    inputOn = true;
                 }
             }
         }
-        Vector3 up = Vector3.left;
-        Vector3 rhs = Vector3.forward;
-        float num5 = this.origin.z;
-        if (flag3)
+        Vector3 rowDirection = Vector3.left;
+        Vector3 depthAxis = Vector3.forward;
+        float rowZ = this.origin.z;
+        if (inputOn)
         {
             // Projects the finger's screen column onto the row of worlds. The plane holds the
             // camera and that vertical column; the ray runs along the row at height 1. The hit is
             // converted to list units.
-            Ray ray = Camera.main.ViewportPointToRay(new Vector3(mousePosition.x, 0f, 0f));
-            Ray ray2 = Camera.main.ViewportPointToRay(new Vector3(mousePosition.x, 0.5f, 0f));
-            Ray ray3 = Camera.main.ViewportPointToRay(new Vector3(mousePosition.x, 1f, 0f));
-            Vector3 normalized = Vector3.Cross((ray.GetPoint(1f) - ray3.GetPoint(1f)).normalized, ray2.direction).normalized;
-            Plane plane = new Plane
+            Ray bottomRay = Camera.main.ViewportPointToRay(new Vector3(mousePosition.x, 0f, 0f));
+            Ray middleRay = Camera.main.ViewportPointToRay(new Vector3(mousePosition.x, 0.5f, 0f));
+            Ray topRay = Camera.main.ViewportPointToRay(new Vector3(mousePosition.x, 1f, 0f));
+            Vector3 planeNormal = Vector3.Cross((bottomRay.GetPoint(1f) - topRay.GetPoint(1f)).normalized, middleRay.direction).normalized;
+            Plane columnPlane = new Plane
             {
-                normal = normalized
+                normal = planeNormal
             };
-            plane.SetNormalAndPosition(normalized, ray2.origin);
-            Ray ray4 = new Ray(up * -20f + Vector3.up + rhs * num5, up);
-            float num6 = 0f;
-            if (plane.Raycast(ray4, out num6))
+            columnPlane.SetNormalAndPosition(planeNormal, middleRay.origin);
+            Ray rowRay = new Ray(rowDirection * -20f + Vector3.up + depthAxis * rowZ, rowDirection);
+            float rowHitDistance = 0f;
+            if (columnPlane.Raycast(rowRay, out rowHitDistance))
             {
-                Vector3 point = ray4.GetPoint(num6);
+                Vector3 point = rowRay.GetPoint(rowHitDistance);
                 point.y = 0f;
-                b.x = Vector3.Dot(point, up) / this.distanceBetweenWorlds;
+                touchPos.x = Vector3.Dot(point, rowDirection) / this.distanceBetweenWorlds;
             }
             // Plane at z == origin.z, used to find the finger's height at the row.
-            Plane plane2 = new Plane(rhs, -num5);
-            Ray ray5 = Camera.main.ViewportPointToRay(new Vector3(mousePosition.x, mousePosition.y, 0f));
-            float num7 = 0f;
-            if (plane2.Raycast(ray5, out num7))
+            Plane rowPlane = new Plane(depthAxis, -rowZ);
+            Ray fingerRay = Camera.main.ViewportPointToRay(new Vector3(mousePosition.x, mousePosition.y, 0f));
+            float fingerHitDistance = 0f;
+            if (rowPlane.Raycast(fingerRay, out fingerHitDistance))
             {
-                b.y = ray5.GetPoint(num7).y;
+                touchPos.y = fingerRay.GetPoint(fingerHitDistance).y;
             }
         }
         // A new press is ignored while an unlock auto-scroll is pending.
-        bool flag4 = flag3 && !this.inputWasOn && this.switchWorldUnlock == 0;
-        bool flag5 = !flag3 && this.inputWasOn;
-        this.inputWasOn = flag3;
-        if (flag4)
+        bool pressStarted = inputOn && !this.inputWasOn && this.switchWorldUnlock == 0;
+        bool released = !inputOn && this.inputWasOn;
+        this.inputWasOn = inputOn;
+        if (pressStarted)
         {
-            this.startTouchPos = b;
+            this.startTouchPos = touchPos;
             this.totalMouseMoveDistance = 0f;
             this.previousMousePosition = mousePosition;
         }
-        if (flag3)
+        if (inputOn)
         {
             this.totalMouseMoveDistance += (mousePosition - this.previousMousePosition).magnitude;
             this.previousMousePosition = mousePosition;
@@ -257,7 +256,7 @@ public class WorldSelectMenu : MonoBehaviour
                 // Dragging starts after 1/32 of the screen of finger travel. It also starts right
                 // away when a press catches a list that is still coasting from a drag more than
                 // 0.0125 worlds from rest.
-                if (this.totalMouseMoveDistance > 0.03125f || (flag4 && this.lastMoveWasFromDrag && (Math.Abs(this.velocity * (1f / WorldSelectMenu.frictionLog)) > 0.0125f)))
+                if (this.totalMouseMoveDistance > 0.03125f || (pressStarted && this.lastMoveWasFromDrag && (Math.Abs(this.velocity * (1f / WorldSelectMenu.frictionLog)) > 0.0125f)))
                 {
                     this.velocity = 0f;
                     for (int j = 0; j < this.velocities.Length; j++)
@@ -270,14 +269,13 @@ public class WorldSelectMenu : MonoBehaviour
             }
         }
         // Velocity is measured in list units per 1/120 s tick.
-        float num8 = Time.deltaTime * 120f;
-        if (flag3 && this.inputTaken)
+        float ticks = Time.deltaTime * 120f;
+        if (inputOn && this.inputTaken)
         {
-            float num9 = this.listPosition;
+            float previousListPosition = this.listPosition;
             // Lerp by 0.3 smooths the follow so the list trails the finger.
-            this.listPosition = Mathf.Lerp(this.listPosition, this.listPositionWhenTouchingStarted + (this.startTouchPos.x - b.x), 0.3f);
-            float num10 = (this.listPosition - num9) / num8;
-            this.velocity = num10;
+            this.listPosition = Mathf.Lerp(this.listPosition, this.listPositionWhenTouchingStarted + (this.startTouchPos.x - touchPos.x), 0.3f);
+            this.velocity = (this.listPosition - previousListPosition) / ticks;
             this.velocities[0] = this.velocity;
             // Averages this frame's velocity with the previous three samples, so one jittery frame
             // doesn't decide the release fling.
@@ -286,21 +284,21 @@ public class WorldSelectMenu : MonoBehaviour
                 this.velocity += this.velocities[k];
                 this.velocities[k] = this.velocities[k - 1];
             }
-            this.velocity /= (float)this.velocities.Length;
+            this.velocity /= this.velocities.Length;
         }
         else
         {
-            if (flag5)
+            if (released)
             {
                 // Velocity decays as e^(frictionLog·t), so the remaining coast distance is
                 // -velocity/frictionLog. This is the rest position if nothing intervenes.
-                float num11 = this.listPosition - this.velocity * (1f / WorldSelectMenu.frictionLog);
-                int num12 = Mathf.RoundToInt(num11);
+                float restPosition = this.listPosition - this.velocity * (1f / WorldSelectMenu.frictionLog);
+                int restIndex = Mathf.RoundToInt(restPosition);
                 // A fast flick that would settle back on the same world still moves one world. The
                 // threshold shrinks on wide screens.
-                if (this.inputTaken && num12 == 0 && Mathf.Abs(this.velocity) > this.minVelocityThreshold / Mathf.Max(1f, Game.aspectRatio))
+                if (this.inputTaken && restIndex == 0 && Mathf.Abs(this.velocity) > this.minVelocityThreshold / Mathf.Max(1f, Game.aspectRatio))
                 {
-                    num12 = (int)Mathf.Sign(this.velocity);
+                    restIndex = (int)Mathf.Sign(this.velocity);
                 }
                 this.lastMoveWasFromDrag = this.inputTaken;
                 if (this.inputTaken)
@@ -309,47 +307,47 @@ public class WorldSelectMenu : MonoBehaviour
                 }
                 else if (this.previousMousePosition.x > 0.75f)
                 {
-                    num12++;
+                    restIndex++;
                 }
                 else if (this.previousMousePosition.x < 0.25f)
                 {
-                    num12--;
+                    restIndex--;
                 }
                 // Picks the velocity whose coast ends exactly on the target. For example,
                 // listPosition 0.3 with target 1 gives ≈0.074, and 0.3 - 0.074/ln 0.9 ≈ 1.
-                this.velocity = (this.listPosition - (float)num12) * WorldSelectMenu.frictionLog;
+                this.velocity = (this.listPosition - restIndex) * WorldSelectMenu.frictionLog;
             }
-            // Exact integral of the exponential decay over num8 ticks, so distance does not depend
+            // Exact integral of the exponential decay over those ticks, so distance does not depend
             // on frame rate.
-            this.listPosition += this.velocity * (Mathf.Pow(2.7182817f, WorldSelectMenu.frictionLog * num8) / WorldSelectMenu.frictionLog - 1f / WorldSelectMenu.frictionLog);
-            this.velocity *= Mathf.Pow(2.7182817f, WorldSelectMenu.frictionLog * num8);
+            this.listPosition += this.velocity * (Mathf.Pow((float)Math.E, WorldSelectMenu.frictionLog * ticks) / WorldSelectMenu.frictionLog - 1f / WorldSelectMenu.frictionLog);
+            this.velocity *= Mathf.Pow((float)Math.E, WorldSelectMenu.frictionLog * ticks);
             if (this.velocity == 0f)
             {
                 this.listPosition *= WorldSelectMenu.GetFrictionForDt(0.9f);
             }
         }
-        if (this.switchWorldUnlock != 0 && num.IsAbout(1f, 0.001f))
+        if (this.switchWorldUnlock != 0 && menuAmount.IsAbout(1f, 0.001f))
         {
             // Coasts exactly switchWorldUnlock worlds, using the same rest-distance relation as
             // above.
-            this.velocity = -((float)this.switchWorldUnlock * WorldSelectMenu.frictionLog);
-            this.listPosition += this.velocity * (Mathf.Pow(2.7182817f, WorldSelectMenu.frictionLog * num8) / WorldSelectMenu.frictionLog - 1f / WorldSelectMenu.frictionLog);
-            this.velocity *= Mathf.Pow(2.7182817f, WorldSelectMenu.frictionLog * num8);
+            this.velocity = -(this.switchWorldUnlock * WorldSelectMenu.frictionLog);
+            this.listPosition += this.velocity * (Mathf.Pow((float)Math.E, WorldSelectMenu.frictionLog * ticks) / WorldSelectMenu.frictionLog - 1f / WorldSelectMenu.frictionLog);
+            this.velocity *= Mathf.Pow((float)Math.E, WorldSelectMenu.frictionLog * ticks);
             this.switchWorldUnlock = 0;
         }
         // Once the offset rounds past ±0.5, the selection moves and the offset is rebased so the
-        // visual position is unchanged. At either end the clamp leaves num13 at 0, so the velocity
+        // visual position is unchanged. At either end the clamp leaves selectionShift at 0, so the velocity
         // is halved instead.
-        int num13 = Utils.RoundToInt(this.listPosition);
-        if (num13 != 0)
+        int selectionShift = Utils.RoundToInt(this.listPosition);
+        if (selectionShift != 0)
         {
-            int num14 = Mathf.Clamp(this.currentSelectedWorld + num13, 0, World.worlds.Length - 1);
-            num13 = num14 - this.currentSelectedWorld;
-            this.currentSelectedWorld += num13;
-            if (num13 != 0)
+            int newSelectedWorld = Mathf.Clamp(this.currentSelectedWorld + selectionShift, 0, World.worlds.Length - 1);
+            selectionShift = newSelectedWorld - this.currentSelectedWorld;
+            this.currentSelectedWorld += selectionShift;
+            if (selectionShift != 0)
             {
-                this.listPosition -= (float)num13;
-                this.listPositionWhenTouchingStarted -= (float)num13;
+                this.listPosition -= selectionShift;
+                this.listPositionWhenTouchingStarted -= selectionShift;
             }
             else
             {
@@ -359,25 +357,25 @@ public class WorldSelectMenu : MonoBehaviour
         }
         // Past the first or last world, both offset and velocity are pulled back like a rubber
         // band.
-        bool flag6 = false;
+        bool pastEnd = false;
         if (this.currentSelectedWorld <= 0 && this.listPosition < 0f)
         {
-            flag6 = true;
+            pastEnd = true;
         }
         if (this.currentSelectedWorld >= World.worlds.Length - 1 && this.listPosition > 0f)
         {
-            flag6 = true;
+            pastEnd = true;
         }
-        if (flag6)
+        if (pastEnd)
         {
             this.listPosition *= WorldSelectMenu.GetFrictionForDt(0.9f);
             this.velocity *= WorldSelectMenu.GetFrictionForDt(0.9f);
         }
-        if (num13 != 0 || num > 0f)
+        if (selectionShift != 0 || menuAmount > 0f)
         {
             this.worldCounterText.SetActualText(string.Format("{0} / {1}", this.currentSelectedWorld + 1, World.worlds.Length));
         }
-        if (num13 != 0)
+        if (selectionShift != 0)
         {
             if (this.playButton != null)
             {
@@ -386,84 +384,84 @@ public class WorldSelectMenu : MonoBehaviour
         }
         if (TVOSInputModule.current != null)
         {
-            Vector3 b2 = TVOSInputModule.current.uiMovementOffset;
-            b2.z = 1f;
+            Vector3 uiOffset = TVOSInputModule.current.uiMovementOffset;
+            uiOffset.z = 1f;
             if (TVOSInputModule.current.IsButtonPushPressed)
             {
-                b2.z = 0.5f;
+                uiOffset.z = 0.5f;
             }
             // Follows the tvOS tilt with 0.5 smoothing per 60 Hz frame. z is 1 normally and 0.5
             // while pressed; it later scales the pull toward the camera.
-            this.infoContainerUIOffset = Vector3.Lerp(b2, this.infoContainerUIOffset, Mathf.Pow(0.5f, Game.unscaledDeltaTime * 60f));
+            this.infoContainerUIOffset = Vector3.Lerp(uiOffset, this.infoContainerUIOffset, Mathf.Pow(0.5f, Game.unscaledDeltaTime * 60f));
         }
         else
         {
             this.infoContainerUIOffset *= Mathf.Pow(0.85f, Game.unscaledDeltaTime * 60f);
         }
-        if (num2 > 0f)
+        if (menuOrPrepareAmount > 0f)
         {
             // Worlds drop in from 10 units above as the menu enters.
-            Vector3 a = Vector3.up * Game.GetDistanceForTimeHalf(1f - num2) * 10f;
-            this.DrawWorld(this.currentSelectedWorld, Vector3.right * this.listPosition * this.distanceBetweenWorlds + a);
+            Vector3 dropOffset = Vector3.up * Game.GetDistanceForTimeHalf(1f - menuOrPrepareAmount) * 10f;
+            this.DrawWorld(this.currentSelectedWorld, Vector3.right * this.listPosition * this.distanceBetweenWorlds + dropOffset);
             if (!this.listPosition.IsAbout(0f, 0.001f))
             {
                 // Draws the neighbour on the side being revealed. A positive offset shows the
                 // previous world, a negative one the next.
-                int num15 = (this.listPosition <= 0f) ? 1 : -1;
-                this.DrawWorld(this.currentSelectedWorld - num15, Vector3.right * (this.listPosition + (float)num15) * this.distanceBetweenWorlds + a);
+                int neighbourSide = (this.listPosition <= 0f) ? 1 : -1;
+                this.DrawWorld(this.currentSelectedWorld - neighbourSide, Vector3.right * (this.listPosition + neighbourSide) * this.distanceBetweenWorlds + dropOffset);
             }
-            World clampedElementOrDefault = World.worlds.GetClampedElementOrDefault(this.currentSelectedWorld);
-            this.worldTitleText.translationKey = clampedElementOrDefault.title;
-            if (clampedElementOrDefault.IsUnlocked())
+            World shownWorld = World.worlds.GetClampedElementOrDefault(this.currentSelectedWorld);
+            this.worldTitleText.translationKey = shownWorld.title;
+            if (shownWorld.IsUnlocked())
             {
-                this.worldInfoText.translationKey = clampedElementOrDefault.info;
+                this.worldInfoText.translationKey = shownWorld.info;
                 this.playButton.interactable = true;
                 this.playButton.icon = GlobalReferences.Instance.UIButtonPlayIcon;
-                if (!clampedElementOrDefault.HasBeenSeen)
+                if (!shownWorld.HasBeenSeen)
                 {
                     this.playButton.flashInvertColours = true;
-                    clampedElementOrDefault.HasBeenSeen = true;
+                    shownWorld.HasBeenSeen = true;
                 }
             }
             else
             {
-                this.worldInfoText.translationKey = clampedElementOrDefault.unlockRequirement;
-                this.worldInfoText.numberToInsert = clampedElementOrDefault.unlockRequirementInsertNumber;
+                this.worldInfoText.translationKey = shownWorld.unlockRequirement;
+                this.worldInfoText.numberToInsert = shownWorld.unlockRequirementInsertNumber;
                 // Distance still needed to unlock this world.
-                this.worldToGoText.numberToInsert = clampedElementOrDefault.unlockRequirementInsertNumber - (int)Inventory.Instance.TotalDistanceReached;
+                this.worldToGoText.numberToInsert = shownWorld.unlockRequirementInsertNumber - (int)Inventory.Instance.TotalDistanceReached;
                 this.playButton.interactable = false;
                 this.playButton.icon = GlobalReferences.Instance.UIButtonLockedIcon;
                 this.playButton.flashInvertColours = false;
             }
             this.worldInfoText.gameObject.SetActive(this.worldInfoText.translationKey.Key.IsNotNullOrEmpty());
-            this.worldToGoText.gameObject.SetActive(!clampedElementOrDefault.IsUnlocked());
+            this.worldToGoText.gameObject.SetActive(!shownWorld.IsUnlocked());
         }
         else if (this.playButton != null)
         {
             this.playButton.flashInvertColours = false;
         }
-        if (flag)
+        if (uiCanvasActive)
         {
-            bool active2 = this.currentSelectedWorld > 0;
-            bool active3 = this.currentSelectedWorld < World.worlds.Length - 1;
-            bool arrowHasNew = false;
-            bool arrowHasNew2 = false;
+            bool leftActive = this.currentSelectedWorld > 0;
+            bool rightActive = this.currentSelectedWorld < World.worlds.Length - 1;
+            bool rightHasNew = false;
+            bool leftHasNew = false;
             for (int l = this.currentSelectedWorld + 1; l < World.worlds.Length; l++)
             {
                 if (World.worlds.GetElementOrDefault(l) != null && World.worlds[l].ShouldShowNewIndicator)
                 {
-                    arrowHasNew = true;
+                    rightHasNew = true;
                 }
             }
             for (int m = this.currentSelectedWorld - 1; m >= 0; m--)
             {
                 if (World.worlds.GetElementOrDefault(m) != null && World.worlds[m].ShouldShowNewIndicator)
                 {
-                    arrowHasNew2 = true;
+                    leftHasNew = true;
                 }
             }
-            this.leftSetArrowState.UpdateAndDrawArrow(this.leftArrowPos.position, flag3 && !this.inputTaken && mousePosition.x < 0.25f, true, active2, CharacterTurnTable.Instance.setArrowScale, false, arrowHasNew2);
-            this.rightSetArrowState.UpdateAndDrawArrow(this.rightArrowPos.position, flag3 && !this.inputTaken && mousePosition.x > 0.75f, false, active3, CharacterTurnTable.Instance.setArrowScale, false, arrowHasNew);
+            this.leftSetArrowState.UpdateAndDrawArrow(this.leftArrowPos.position, inputOn && !this.inputTaken && mousePosition.x < 0.25f, true, leftActive, CharacterTurnTable.Instance.setArrowScale, false, leftHasNew);
+            this.rightSetArrowState.UpdateAndDrawArrow(this.rightArrowPos.position, inputOn && !this.inputTaken && mousePosition.x > 0.75f, false, rightActive, CharacterTurnTable.Instance.setArrowScale, false, rightHasNew);
             if (this.quickMatchButton != null)
             {
                 this.quickMatchButton.gameObject.SetActive(SteppyChallenges.IsSupported);
@@ -481,8 +479,7 @@ public class WorldSelectMenu : MonoBehaviour
             this.bottomInfo.position = Vector3.LerpUnclamped(this.bottomInfo.position, this.desiredCameraPosition, this.infoContainerUIOffset.z * 0.1f);
             Vector3 forward = this.infoContainerUIOffset;
             forward.z = 5f;
-            Quaternion localRotation = Quaternion.LookRotation(forward);
-            this.bottomInfo.localRotation = localRotation;
+            this.bottomInfo.localRotation = Quaternion.LookRotation(forward);
         }
     }
 
@@ -491,12 +488,12 @@ public class WorldSelectMenu : MonoBehaviour
     /// </summary>
     public void DrawWorld(int worldIndex, Vector3 offset)
     {
-        World elementOrDefault = World.worlds.GetElementOrDefault(worldIndex);
-        if (elementOrDefault != null)
+        World world = World.worlds.GetElementOrDefault(worldIndex);
+        if (world != null)
         {
-            if (elementOrDefault.minimapMesh != null)
+            if (world.minimapMesh != null)
             {
-                SceneRender.DrawMesh(elementOrDefault.minimapMesh, elementOrDefault.minimapMeshOffset + this.origin + offset, Quaternion.identity, GlobalReferences.Instance.characterMaterial, (int)Layers.Default);
+                SceneRender.DrawMesh(world.minimapMesh, world.minimapMeshOffset + this.origin + offset, Quaternion.identity, GlobalReferences.Instance.characterMaterial, (int)Layers.Default);
             }
         }
     }
@@ -507,15 +504,15 @@ public class WorldSelectMenu : MonoBehaviour
     /// </summary>
     public void AcceptWorld()
     {
-        World clampedElementOrDefault = World.worlds.GetClampedElementOrDefault(this.currentSelectedWorld);
-        if (clampedElementOrDefault != null)
+        World world = World.worlds.GetClampedElementOrDefault(this.currentSelectedWorld);
+        if (world != null)
         {
-            if (clampedElementOrDefault.IsUnlocked())
+            if (world.IsUnlocked())
             {
-                Game instance = Game.Instance;
+                Game game = Game.Instance;
                 Inventory.Instance.SelectedWorldType.Value = this.currentSelectedWorld;
-                clampedElementOrDefault.HasBeenSeen = true;
-                instance.ReloadScene();
+                world.HasBeenSeen = true;
+                game.ReloadScene();
                 this.enterGameWhenWorldIsLoaded = true;
                 Inventory.Instance.CheckpointsInCurrentWorld.Value = 0;
             }
@@ -533,10 +530,10 @@ public class WorldSelectMenu : MonoBehaviour
     /// </summary>
     public void ScrollInDirection(int direction)
     {
-        float num = this.listPosition - this.velocity * (1f / WorldSelectMenu.frictionLog);
-        int num2 = Mathf.RoundToInt(num) + direction;
+        float restPosition = this.listPosition - this.velocity * (1f / WorldSelectMenu.frictionLog);
+        int restIndex = Mathf.RoundToInt(restPosition) + direction;
         this.lastMoveWasFromDrag = false;
-        this.velocity = (this.listPosition - (float)num2) * WorldSelectMenu.frictionLog;
+        this.velocity = (this.listPosition - restIndex) * WorldSelectMenu.frictionLog;
     }
 
     public Vector3 cameraPositionOffset;
