@@ -200,12 +200,12 @@ public class TVOSInputModule : BaseInputModule
     public GameObject LookForSelecable(Transform onlyAcceptChildrenOf = null, GameObject preferred = null)
     {
         GameObject result = null;
-        float resultTime = float.MinValue;
+        float bestScore = float.MinValue;
 
         for (int i = 0; i < Selectable.allSelectables.Count; i++)
         {
             Selectable s = Selectable.allSelectables[i];
-            float highestScore = float.MinValue;
+            float score = float.MinValue;
             if (IsValidSelectable(s)
                 && (onlyAcceptChildrenOf == null
                     || onlyAcceptChildrenOf == s.transform
@@ -215,20 +215,20 @@ public class TVOSInputModule : BaseInputModule
                 // stealing focus, so they are only picked when nothing else is available.
                 if (s.navigation.mode != Navigation.Mode.None)
                 {
-                    highestScore = GetLastSelectedAtTime(s);
+                    score = GetLastSelectedAtTime(s);
                 }
 
                 if (s.HasComponent<StealFocusWhenEnabled>() || preferred == s.gameObject)
                 {
                     // Preferred or focus-stealing selectables get at least 0.1, which beats
                     // anything never selected (-100) but not something selected since time 0.1.
-                    highestScore = Mathf.Max(highestScore, 0.1f);
+                    score = Mathf.Max(score, 0.1f);
                 }
             }
 
-            if (highestScore > resultTime)
+            if (score > bestScore)
             {
-                resultTime = highestScore;
+                bestScore = score;
                 result = s.gameObject;
             }
         }
@@ -294,7 +294,6 @@ public class TVOSInputModule : BaseInputModule
 
         if (Input.touchCount > 0 && !Game.BlockInput)
         {
-            Touch touch = Input.touches[0];
             // Scales the touch delta so that a swipe across the full screen width or height gives
             // 4.5 units, which is enough to step focus four times.
             dragDelta = Vector2.Scale(Input.touches[0].deltaPosition, new Vector2(4.5f / Screen.width, 4.5f / Screen.height));
