@@ -8,7 +8,7 @@ public class LanguageChangeButton : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		for(Translations.SupportedLanguage i = Translations.SupportedLanguage.English; (int)i < 13; i++)
+		for(Translations.SupportedLanguage i = Translations.SupportedLanguage.English; (int)i < Translations.NumSupportedLanguages; i++)
 		{
 			Translations.Language languageObj = Translations.Instance.GetLanguage(i);
 			if(languageObj.name == this.name)
