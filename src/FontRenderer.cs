@@ -643,9 +643,9 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
             // Offsets by the first line's height, so the alignment point ignores it.
             boundsOffset.y += highestGlyph;
 
-            var offset2 = Vector3.Scale(boundsOffset, alignment) * texelsToUnits * -1;
-            offset2.y -= texelsToUnits * (1 - alignment.y - 0.1875f /* 0.1875f is an estimate of the jank of h */) * highestGlyph;
-            var matrix = transform.localToWorldMatrix * Matrix4x4.TRS(offset2, Quaternion.identity, new Vector3(1, 1, thickness) * texelsToUnits);
+            var alignmentOffset = Vector3.Scale(boundsOffset, alignment) * texelsToUnits * -1;
+            alignmentOffset.y -= texelsToUnits * (1 - alignment.y - 0.1875f /* 0.1875f is an estimate of the jank of h */) * highestGlyph;
+            var matrix = transform.localToWorldMatrix * Matrix4x4.TRS(alignmentOffset, Quaternion.identity, new Vector3(1, 1, thickness) * texelsToUnits);
 
             var material = GlobalReferences.GetDefaultFontMaterialForLayer(gameObject.layer);
 
@@ -673,23 +673,23 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
 
                     // The letter index staggers the animation. A negative per-letter time runs it
                     // from the last letter.
-                    float alphaFactor = i;
+                    float letterIndex = i;
 
                     if (isReversed) {
-                        alphaFactor = renderingGlyphs.Count - 1 - i;
+                        letterIndex = renderingGlyphs.Count - 1 - i;
                     }
 
                     if (glyphMesh != null) {
-                        var offset3 = Vector3.zero;
+                        var animationOffset = Vector3.zero;
                         var scale = Vector3.one;
                         if (animationLength > 0) {
                             var animateOutProgress = 0.0f;
 
                             // Each letter starts its own clock later. At 0.05 s per letter, letter
                             // 3 starts 0.15 s after the start time.
-                            var animateInProgress = Mathf.Clamp(Game.unscaledTime - (animateInStartingAtUnscaledTime + Mathf.Abs(animateInTimePerLetter) * alphaFactor), 0, animateInLength);
+                            var animateInProgress = Mathf.Clamp(Game.unscaledTime - (animateInStartingAtUnscaledTime + Mathf.Abs(animateInTimePerLetter) * letterIndex), 0, animateInLength);
                             if (animateOutStartingAtUnscaledTime > 0) {
-                                animateOutProgress = Mathf.Clamp(Game.unscaledTime - (animateOutStartingAtUnscaledTime + Mathf.Abs(animateInTimePerLetter) * alphaFactor), 0, animationLength);
+                                animateOutProgress = Mathf.Clamp(Game.unscaledTime - (animateOutStartingAtUnscaledTime + Mathf.Abs(animateInTimePerLetter) * letterIndex), 0, animationLength);
 
                                 if (animateOutProgress < animationLength) {
                                     shouldDisableWhenFullyAnimatedOut = false;
@@ -697,20 +697,20 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
                             }
 
                             if (Utils.GetAnimationCurveLength(yPosAnimateIn) > 0) {
-                                offset3.y += yPosAnimateIn.Evaluate(animateInProgress);
+                                animationOffset.y += yPosAnimateIn.Evaluate(animateInProgress);
                                 if (!animateOut) {
                                     // Without an out curve, the in curve is also evaluated on the
                                     // remaining time, so a reached out start plays it backwards.
-                                    offset3.y += yPosAnimateIn.Evaluate(animationLength - animateOutProgress);
+                                    animationOffset.y += yPosAnimateIn.Evaluate(animationLength - animateOutProgress);
                                 }
                             }
                             if (animateOut) {
-                                offset3.y += yPosAnimateOut.Evaluate(animateOutProgress);
+                                animationOffset.y += yPosAnimateOut.Evaluate(animateOutProgress);
                             }
 
                             // Curves are authored for 10-texel lines and scale up with taller
                             // lines.
-                            offset3.y *= highestGlyph / 10;
+                            animationOffset.y *= highestGlyph / 10;
 
                             if (Utils.GetAnimationCurveLength(xScaleAnimateIn) > 0)
                                 scale.x *= xScaleAnimateIn.Evaluate(animateInProgress) * xScaleAnimateIn.Evaluate(animationLength - animateOutProgress);
@@ -721,7 +721,7 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
                         // Shifts by half the mesh centre so scaling pivots around the glyph rather
                         // than its origin.
                         var glyphLocalToWorldMatrix = matrix * Matrix4x4.TRS(
-                            glyph.position + Vector3.Scale(Vector3.one - scale, glyphMesh.bounds.center * 0.5f) + offset3,
+                            glyph.position + Vector3.Scale(Vector3.one - scale, glyphMesh.bounds.center * 0.5f) + animationOffset,
                             Quaternion.identity,
                             scale * glyph.scale
                         );
