@@ -245,7 +245,7 @@ public class PCFFontTriangulationWork
 		}
 
 		public bool IsWithinDimensions(Point dim) { return x >= 0 && x < dim.x && y >= 0 && y < dim.y; }
-		public Vector3 ToVector3() { return new Vector3((float)x, (float)y, 0.0f); }
+		public Vector3 ToVector3() { return new Vector3(x, y, 0.0f); }
 		public static Point ComponentWiseMax(Point a, Point b) { return new Point(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y)); }
 		public static Point ComponentWiseMin(Point a, Point b) { return new Point(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y)); }
 		public void SetComponentWiseMax(Point other) { x = Mathf.Max(x, other.x); y= Mathf.Max(y, other.y); }
@@ -336,7 +336,7 @@ public class PCFFontTriangulationWork
 			return false;
 		}
 
-		public Vector2 GetPositionForPoint(Point point) { return new Vector2((float)point.x, (float)point.y); }
+		public Vector2 GetPositionForPoint(Point point) { return new Vector2(point.x, point.y); }
 	}
 	#endregion
 //=======================================================================
@@ -352,7 +352,7 @@ public class PCFFontTriangulationWork
 
 		public Point GetDimensions() { PCFFont.Rect rect = font.GetBBXForGlyph(codepoint); return new Point(rect.width, rect.height); }
 		public bool IsPointFilled(Point point) { return font.IsPointFilledForGlyph(codepoint, point.x, point.y); }
-		public Vector2 GetPositionForPoint(Point point) { return new Vector2((float)point.x, (float)point.y); }
+		public Vector2 GetPositionForPoint(Point point) { return new Vector2(point.x, point.y); }
 	}
 	#endregion
 
@@ -379,8 +379,8 @@ public class PCFFontTriangulationWork
 		{
 			// Halves the coordinate to find the source pixel; the small bias guards float
 			// rounding, e.g. 5 gives floor(2.501) = 2.
-			point.x = Mathf.FloorToInt((float)point.x * 0.5f + 0.001f);
-			point.y = Mathf.FloorToInt((float)point.y * 0.5f + 0.001f);
+			point.x = Mathf.FloorToInt(point.x * 0.5f + 0.001f);
+			point.y = Mathf.FloorToInt(point.y * 0.5f + 0.001f);
 			return referenceMap.IsPointFilled(point);
 		}
 
