@@ -141,17 +141,17 @@ public class PCFFont
         Glyph[] byIndex = new Glyph[glyphCount];
         for (int i = 0; i < glyphCount; i++)
         {
-            int[] m = new int[5];
+            int[] metrics = new int[5];
             for (int j = 0; j < 5; j++)
             {
-                m[j] = compressed ? data[at + 6 + i * 5 + j] - 0x80 : ReadInt16(data, at + 8 + i * 12 + j * 2, msb);
+                metrics[j] = compressed ? data[at + 6 + i * 5 + j] - 0x80 : ReadInt16(data, at + 8 + i * 12 + j * 2, msb);
             }
             Glyph glyph = new Glyph();
-            glyph.bbx.x = m[0];
-            glyph.bbx.y = -m[4];
-            glyph.bbx.width = m[1] - m[0];
-            glyph.bbx.height = m[3] + m[4];
-            glyph.dwidth = m[2];
+            glyph.bbx.x = metrics[0];
+            glyph.bbx.y = -metrics[4];
+            glyph.bbx.width = metrics[1] - metrics[0];
+            glyph.bbx.height = metrics[3] + metrics[4];
+            glyph.dwidth = metrics[2];
             byIndex[i] = glyph;
         }
 
@@ -178,10 +178,10 @@ public class PCFFont
             {
                 for (int x = 0; x < width; x++)
                 {
-                    int b = x >> 3;
-                    if (msb != msbBit) { b ^= scanUnit - 1; }
+                    int byteIndex = x >> 3;
+                    if (msb != msbBit) { byteIndex ^= scanUnit - 1; }
                     int bit = msbBit ? 7 - (x & 7) : x & 7;
-                    glyph.pixels[y * width + x] = (data[start + y * rowBytes + b] >> bit & 1) != 0;
+                    glyph.pixels[y * width + x] = (data[start + y * rowBytes + byteIndex] >> bit & 1) != 0;
                 }
             }
         }
