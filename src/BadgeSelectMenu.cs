@@ -262,8 +262,7 @@ public class BadgeSelectMenu : MonoBehaviour
 			listPosition = Mathf.Lerp(listPositionWhenTouchingStarted + (startTouchPos.x - touchPosition.x), listPosition,
 				Mathf.Pow(0.6f, fDt));
 
-			var __velocity = (listPosition - initialListPosition) / fDt;
-			velocity = __velocity;
+			velocity = (listPosition - initialListPosition) / fDt;
 
 			// Averages this frame's velocity with the last three to smooth release speed; the loop
 			// also shifts the history by one.
@@ -418,11 +417,11 @@ public class BadgeSelectMenu : MonoBehaviour
 				}
 			}
 
-			var didSetupText = amount > 0f;
+			var setupText = amount > 0f;
 
-			if (!Game.Instance.IsInBadgeSelect && Game.Instance.anySelectionMenuInAmount < 0.75f) didSetupText = false;
+			if (!Game.Instance.IsInBadgeSelect && Game.Instance.anySelectionMenuInAmount < 0.75f) setupText = false;
 
-			if (didSetupText) {
+			if (setupText) {
 				var badge = CharacterBadgeProperty.Instance.badges[badgeResortOrder[currentSelectedBadge]];
 				badgeTitle.translationKey = badge.title;
 				// Only show the description if it has text
@@ -602,14 +601,14 @@ public class BadgeSelectMenu : MonoBehaviour
 	}
 
 	PreviewInfo CreateBadgePreview(CharacterBadgeProperty.BadgeInfo info) {
-		var info1 = new PreviewInfo {badge = null, trackers = new List<BadgeMaterialTracker>()};
-		info1.info = info;
-		if (info1.info.prefab != null) {
-			info1.badge = Instantiate(info1.info.prefab);
-			info1.badge.transform.SetParent(Game.Instance.rootTransform);
-			Layers.UI.ApplyToObject(info1.badge, true);
+		var preview = new PreviewInfo {badge = null, trackers = new List<BadgeMaterialTracker>()};
+		preview.info = info;
+		if (preview.info.prefab != null) {
+			preview.badge = Instantiate(preview.info.prefab);
+			preview.badge.transform.SetParent(Game.Instance.rootTransform);
+			Layers.UI.ApplyToObject(preview.badge, true);
 
-			var meshes = info1.badge.GetComponentsInChildren<MeshRenderer>();
+			var meshes = preview.badge.GetComponentsInChildren<MeshRenderer>();
 			foreach (var mesh in meshes) {
 				var tracker = new BadgeMaterialTracker {
 					mesh = mesh,
@@ -617,17 +616,17 @@ public class BadgeSelectMenu : MonoBehaviour
 					alternate = new Material[mesh.materials.Length]
 				};
 				// Unbought badges get grey material copies to swap in when not flashing.
-				if (!info1.info.IsPurchased()) {
+				if (!preview.info.IsPurchased()) {
 					for (var i = 0; i < tracker.materials.Length; i++) {
 						tracker.alternate[i] = CharacterSlice.GetGreyVersionOfMaterial(tracker.materials[i]);
 					}
 				}
 
-				info1.trackers.Add(tracker);
+				preview.trackers.Add(tracker);
 			}
 		}
 
-		return info1;
+		return preview;
 	}
 	
 	/// <summary>
