@@ -22,7 +22,7 @@ public class CostumeUpsell : MonoBehaviour
 	{
 		if(ActiveInstance != null)
 		{
-			if(ActiveInstance.worldSpawnedIn != (int)Inventory.Instance.SelectedWorldType.Value || Game.Instance.IsChallengeLoaded)
+			if(ActiveInstance.worldSpawnedIn != Inventory.Instance.SelectedWorldType.Value || Game.Instance.IsChallengeLoaded)
 			{
 				ActiveInstance.bipedSpawner.DestoryCharacter();
 				Utils.DestroyObject(ActiveInstance.gameObject, true);
@@ -142,12 +142,12 @@ public class CostumeUpsell : MonoBehaviour
 			upsellInstance.bipedSpawner.beFemale = BiPed.Instance.beFemale;
 			upsellInstance.gameObject.SetActive(true);
 			
-			upsellInstance.worldSpawnedIn = (int)Inventory.Instance.SelectedWorldType.Value;
+			upsellInstance.worldSpawnedIn = Inventory.Instance.SelectedWorldType.Value;
 			
 			// generic architype
 			if(World.Instance.characterStandSmall != null)
 			{
-				GameObject newStand =(GameObject)UnityEngine.Object.Instantiate(World.Instance.characterStandSmall);
+				GameObject newStand = UnityEngine.Object.Instantiate(World.Instance.characterStandSmall);
 				newStand.transform.parent = upsellInstance.bipedSpawner.transform;
 				newStand.transform.localPosition = Vector3.zero;
 			}
@@ -332,8 +332,7 @@ public class CostumeUpsell : MonoBehaviour
 		}
 
         // remove costume if we're really far away
-        bool toFarAway = (int)Inventory.Instance.DistanceReached >= nextCheckPointDistance + World.Instance.charaterRemoveCPOffset;
-        if (toFarAway)
+        if (Inventory.Instance.DistanceReached >= nextCheckPointDistance + World.Instance.charaterRemoveCPOffset)
         {
             bipedSpawner.DestoryCharacter();
             Utils.DestroyObject(gameObject, true);
