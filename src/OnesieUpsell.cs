@@ -230,9 +230,9 @@ public class OnesieUpsell : MonoBehaviour
 		}
 	
 		var spawnAt = World.Instance.LastCheckpointDistance;
-		var posPos = transform.localPosition + World.Instance.characterDepthOffset + Vector3.forward * Game.Instance.GetWorldPositionForDistanceReached(spawnAt);
+		var spawnPosition = transform.localPosition + World.Instance.characterDepthOffset + Vector3.forward * Game.Instance.GetWorldPositionForDistanceReached(spawnAt);
 		
-		if (!Ground.MainPlayerInstance.CanSpawnMidgroundElementAtPos(posPos.z, onesieWorldLength))
+		if (!Ground.MainPlayerInstance.CanSpawnMidgroundElementAtPos(spawnPosition.z, onesieWorldLength))
 		{
 			Debug.Log(name + " Fail : Pavers are blocking midground characters.");
 			return false;
@@ -243,7 +243,7 @@ public class OnesieUpsell : MonoBehaviour
 		if (ActiveInstance != null)
 		{
 			ActiveInstance.gameObject.SetActive(true);
-			ActiveInstance.gameObject.transform.position = posPos;
+			ActiveInstance.gameObject.transform.position = spawnPosition;
 			ActiveInstance.worldSpawnedIn = Inventory.Instance.SelectedWorldType.Value;
 			ActiveInstance.nextCheckPointDistance = World.Instance.GetNextCheckpointAtDistance(spawnAt);
 	
