@@ -56,9 +56,9 @@ public class CharacterBadgeProperty : ScriptableObject {
         public int RemainingToUnlock { get { return IsLocked() ? Achievements.Instance.RemainingAcheivementValue(achievementId) : 0; } }
         public bool IsLocked() {
             if(string.IsNullOrEmpty(achievementId)) {  return false; }
-            Achievement a = Achievements.Instance.GetAchievementById(achievementId);
+            Achievement achievement = Achievements.Instance.GetAchievementById(achievementId);
             // An achievement id that is not found counts as unlocked.
-            return a != null && !a.unlockedSaveValue.Bool;
+            return achievement != null && !achievement.unlockedSaveValue.Bool;
         }
         /// <summary>
         /// &amp;&amp; binds tighter than ||: free badges are owned once unlocked, and any badge
