@@ -65,7 +65,7 @@ public class SROptions
 
 	public string CurrentForcedDeathText{
 		get {
-            int iter = 0;
+            int phraseIndex = 0;
             if ( DebugOptions.ForceDeathText >= 0 ){
                 Translations trans = Translations.Instance;
                 for( int i = 0; i < trans.NumTranslations; i++ ){
@@ -73,11 +73,11 @@ public class SROptions
 
                     if( key.StartsWith( "DeathPhrase" )){
                         if( trans.IsTranslated( i, Translations.SupportedLanguage.Unknown )){
-                            if( DebugOptions.ForceDeathText == iter ){
+                            if( DebugOptions.ForceDeathText == phraseIndex ){
                                 return Translations.Instance.GetTranslation( i, Translations.SupportedLanguage.Unknown );
                             }
 
-                            iter++;
+                            phraseIndex++;
                         }
                     }
                 }
