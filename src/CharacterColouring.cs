@@ -102,9 +102,7 @@ public class CharacterColouring : ScriptableObject
     /// </summary>
     public RenderTexture MakeTextureForRandomNumber(System.Random rand, string costumeTextureName)
     {
-        Material m = GlobalReferences.Instance.characterMaterial;
-
-        Texture original = m.mainTexture;
+        Texture original = GlobalReferences.Instance.characterMaterial.mainTexture;
 
         RenderTexture outTex = new RenderTexture(original.width, original.height, 0, RenderTextureFormat.ARGB32);
         outTex.wrapMode = TextureWrapMode.Repeat;
