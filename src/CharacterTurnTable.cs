@@ -215,15 +215,15 @@ public class CharacterTurnTable : MonoBehaviour
     /// </summary>
     public void StepSlice( CharacterSlice.Type type, int direction )
     {
-        int i = (int)type;
-        int orderIndex = characterOrder.IndexOf( shownCharacters[i] );
+        int sliceIndex = (int)type;
+        int orderIndex = characterOrder.IndexOf( shownCharacters[sliceIndex] );
         int next = Mathf.Clamp( orderIndex + direction, 0, characterOrder.Count - 1 );
         if( next == orderIndex )
         {
             return;
         }
-        shownCharacters[i] = characterOrder[ next ];
-        focusedSliceType = i;
+        shownCharacters[sliceIndex] = characterOrder[ next ];
+        focusedSliceType = sliceIndex;
         Utils.PlayUI( tickSound );
         SelectOwnedShownSlices();
     }
