@@ -50,7 +50,7 @@ public class BadgeSelectMenu : MonoBehaviour
 	public float							listPosition				{ get; private set; }					// This is the real list position, used to make sure the ui updates smoothly
 	float[]									velocities					= new float[4];							// Last 4 velocity used
 	static float							frictionLog					= Mathf.Log(0.95f);
-	const float								e							= 2.71828182845904523536f;
+	const float								e							= (float)Math.E;
 	public float							minVelocityThreshold		= 0.2f;
 	bool									inputWasOn;
 	bool									inputTaken;
