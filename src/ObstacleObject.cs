@@ -570,16 +570,14 @@ public class ObstacleObject
 
 					float wobbleValue = GlobalReferences.Instance.webStickWobble.Evaluate (Time.time - attachTime [i]);
 					
-					// These names are swapped compared with the anchors they read; only the lower
-					// y of the two points is used below.
-					Vector3 heelPos = foot.transform.TransformPoint (foot.toeAnchor);
-					Vector3 tippyToePos = foot.transform.TransformPoint (foot.heelAnchor);
-					float difference = Mathf.Min (heelPos.y, tippyToePos.y) - startPos [i].y;
+					Vector3 toePoint = foot.transform.TransformPoint (foot.toeAnchor);
+					Vector3 heelPoint = foot.transform.TransformPoint (foot.heelAnchor);
+					float difference = Mathf.Min (toePoint.y, heelPoint.y) - startPos [i].y;
 					
 					Vector3 endPos = foot.transform.TransformPoint (foot.jointToShin.anchor);
 					// Within 0.05 units of lifting, the web point slides from the shin joint to
 					// the foot point, and wobbleValue may overshoot because the lerp is unclamped.
-					Vector3 trackedPos = Vector3.LerpUnclamped (startPos [i], Vector3.Lerp (endPos, heelPos, Mathf.InverseLerp (0f, 0.05f, difference)), wobbleValue);
+					Vector3 trackedPos = Vector3.LerpUnclamped (startPos [i], Vector3.Lerp (endPos, toePoint, Mathf.InverseLerp (0f, 0.05f, difference)), wobbleValue);
 					attachments [i].position = trackedPos;
 					
 					Vector3 diff = foot.tippyToePos - foot.heelPos;
