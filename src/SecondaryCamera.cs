@@ -272,8 +272,8 @@ public class SecondaryCamera : MonoBehaviour
 				float blurSpread = 2f;
 				// Negative blur or vignette values also count as active because only the magnitude
 				// is tested.
-				bool flag = Mathf.Abs(blur) > 0f || Mathf.Abs(vignette) > 0f;
-				if (chromaticAberration > 0f || flag)
+				bool blurOrVignette = Mathf.Abs(blur) > 0f || Mathf.Abs(vignette) > 0f;
+				if (chromaticAberration > 0f || blurOrVignette)
 				{
 					int width = targetTexture.width;
 					int height = targetTexture.height;
@@ -291,28 +291,28 @@ public class SecondaryCamera : MonoBehaviour
 					}
 					screenScale = Vector4.Lerp(screenScale, Vector4.one, 0.5f);
 					screenScale *= 2f;
-					RenderTexture temporary = RenderTexture.GetTemporary(width, height, 0, targetTexture.format);
-					RenderTexture renderTexture = null;
-					if (flag)
+					RenderTexture effectTexture = RenderTexture.GetTemporary(width, height, 0, targetTexture.format);
+					RenderTexture blurTexture = null;
+					if (blurOrVignette)
 					{
 						if (Mathf.Abs(blur) > 0f)
 						{
 							// Blur works at half resolution; pass 0 of the aberration material
 							// does the downsample.
-							renderTexture = RenderTexture.GetTemporary(width / 2, height / 2, 0, targetTexture.format);
-							Graphics.Blit(targetTexture, renderTexture, this.m_ChromAberrationMaterial, 0);
+							blurTexture = RenderTexture.GetTemporary(width / 2, height / 2, 0, targetTexture.format);
+							Graphics.Blit(targetTexture, blurTexture, this.m_ChromAberrationMaterial, 0);
 							for (int i = 0; i < 2; i++)
 							{
 								// 0.001953125 is 1/512, so each tap is blurSpread/512 in UV; the
 								// horizontal offset is divided by aspect to keep the blur round.
 								this.m_SeparableBlurMaterial.SetVector("offsets", new Vector4(0f, blurSpread * 0.001953125f, 0f, 0f));
-								RenderTexture temporary2 = RenderTexture.GetTemporary(width / 2, height / 2, 0, targetTexture.format);
-								Graphics.Blit(renderTexture, temporary2, this.m_SeparableBlurMaterial);
-								RenderTexture.ReleaseTemporary(renderTexture);
+								RenderTexture verticalBlurTexture = RenderTexture.GetTemporary(width / 2, height / 2, 0, targetTexture.format);
+								Graphics.Blit(blurTexture, verticalBlurTexture, this.m_SeparableBlurMaterial);
+								RenderTexture.ReleaseTemporary(blurTexture);
 								this.m_SeparableBlurMaterial.SetVector("offsets", new Vector4(blurSpread * 0.001953125f / aspect, 0f, 0f, 0f));
-								renderTexture = RenderTexture.GetTemporary(width / 2, height / 2, 0, targetTexture.format);
-								Graphics.Blit(temporary2, renderTexture, this.m_SeparableBlurMaterial);
-								RenderTexture.ReleaseTemporary(temporary2);
+								blurTexture = RenderTexture.GetTemporary(width / 2, height / 2, 0, targetTexture.format);
+								Graphics.Blit(verticalBlurTexture, blurTexture, this.m_SeparableBlurMaterial);
+								RenderTexture.ReleaseTemporary(verticalBlurTexture);
 							}
 						}
 						// Maps 0..1 to 0..infinity: 0.5 gives 1, 0.75 gives 3. A value of exactly
@@ -320,24 +320,24 @@ public class SecondaryCamera : MonoBehaviour
 						this.m_VignetteMaterial.SetFloat("_Intensity", 1f / (1f - vignette) - 1f);
 						this.m_VignetteMaterial.SetFloat("_Blur", 1f / (1f - blur) - 1f);
 						this.m_VignetteMaterial.SetFloat("_VignetteRadius", screenEffects.vignetteRadius);
-						// renderTexture is still null when blur is zero, so the shader gets no
+						// blurTexture is still null when blur is zero, so the shader gets no
 						// blur texture in that case.
-						this.m_VignetteMaterial.SetTexture("_VignetteTex", renderTexture);
+						this.m_VignetteMaterial.SetTexture("_VignetteTex", blurTexture);
 						this.m_VignetteMaterial.SetVector("_ScreenScale", screenScale);
-						Graphics.Blit(targetTexture, temporary, this.m_VignetteMaterial, 0);
+						Graphics.Blit(targetTexture, effectTexture, this.m_VignetteMaterial, 0);
 					}
 					else
 					{
-						Graphics.Blit(targetTexture, temporary);
+						Graphics.Blit(targetTexture, effectTexture);
 					}
 					this.m_ChromAberrationMaterial.SetVector("_ScreenScale", screenScale);
 					this.m_ChromAberrationMaterial.SetFloat("_ChromaticAberration", chromaticAberration);
 					// Clamp stops the colour fringe from sampling across the opposite edge.
-					temporary.wrapMode = TextureWrapMode.Clamp;
-					Graphics.Blit(temporary, targetTexture, this.m_ChromAberrationMaterial, 1);
-					RenderTexture.ReleaseTemporary(temporary);
+					effectTexture.wrapMode = TextureWrapMode.Clamp;
+					Graphics.Blit(effectTexture, targetTexture, this.m_ChromAberrationMaterial, 1);
+					RenderTexture.ReleaseTemporary(effectTexture);
 					// ReleaseTemporary is given null when no blur pass ran.
-					RenderTexture.ReleaseTemporary(renderTexture);
+					RenderTexture.ReleaseTemporary(blurTexture);
 				}
 			}
 			Graphics.Blit(targetTexture, (RenderTexture)null);
