@@ -158,9 +158,9 @@ public class Car : MonoBehaviour
 		}
 		const float endOfCrossingPos = -4;
 		bool motorEnabled = false;
-		float carPower = 0;
-		float targetSpeed = 0;
-		float maxSlowdown = 0;
+		float steering = 0;
+		float throttle = 0;
+		float topSpeed = 0;
 		Vector3 positionOnTrack;
 		// This breaks a mutual wait: if the other car is stuck behind this one, its reference is
 		// cleared so it can move.
@@ -184,14 +184,14 @@ public class Car : MonoBehaviour
 			// Straight section sits at chunk start + 8. For example, if LengthPerChunk were 20, z
 			// = 37 would give 28.
 			float closestStraightAhead = Mathf.Floor(currentPosition.z / Game.LengthPerChunk) * Game.LengthPerChunk + 8;
-			maxSlowdown = 8;
+			topSpeed = 8;
 			positionOnTrack = currentPosition;
 			positionOnTrack.z = closestStraightAhead;
 			desiredDirection = Vector3.right;
 			const float turnDist = 1.0f + 1;
 			Vector3 distToJustPassOftenRoad = new Vector3(1, 0, closestStraightAhead + turnDist);
-			const float dist2 = 2;
-			Vector3 pastTurnedRoadDist = new Vector3(closestRoadTurn + dist2, 0, closestStraightAhead + dist2);
+			const float roadTurnDist = 2;
+			Vector3 pastTurnedRoadDist = new Vector3(closestRoadTurn + roadTurnDist, 0, closestStraightAhead + roadTurnDist);
 			// Left of x = -23.5 the car follows a quarter circle of radius 2 around (-23.5,
 			// straight + 2), then heads back along x = -25.5.
 			if(currentPosition.x < pastTurnedRoadDist.x)
@@ -202,13 +202,13 @@ public class Car : MonoBehaviour
 				if(currentPosition.z < pastTurnedRoadDist.z)
 				{
 					Vector3 diff = (currentPosition - pastTurnedRoadDist).normalized;
-					positionOnTrack = pastTurnedRoadDist + diff * dist2;
+					positionOnTrack = pastTurnedRoadDist + diff * roadTurnDist;
 					// The tangent to the arc gives the heading.
 					desiredDirection = Vector3.Cross(diff, Vector3.up);
 				}
 				else
 				{
-					maxSlowdown *= 0.75f;
+					topSpeed *= 0.75f;
 				}
 			}
 			else if(currentPosition.x >= endOfCrossingPos)
@@ -217,7 +217,7 @@ public class Car : MonoBehaviour
 				{
 					//hold car still at crossing
 					body.velocity *= Mathf.Pow(0.98f, Time.fixedDeltaTime * 120.0f);
-					maxSlowdown = 0;
+					topSpeed = 0;
 
 					//decide whether to cross
 					bool shouldNotCrossCrossing = false;
@@ -279,7 +279,7 @@ public class Car : MonoBehaviour
 		}
 		if (isOnMainRoad)
 		{
-			maxSlowdown = 13;
+			topSpeed = 13;
 			positionOnTrack = currentPosition;
 			positionOnTrack.x = MainRoadXPos;
 			desiredDirection = Vector3.forward;
@@ -294,41 +294,41 @@ public class Car : MonoBehaviour
 		// reaches full lock at 25 degrees of heading error.
 		angleToTrack += Mathf.Clamp(projection * 8, -20, 20);
 		float angleToRot = Mathf.DeltaAngle(angleToTrack, rot);
-		carPower = angleToRot / 25;
-		carPower = Mathf.Clamp(carPower, -1, 1);
+		steering = angleToRot / 25;
+		steering = Mathf.Clamp(steering, -1, 1);
 
-		// The car stops behind a corpse, at the crossing (maxSlowdown 0), or while it has been
+		// The car stops behind a corpse, at the crossing (topSpeed 0), or while it has been
 		// behind a car for under 3 s. After 3 s it drives on regardless.
-		if(isBehindPlayerCorpse || (stuckBehindCar != null && timeStuckBehindCar < 3) || maxSlowdown <= 0)
+		if(isBehindPlayerCorpse || (stuckBehindCar != null && timeStuckBehindCar < 3) || topSpeed <= 0)
 		{
 			motorEnabled = false;
-			maxSlowdown = 0;
-			targetSpeed = 0;
+			topSpeed = 0;
+			throttle = 0;
 		}
 		else
 		{
 			motorEnabled = true;
-			// dot is 1 within 5 degrees of the track heading and 0 beyond 50. At 0, the target
-			// speed halves and top speed drops to 60 %.
+			// dot is 1 within 5 degrees of the track heading and 0 beyond 50. At 0, the throttle
+			// halves and top speed drops to 60 %.
 			float dot = Mathf.InverseLerp(50, 5, Utils.Abs(Mathf.DeltaAngle(origAngleToTrack, rot)));
-			targetSpeed = 1;
-			targetSpeed *= 0.5f + 0.5f * dot;
-			maxSlowdown *= 0.6f + 0.4f * dot;
+			throttle = 1;
+			throttle *= 0.5f + 0.5f * dot;
+			topSpeed *= 0.6f + 0.4f * dot;
 		}
 		Vector3 vel = body.velocity;
 		vel.y = 0;
 		float currentSpeed = vel.magnitude;
 		// Throttle is proportional to the gap below top speed, and goes negative when the car is
 		// faster.
-		targetSpeed *= (maxSlowdown - currentSpeed) * 0.3f;
+		throttle *= (topSpeed - currentSpeed) * 0.3f;
 
-		if(maxSlowdown > 2 && currentSpeed < 0.2f)
+		if(topSpeed > 2 && currentSpeed < 0.2f)
 		{
 			timeStuckAtLowSpeed += Time.deltaTime;
 			// While stuck and slow, the car alternates 2 s of waiting with 2 s of forward pushes.
 			if(timeStuckAtLowSpeed % 4 > 2)
 			{
-				targetSpeed = 1;
+				throttle = 1;
 				body.AddRelativeForce(Vector3.forward * 100);
 			}
 		}
@@ -337,7 +337,7 @@ public class Car : MonoBehaviour
 			timeStuckAtLowSpeed = 0;
 		}
 		
-		m_controller.Move(carPower, targetSpeed, targetSpeed, motorEnabled ? 0 : 1);
+		m_controller.Move(steering, throttle, throttle, motorEnabled ? 0 : 1);
 		// Every car is removed once levelBackAmount reaches 0.9.
 		bool didReachCliff = Game.Instance.levelBackAmount >= 0.9f;
 		if(isOnMainRoad)
