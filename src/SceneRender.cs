@@ -237,40 +237,40 @@ public static class SceneRender
     {
         if (captureMeshes)
         {
-            ParticleSystem[] ss = Object.FindObjectsOfType<ParticleSystem>();
-            for (int i = 0; i < ss.Length; i += 1)
+            ParticleSystem[] systems = Object.FindObjectsOfType<ParticleSystem>();
+            for (int i = 0; i < systems.Length; i += 1)
             {
-                if (ss[i].IsAlive())
+                if (systems[i].IsAlive())
                 {
-                    ParticleSystemRenderer rendererParent = ss[i].GetComponent<ParticleSystemRenderer>();
+                    ParticleSystemRenderer rendererParent = systems[i].GetComponent<ParticleSystemRenderer>();
                     if (rendererParent.renderMode == ParticleSystemRenderMode.Mesh)
                     {
-                        GameObject psGameObject = new GameObject(string.Format("particle{0} ({1})", ParticleRoot.transform.childCount + 1, ss[i].name));
-                        psGameObject.transform.SetLocalTransformMatrix(ss[i].transform.localToWorldMatrix);
+                        GameObject psGameObject = new GameObject(string.Format("particle{0} ({1})", ParticleRoot.transform.childCount + 1, systems[i].name));
+                        psGameObject.transform.SetLocalTransformMatrix(systems[i].transform.localToWorldMatrix);
 
                         // The buffer is sized to maxParticles, so GetParticles fills at most that
                         // many and returns how many are alive.
-                        var particles = new ParticleSystem.Particle[ss[i].maxParticles];
-                        int numAlive = ss[i].GetParticles(particles);
+                        var particles = new ParticleSystem.Particle[systems[i].maxParticles];
+                        int numAlive = systems[i].GetParticles(particles);
                         for (int j = 0; j < numAlive; j += 1)
                         {
                             GameObject particleGo = new GameObject("p" + j);
-                            Matrix4x4 m =
-                                Matrix4x4.TRS(particles[j].position, Quaternion.Euler(particles[j].rotation3D), particles[j].GetCurrentSize3D(ss[i]));
+                            Matrix4x4 particleMatrix =
+                                Matrix4x4.TRS(particles[j].position, Quaternion.Euler(particles[j].rotation3D), particles[j].GetCurrentSize3D(systems[i]));
 
                             // Local-space particle positions are relative to the system's
                             // transform, so they are moved into world space. World-space particles
                             // are already there.
-                            if(ss[i].simulationSpace == ParticleSystemSimulationSpace.Local)
+                            if(systems[i].simulationSpace == ParticleSystemSimulationSpace.Local)
                             {
-                                m = ss[i].transform.localToWorldMatrix * m;
+                                particleMatrix = systems[i].transform.localToWorldMatrix * particleMatrix;
                             }
 
-                            particleGo.transform.SetLocalTransformMatrix(m);
+                            particleGo.transform.SetLocalTransformMatrix(particleMatrix);
                             MeshFilter meshFilter = particleGo.GetOrCreateComponent<MeshFilter>();
                             meshFilter.sharedMesh = rendererParent.mesh;
                             MeshRenderer renderer = particleGo.GetOrCreateComponent<MeshRenderer>();
-                            renderer.sharedMaterial = GlobalReferences.Instance.GetMaterialForColor(particles[j].GetCurrentColor(ss[i]));
+                            renderer.sharedMaterial = GlobalReferences.Instance.GetMaterialForColor(particles[j].GetCurrentColor(systems[i]));
 
                             particleGo.transform.parent = psGameObject.transform;
                         }
