@@ -171,9 +171,9 @@ public class PlayMusicWithSteps : MonoBehaviour
             return time / this.secondsPerBeat - this.introOffsetInBeats;
         }
 
-        public float BeatToTime(float time)
+        public float BeatToTime(float beatPos)
         {
-            return (time + this.introOffsetInBeats) * this.secondsPerBeat;
+            return (beatPos + this.introOffsetInBeats) * this.secondsPerBeat;
         }
 
         public float numBeatsInTrack
@@ -310,9 +310,9 @@ public class PlayMusicWithSteps : MonoBehaviour
                 // A change is allowed on the frame the shifted beat crosses a multiple of
                 // allowChangeOnBeats, or any time the source is not playing. With a value of 4 and
                 // an offset of 0.5, that happens at beat 3.5.
-                int currentFrame = Utils.FloorToInt(this.beat + this.beatOffsetForBarChange);
-                int prevFrame    = Utils.FloorToInt(this.prevFrameBeat + this.beatOffsetForBarChange);
-                return !this.source.isPlaying || (currentFrame != prevFrame && currentFrame % this.allowChangeOnBeats == 0);
+                int currentBeat = Utils.FloorToInt(this.beat + this.beatOffsetForBarChange);
+                int prevBeat    = Utils.FloorToInt(this.prevFrameBeat + this.beatOffsetForBarChange);
+                return !this.source.isPlaying || (currentBeat != prevBeat && currentBeat % this.allowChangeOnBeats == 0);
             }
         }
     }
