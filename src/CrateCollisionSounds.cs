@@ -7,9 +7,9 @@ public class CrateCollisionSounds : MonoBehaviour
 	void OnCollisionEnter( Collision col )
 	{
 		if( !GetComponent<Rigidbody>().isKinematic ){
-			float amt = Mathf.InverseLerp( 1.0f, 6.5f, col.relativeVelocity.magnitude );
-			amt = 1.0f - Utils.Squared(( 1.0f - amt ));
-			if( amt > 0.1f ){
+			float impactStrength = Mathf.InverseLerp( 1.0f, 6.5f, col.relativeVelocity.magnitude );
+			impactStrength = 1.0f - Utils.Squared(( 1.0f - impactStrength ));
+			if( impactStrength > 0.1f ){
 				RandomSoundCollectionHelper.PlayNextSound(Game.Instance.mainButtons.deliveryTruck.crateCollisionSounds, AudioMixerType.Foley, 1.0f );
 			}
 		}
