@@ -16,7 +16,7 @@ public class SizeCanvasToAspectRatio : MonoBehaviour
 		this.reciever.Register(new ScreenChangeReciever.ChangedCallback(this.Update));
 		if (this.insertIntermediateCanvasBoundsSetter)
 		{
-			Transform[] array = new Transform[base.transform.childCount];
+			Transform[] children = new Transform[base.transform.childCount];
 			for (int i = 0; i < base.transform.childCount; i++)
 			{
 				Transform child = base.transform.GetChild(i);
@@ -24,31 +24,31 @@ public class SizeCanvasToAspectRatio : MonoBehaviour
 				// wrapper is never added.
 				if (child.HasComponent<SetCanvasBounds>())
 				{
-					array = null;
+					children = null;
 					break;
 				}
-				array[i] = child;
+				children[i] = child;
 			}
 			// Skipped when there are no children, and also when a bounds setter was found.
-			if (!array.IsNullOrEmpty<Transform>())
+			if (!children.IsNullOrEmpty<Transform>())
 			{
-				GameObject gameObject = new GameObject("CanvasSafeArea", new Type[]
+				GameObject safeArea = new GameObject("CanvasSafeArea", new Type[]
 				{
 					typeof(RectTransform)
 				});
-				gameObject.transform.SetParent(base.transform, false);
-				RectTransform component = gameObject.GetComponent<RectTransform>();
-				component.anchorMin = Vector2.zero;
-				component.anchorMax = Vector2.one;
-				component.offsetMin = Vector2.zero;
-				component.offsetMax = Vector2.zero;
-				component.pivot = Vector2.one * 0.5f;
-				gameObject.GetOrCreateComponent<SetCanvasBounds>().panel = component;
-				foreach (Transform transform in array)
+				safeArea.transform.SetParent(base.transform, false);
+				RectTransform safeAreaRect = safeArea.GetComponent<RectTransform>();
+				safeAreaRect.anchorMin = Vector2.zero;
+				safeAreaRect.anchorMax = Vector2.one;
+				safeAreaRect.offsetMin = Vector2.zero;
+				safeAreaRect.offsetMax = Vector2.zero;
+				safeAreaRect.pivot = Vector2.one * 0.5f;
+				safeArea.GetOrCreateComponent<SetCanvasBounds>().panel = safeAreaRect;
+				foreach (Transform child in children)
 				{
 					// Reparents with worldPositionStays false, so children keep their local layout
 					// inside the full-stretch wrapper.
-					transform.SetParent(gameObject.transform, false);
+					child.SetParent(safeArea.transform, false);
 				}
 			}
 		}
@@ -62,27 +62,27 @@ public class SizeCanvasToAspectRatio : MonoBehaviour
 	private void Update()
 	{
 		float aspectRatio = Game.aspectRatio;
-		Vector2 v = Vector2.one * this.baseSize;
+		Vector2 size = Vector2.one * this.baseSize;
 		if (Game.isTablet)
 		{
-			v *= GlobalReferences.Instance.tabletUIScale;
+			size *= GlobalReferences.Instance.tabletUIScale;
 		}
 		else if (Game.isTV)
 		{
-			v *= GlobalReferences.Instance.tvUIScale;
+			size *= GlobalReferences.Instance.tvUIScale;
 		}
 		// Widens the long side: aspect 2 with baseSize 100 gives 200x100; aspect 0.5 gives
 		// 100x200.
 		if (aspectRatio > 1f)
 		{
-			v.x *= aspectRatio;
+			size.x *= aspectRatio;
 		}
 		else
 		{
-			v.y /= aspectRatio;
+			size.y /= aspectRatio;
 		}
 		this.rt.localScale = Vector3.one * this.scale;
-		this.rt.sizeDelta = v;
+		this.rt.sizeDelta = size;
 	}
 
 	public float baseSize;
