@@ -64,10 +64,10 @@ public class SocialAvatarIcon : MonoBehaviour
 			}
 			else
 			{
-				Texture2D textureTo = www.texture;
-				if (textureTo)
+				Texture2D texture = www.texture;
+				if (texture)
 				{
-					sprite = Sprite.Create(textureTo, new Rect(0f, 0f, (float)textureTo.width, (float)textureTo.height), new Vector2(0.5f, 0.5f));
+					sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 				}
 			}
 			this.target.sprite = sprite;
