@@ -72,7 +72,7 @@ public class MissionStand : MonoBehaviour
         }
 
         World world = World.Instance;
-        int worldGetsTravelledDistance = spawnAtNextCP ? world.NextCheckpointDistance : world.LastCheckpointDistance;
+        int standDistance = spawnAtNextCP ? world.NextCheckpointDistance : world.LastCheckpointDistance;
         // Only one roadside character is shown at a time. Challenges and the race track never get
         // a stand.
         if(OnesieUpsell.ActiveInstance != null || CostumeUpsell.ActiveInstance != null || Game.Instance.IsChallengeLoaded || world.worldType == WorldType.RaceTrack)
@@ -97,25 +97,25 @@ public class MissionStand : MonoBehaviour
         }
         
         // SnowLand needs 200 before a stand appears and every other world needs 120.
-        if( (world.worldType == WorldType.SnowLand && worldGetsTravelledDistance < 200f) || worldGetsTravelledDistance < 120f)
+        if( (world.worldType == WorldType.SnowLand && standDistance < 200f) || standDistance < 120f)
         {
             Debug.Log("Mission Stand Fail : Haven't travelled far enough in the world.");
             return;
         }
 
-        if(Unlockable.HasLiveUnlockAtDistance(worldGetsTravelledDistance))
+        if(Unlockable.HasLiveUnlockAtDistance(standDistance))
         {
             Debug.Log("Mission Stand Fail : An unlockable is in the next chunk");
             return;
         }
 
-        if (worldGetsTravelledDistance < world.minUpsellDistance)
+        if (standDistance < world.minUpsellDistance)
         {
             Debug.Log("Mission Stand Fail : Haven't reached min distance for this world.");
             return;
         }
 
-        float worldZPos = Game.Instance.GetWorldPositionForDistanceReached(worldGetsTravelledDistance);
+        float worldZPos = Game.Instance.GetWorldPositionForDistanceReached(standDistance);
         // Stand position is the distance mapped to world Z, plus the world's character depth and
         // the prefab's own local offset.
         Vector3 worldPos = Vector3.forward * worldZPos + world.characterDepthOffset + GlobalReferences.Instance.missionStandPrefab.transform.localPosition;
@@ -143,7 +143,7 @@ public class MissionStand : MonoBehaviour
             ActiveInstance.worldSpawnedIn = Inventory.Instance.SelectedWorldType.Value;
             // Stores the checkpoint after the stand, which Update uses to decide when to remove
             // it.
-            ActiveInstance.nextCheckPointDistance = World.Instance.GetNextCheckpointAtDistance(worldGetsTravelledDistance);
+            ActiveInstance.nextCheckPointDistance = World.Instance.GetNextCheckpointAtDistance(standDistance);
 
             ActiveInstance.zoomedInMenu.gameObject.SetActive(false);
             if(world.characterStandLarge != null)
@@ -222,18 +222,18 @@ public class MissionStand : MonoBehaviour
 
         if(worldButton != null)
         {
-            float showWorldButton = Mathf.InverseLerp(0.5f, 0f, menuTransitionAmount);
-            showWorldButton = Mathf.Min(showWorldButton, worldButtonInAmount);
+            float buttonInAmount = Mathf.InverseLerp(0.5f, 0f, menuTransitionAmount);
+            buttonInAmount = Mathf.Min(buttonInAmount, worldButtonInAmount);
 
             // The world button is hidden for good once a mission is active or this stand's offer
             // was accepted.
             if (Mission.Instance.HasActiveMission || hasActivated)
             {
-                showWorldButton = 0;
+                buttonInAmount = 0;
             }
 
-            worldButton.gameObject.SetActive(showWorldButton > 0f);
-            worldButton.transform.localScale = Game.Instance.mainButtons.GetScaleForInAmount(showWorldButton);
+            worldButton.gameObject.SetActive(buttonInAmount > 0f);
+            worldButton.transform.localScale = Game.Instance.mainButtons.GetScaleForInAmount(buttonInAmount);
         }
 
         // Closes the stand menu once a mission is accepted or the player dies.
