@@ -88,15 +88,15 @@ public class RealtimeScoreSharing : MonoBehaviour
 		DataPacket? newData = GetNewData();
 		if(newData != null) {
 			DataPacket dataPacket = (DataPacket)newData;
-			int val = dataPacket.score;
+			int score = dataPacket.score;
 			output.translationKey = Strings.NearbyScoreGot;
 			// Negative means the other player is still playing, so the "is on" text is shown with
 			// the absolute score.
-			if(val < 0) {
+			if(score < 0) {
 				output.translationKey = Strings.NearbyScoreIsOn;
-				val = -val;
+				score = -score;
 			}
-			output.numberToInsert = val;
+			output.numberToInsert = score;
 			timeSinceGotNewData = 0;
 		}
 		
