@@ -202,12 +202,6 @@ public class BadgeSelectMenu : MonoBehaviour
 
 		var inputOn = Game.Instance.IsInputHeld && Game.Instance.IsInBadgeSelect && isFullyIn;
 		if (inputOn) {
-			var left = Vector3.left;
-			var fwd = Vector3.forward;
-			var maxPixWPoint = Camera.main.ViewportPointToRay(new Vector3(screenPos.x, 0.0f, 0.0f));
-			var centerPixWPoint = Camera.main.ViewportPointToRay(new Vector3(screenPos.x, 0.5f, 0.0f));
-			var minPixWPoint = Camera.main.ViewportPointToRay(new Vector3(screenPos.x, 1.0f, 0.0f));
-
 			Plane plane = new Plane();
 			plane.SetNormalAndPosition(Vector3.forward, badgeView.position);
 

@@ -2256,8 +2256,6 @@ public class BiPed : CharacterSlice
                 Inventory.Instance.GetItem("DeathCount_" + deathType, 0).Value++;
             }
             
-            var vel = new Vector3(0f,1f,1f).normalized;
-            
             foreach (var body in allBodies)
             {
                 var r = body.body;

@@ -24,7 +24,6 @@ public class BoxManager : MonoBehaviour
 
     public Transform AddBox(Transform parent, int layer, string _tag, Matrix4x4 mtx, Vector3 center, Vector3 size, float maxXPos = 0)
     {
-        float sign = Mathf.Sign(mtx.determinant);
         Vector3 transformedOrigin = mtx.MultiplyPoint(center);
         // Each axis end point is transformed separately, so each size is the length of one
         // transformed edge. For example, a uniform scale of 2 with size (1,1,1) gives a

@@ -633,7 +633,6 @@ public class FontRenderer : MonoBehaviour, ILayoutElement {
             var texelsToUnits = unitsPerFontTexel * fontScale;
 
             var pcfFont = PCFFont.Instance;
-            var glyphScaleMatrix = transform.localToWorldMatrix * Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one * texelsToUnits);
 
             // So that the size of the first row of characters doesn't affect alignment
             float highestGlyph = HighestLine(renderingGlyphs);

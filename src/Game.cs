@@ -927,8 +927,6 @@ public class Game : MonoBehaviour
             // sphere even with perspective.
             float screenSpaceRadius = Mathf.Max(Utils.Abs(screenRight.x - screenSpaceCenter.x), Utils.Abs(screenLeft.x - screenSpaceCenter.x));
 
-            Vector3 screenCenterTest = screenSpaceCenter;
-
             Rect rect = Rect.MinMaxRect(
                 screenSpaceCenter.x - screenSpaceRadius,
                 screenSpaceCenter.y - screenSpaceRadius,

@@ -560,14 +560,12 @@ public class PCFFontTriangulationWork
 				if (section.enclosementLevel < 2) { continue; }
 
 				Point direction = Point.left;		// this is the direction that we went to get to our current point
-				Point startDirection = new Point(-1,-1);
 				List<PolygonPoint> points = new List<PolygonPoint>();
 				bool isFilledSection = section.isFilledSection;
 
 				Point currentPixel = traceStart;
 				for (;;)
 				{
-					Vector3 tempPoint = new Vector3((float)currentPixel.x, (float)currentPixel.y, -2.0f);
 					Point nextDirection = Point.zero;
 					int sum = 0;
 					// The four pixels around the corner point currentPixel form a 2x2 mask; bit 1
@@ -632,7 +630,6 @@ public class PCFFontTriangulationWork
 						ty -= nextDirection.x * d;
 						direction = nextDirection;
 						points.Add(new PolygonPoint(tx, ty));
-						startDirection = currentPixel;
 					}
 
 					// increment

@@ -1188,7 +1188,6 @@ public static class Utils
 
 		// The rotation comes only from the mapped forward and up axes. Scale in the matrix does
 		// not affect it, and a degenerate axis falls back to identity.
-		Vector3 pos = m.MultiplyPoint(Vector3.zero);
 		Vector3 up = m.MultiplyVector(Vector3.up);
 		Vector3 forward = m.MultiplyVector(Vector3.forward);
 		
