@@ -167,7 +167,7 @@ public class MainButtons : MonoBehaviour {
 			}
 			
 			ShouldBeVisible visibilityDelegate = GetDelegateWithName<ShouldBeVisible>(name);
-			if (visibilityDelegate != null && visibilityDelegate != null) {
+			if (visibilityDelegate != null) {
 				ButtonState buttonState = new ButtonState();
 				buttonState.transform = trans;
 				buttonState.defaultScale = buttonState.transform.localScale;
@@ -266,7 +266,7 @@ public class MainButtons : MonoBehaviour {
 				// overwritten by its own offset.
 				if (button.hasSetInitialPosition && button.positionalOffsetWhenDissaperaing != Vector3.zero && !hasReachedVisiblePos) {
 
-					button.transform.transform.localPosition = (button.initialPosition + button.positionalOffsetWhenDissaperaing * positionOffsetCurve.Evaluate(1 - button.visibility));
+					button.transform.localPosition = (button.initialPosition + button.positionalOffsetWhenDissaperaing * positionOffsetCurve.Evaluate(1 - button.visibility));
 
 				}
 				
@@ -1355,7 +1355,7 @@ public class MainButtons : MonoBehaviour {
 						anyWorldIsNew = true;
 					}
 				}
-				if ((!Inventory.Instance.HasSeenModeSelectButton.Bool && World.GetWorldForType(WorldType.City).DistanceReached > coinsNeededForNextPrize) || anyWorldIsNew) {
+				if ((!Inventory.Instance.HasSeenModeSelectButton.Bool && World.GetWorldForType(WorldType.City).DistanceReached > 100) || anyWorldIsNew) {
 					this.worldSelectButton.flashInvertColours = true;
 				} else {
 					this.worldSelectButton.flashInvertColours = false;
@@ -1620,7 +1620,7 @@ public class MainButtons : MonoBehaviour {
 		// A revive costs 40 coins up to a score of 149. After that the cost rises by 20 for every
 		// 50 points over 100, using integer division. For example, a score of 260 costs 40 + 20 ×
 		// (160 / 50) = 40 + 60 = 100.
-		return 40 + coinsEarnedFromNextAd * (Mathf.Max(0, score - coinsNeededForNextPrize) / 50);
+		return 40 + 20 * (Mathf.Max(0, score - 100) / 50);
 	}
 	
 	public void SkipReviveMenuPressed() {
