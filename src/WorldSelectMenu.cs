@@ -406,7 +406,7 @@ public class WorldSelectMenu : MonoBehaviour
             if (!this.listPosition.IsAbout(0f, 0.001f))
             {
                 // Draws the neighbour on the side being revealed. A positive offset shows the
-                // previous world, a negative one the next.
+                // next world, a negative one the previous.
                 int neighbourSide = (this.listPosition <= 0f) ? 1 : -1;
                 this.DrawWorld(this.currentSelectedWorld - neighbourSide, Vector3.right * (this.listPosition + neighbourSide) * this.distanceBetweenWorlds + dropOffset);
             }
