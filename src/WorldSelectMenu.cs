@@ -319,8 +319,8 @@ public class WorldSelectMenu : MonoBehaviour
             }
             // Exact integral of the exponential decay over those ticks, so distance does not depend
             // on frame rate.
-            this.listPosition += this.velocity * (Mathf.Pow((float)Math.E, WorldSelectMenu.frictionLog * ticks) / WorldSelectMenu.frictionLog - 1f / WorldSelectMenu.frictionLog);
-            this.velocity *= Mathf.Pow((float)Math.E, WorldSelectMenu.frictionLog * ticks);
+            this.listPosition += this.velocity * (Mathf.Pow(WorldSelectMenu.e, WorldSelectMenu.frictionLog * ticks) / WorldSelectMenu.frictionLog - 1f / WorldSelectMenu.frictionLog);
+            this.velocity *= Mathf.Pow(WorldSelectMenu.e, WorldSelectMenu.frictionLog * ticks);
             if (this.velocity == 0f)
             {
                 this.listPosition *= WorldSelectMenu.GetFrictionForDt(0.9f);
@@ -331,8 +331,8 @@ public class WorldSelectMenu : MonoBehaviour
             // Coasts exactly switchWorldUnlock worlds, using the same rest-distance relation as
             // above.
             this.velocity = -(this.switchWorldUnlock * WorldSelectMenu.frictionLog);
-            this.listPosition += this.velocity * (Mathf.Pow((float)Math.E, WorldSelectMenu.frictionLog * ticks) / WorldSelectMenu.frictionLog - 1f / WorldSelectMenu.frictionLog);
-            this.velocity *= Mathf.Pow((float)Math.E, WorldSelectMenu.frictionLog * ticks);
+            this.listPosition += this.velocity * (Mathf.Pow(WorldSelectMenu.e, WorldSelectMenu.frictionLog * ticks) / WorldSelectMenu.frictionLog - 1f / WorldSelectMenu.frictionLog);
+            this.velocity *= Mathf.Pow(WorldSelectMenu.e, WorldSelectMenu.frictionLog * ticks);
             this.switchWorldUnlock = 0;
         }
         // Once the offset rounds past ±0.5, the selection moves and the offset is rebased so the
@@ -611,7 +611,7 @@ public class WorldSelectMenu : MonoBehaviour
     /// <summary>
     /// Euler's number in single precision.
     /// </summary>
-    public const float e = 2.7182817f;
+    public const float e = (float)Math.E;
 
     /// <summary>
     /// ln(0.9) ≈ -0.105. It is negative, so e^(frictionLog·t) decays.
